@@ -1,0 +1,149 @@
+using Carpa.Web.Script;
+using NorvoDor.B2B.Web.SysUtils;
+using NorvoDor.Utils;
+
+namespace NorvoDor.B2B.Web.Business
+{
+    /// <summary>
+    /// Business object for the dealer's own orders; every method opens its own DbHelper unless one
+    /// is passed in, and disposes only the ones it opens.
+    /// </summary>
+    public class MyOrderBusiness
+    {
+        private static MyOrderBusiness business = null;
+
+        /// <summary>
+        /// Lazy singleton without locking, so two first requests at once may each build an
+        /// instance; the class keeps no per-call state.
+        /// </summary>
+        public static MyOrderBusiness GetInstance()
+        {
+            if (business == null)
+                business = new MyOrderBusiness();
+            return business;
+        }
+
+        public IHashObjectList GetOrderListPagerData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        {
+            IHashObjectList lstData = null;
+            IHashObject dicPageInfo = new HashObject();
+            // A null parameter set yields an empty list, and PageData is then left untouched.
+            if (PageParmas == null)
+                return new HashObjectList();
+            string strPage = "1";
+
+            // Page number comes from key "p"; a missing or empty value means page 1.
+            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            {
+                strPage = PageParmas.GetValue<string>("p");
+            }
+            // int.Parse throws on non-numeric input; zero or negative pages are clamped to 1.
+            int pageindex = int.Parse(strPage) >= 1 ? int.Parse(strPage) : 1;
+            IHashObject retInfo = GetOrderListPagerData(PageParmas, pageindex, pagesize);
+
+            // Total page count is derived from the "sumindex" row total, which defaults to 0 when
+            // the data layer omits it.
+            PageData["allpage"] = PagerUtils.CalcutePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
+            PageData["curpage"] = pageindex;
+            lstData = retInfo.GetValue<IHashObjectList>("lstdata", null);
+            if (lstData != null && lstData.Count > 0)
+            {
+                foreach (var item in lstData)
+                {
+                    // Adds a display name for the numeric status by casting to Order_Stt; a number
+                    // outside the enum yields its digits as text.
+                    item["orderstttext"] = ((EnumUtils.Order_Stt)item.GetValue<int>("orderstt")).ToString();
+                }
+
+            }
+            return lstData;
+        }      
+
+        private IHashObject GetOrderListPagerData(IHashObject Params, int pageindex, int pagesize)
+        {
+            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
+            int startindex = 0, endindex = 20;
+            // Row bounds are 1-based and inclusive: page 3 with pagesize 20 gives rows 41 to 60.
+            startindex = (pageindex - 1) * pagesize + 1;
+            endindex = pageindex * pagesize;
+
+            IHashObject dipParams = new HashObject();
+            // Missing filters default to status 1 and to empty strings for search text and dates.
+            dipParams["orderstt"] = Params.GetValue<int>("orderstt", 1);
+            dipParams["searchtext"] = Params.GetValue<string>("searchtext", "");
+            dipParams["startdate"] = Params.GetValue<string>("startdate", "");
+            dipParams["enddate"] = Params.GetValue<string>("enddate", "");
+            dipParams["startindex"] = startindex;
+            dipParams["endindex"] = endindex;
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(dipParams, db);
+            }
+            return retInfo;
+        }
+
+        /// <summary>
+        /// 获取指定状态订单列表
+        /// </summary>
+        /// <param name="orderstt"></param>
+        /// <param name="startindex"></param>
+        /// <param name="endindex"></param>
+        /// <param name="db"></param>
+        /// <returns></returns>
+        public IHashObjectList GetOrderList(int orderstt, int startindex, int endindex, DbHelper db = null)
+        {
+            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
+            IHashObjectList retList = null;
+            IHashObject dipParams = new HashObject();
+            dipParams["orderstt"] = orderstt;
+            dipParams["searchtext"] = "";
+            dipParams["startindex"] = startindex;
+            dipParams["endindex"] = endindex;
+            // When the caller supplies a connection it is used as is and not disposed here.
+            if (db == null)
+            {
+                using (db = AppUtils.CreateDbHelper())
+                {
+                    retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(dipParams, db);
+                }
+            }
+            else
+            {
+                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(dipParams, db);
+            }
+            // Returns null when the data layer gives no "lstdata" entry.
+            retList = retInfo.GetValue<IHashObjectList>("lstdata", null);
+            return retList;
+        }
+
+        /// <summary>
+        /// 确认收货
+        /// </summary>
+        /// <param name="Params"></param>
+        /// <returns></returns>
+        public IHashObject SureReceipt(IHashObject Params)
+        {
+            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                retInfo = DAL.OrderBase.MyOrderData.GetInstance().SureReceipt(Params, db);
+            }
+            return retInfo;
+        }
+
+        /// <summary>
+        /// 订单删除
+        /// </summary>
+        /// <param name="Params"></param>
+        /// <returns></returns>
+        public IHashObject DelOrder(IHashObject Params)
+        {
+            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                retInfo = DAL.OrderBase.MyOrderData.GetInstance().DelOrder(Params, db);
+            }
+            return retInfo;
+        }
+    }
+}

@@ -1,0 +1,205 @@
+using NorvoDor.B2B.DAL.ReturnGoodsBase;
+using Carpa.Web.Script;
+using NorvoDor.Utils;
+
+namespace NorvoDor.B2B.Web.Business
+{
+    public class ReturnGoodsBusiness
+    {
+        private static ReturnGoodsBusiness business = null;
+
+        public static ReturnGoodsBusiness GetInstance()
+        {
+            if (business == null)
+                business = new ReturnGoodsBusiness();
+            return business;
+        }
+
+
+
+        /// <summary>
+        /// Returns one page of the customer's orders and writes "allpage" and "curpage" into
+        /// PageData, so PageData must be non-null.
+        /// </summary>
+        public IHashObjectList GetOrderListPagerData(IHashObject PageParmas,int pagesize,ref IHashObject PageData)
+        {
+            IHashObjectList lstData = null;
+            IHashObject data = new HashObject();
+            // With no parameters the result is an empty list and PageData is left unchanged.
+            if (PageParmas == null)
+                return new HashObjectList();
+
+            string p = "1";
+            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            {
+                p = PageParmas.GetValue<string>("p");
+            }
+            // A non-numeric "p" throws FormatException, and zero or a negative value falls back to
+            // page 1.
+            int pageindex = int.Parse(p) >= 1 ? int.Parse(p) : 1;
+
+            data = GetOrderListPagerData(PageParmas, pageindex, pagesize);
+            // "sumindex" is the total row count, and it defaults to 0 when absent.
+            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalcutePage(data.GetValue<int>("sumindex", 0), pagesize);
+            PageData["curpage"] = pageindex;
+
+            // This is null when the data layer returns no "lstdata".
+            lstData = data.GetValue<IHashObjectList>("lstdata", null);
+            return lstData;
+        }
+
+        private IHashObject GetOrderListPagerData(IHashObject Params, int pageindex, int pagesize)
+        {
+            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            int startIndex = 0;
+            int endIndex = 20;
+            // The row range is 1-based and inclusive, so page 3 with pagesize 20 asks for rows 41
+            // to 60.
+            startIndex = (pageindex - 1) * pagesize + 1;
+            endIndex = pageindex * pagesize;
+
+            IHashObject parm = new HashObject();
+            parm["orderstt"] = Params.GetValue<int>("orderstt", 0);
+            parm["searchtext"] = Params.GetValue<string>("searchtext", "");
+            parm["startdate"] = Params.GetValue<string>("startdate", "");
+            parm["enddate"] = Params.GetValue<string>("enddate", "");
+            parm["startindex"] = startIndex;
+            parm["endindex"] = endIndex;
+
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                ReturnGoodsData dal = ReturnGoodsData.GetInstance();
+                ret = dal.GetOrderListPagerData(parm, db);
+            }
+
+            return ret;
+        }
+
+
+
+        /// <summary>
+        /// Same paging rules as GetOrderListPagerData, but for returnable items, optionally
+        /// narrowed by "orderid".
+        /// </summary>
+        public IHashObjectList GetCanReturnListPagerData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        {
+            IHashObjectList lstData = null;
+            IHashObject data = new HashObject();
+            if (PageParmas == null)
+                return new HashObjectList();
+
+            string p = "1";
+            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            {
+                p = PageParmas.GetValue<string>("p");
+            }
+            int pageindex = int.Parse(p) >= 1 ? int.Parse(p) : 1;
+
+            data = GetCanReturnListPagerData(PageParmas, pageindex, pagesize);
+            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalcutePage(data.GetValue<int>("sumindex", 0), pagesize);
+            PageData["curpage"] = pageindex;
+
+            lstData = data.GetValue<IHashObjectList>("lstdata", null);
+            return lstData;
+        }
+
+        private IHashObject GetCanReturnListPagerData(IHashObject Params, int pageindex, int pagesize)
+        {
+            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            int startIndex = 0;
+            int endIndex = 20;
+            // This uses the same 1-based inclusive range, so page 2 with pagesize 10 gives rows 11
+            // to 20.
+            startIndex = (pageindex - 1) * pagesize + 1;
+            endIndex = pageindex * pagesize;
+
+            IHashObject parm = new HashObject();
+            parm["searchtext"] = Params.GetValue<string>("searchtext", "");
+            parm["startdate"] = Params.GetValue<string>("startdate", "");
+            parm["enddate"] = Params.GetValue<string>("enddate", "");
+            parm["startindex"] = startIndex;
+            parm["endindex"] = endIndex;
+            parm["orderid"] = Params.GetValue<string>("orderid", "");
+
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                ReturnGoodsData dal = ReturnGoodsData.GetInstance();
+                ret = dal.GetCanReturnListPagerData(parm, db);
+            }
+
+            return ret;
+        }
+
+
+        public IHashObject SaveReturnOrder(IHashObject Params)
+        {
+            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            string userid = AppUtils.UserInfo.UserID;
+            // The user id comes from the logged-in session, and adding it changes the caller's
+            // Params object.
+            Params.Add("userid", userid);
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                ReturnGoodsData dal = ReturnGoodsData.GetInstance();
+                ret = dal.SaveReturnGoodsOrder(Params, db);
+            }
+            return ret;
+        }
+
+        public IHashObject GetReturnOrderInfo(string id)
+        {
+            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            string userno = AppUtils.UserInfo.UserID;
+            IHashObject parms = new HashObject();
+            // Every lookup carries the session user id along with the order id.
+            parms.Add("userid", userno);
+            parms.Add("orderid", id);
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                ReturnGoodsData dal = ReturnGoodsData.GetInstance();
+                ret = dal.GetReturnGoodsOrderByID(db, parms);
+            }
+            return ret;
+        }
+
+
+        public IHashObject ReturnGoods_Del(string orderid)
+        {
+            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            string userId = AppUtils.UserInfo.UserID;
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                ReturnGoodsData dal = ReturnGoodsData.GetInstance();
+
+                //退货单作废
+                IHashObject returnorderparm = new HashObject();
+                returnorderparm.Add("orderid", orderid);
+                returnorderparm.Add("userid", userId);
+                // The result is returned inside the using block, so the connection is disposed
+                // after the call finishes.
+                ret = dal.ReturnGoodsOrder_Del(db,returnorderparm);
+
+                return ret;
+            }
+        }
+
+        /// <summary>
+        /// Reads the return summary for the logged-in user only.
+        /// </summary>
+        public IHashObject GetUserReturnInfo()
+        {
+            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            string userno = AppUtils.UserInfo.UserID;
+            IHashObject parms = new HashObject();
+            parms.Add("userid", userno);
+
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                ReturnGoodsData dal = ReturnGoodsData.GetInstance();
+                ret = dal.GetUserReturnInfo(db, parms);
+            }
+
+            return ret;
+        }
+    }
+}
