@@ -21,7 +21,7 @@ namespace NorvoDor.Utils
         /// </summary>
         /// <param name="Row"></param>
         /// <returns></returns>
-        public static IHashObject ConvertDataRowToHashObject(DataRow Row)
+        public static IHashObject ConvertDataRowToHashObject(this DataRow Row)
         {
             // A null row, or a row detached from any table, yields an empty record rather than
             // throwing. Keys are lower-cased column names, so lookups on the result must use lower
@@ -65,7 +65,7 @@ namespace NorvoDor.Utils
         /// </summary>
         /// <param name="Table"></param>
         /// <returns></returns>
-        public static IHashObjectList ConvertDataTableTHashObjectList(DataTable Table)
+        public static IHashObjectList ConvertDataTableTHashObjectList(this DataTable Table)
         {
             // Same as ConvertDataTableToList, but typed as a record list. A null table gives an
             // empty list.

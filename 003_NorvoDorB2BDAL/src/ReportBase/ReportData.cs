@@ -1,6 +1,6 @@
 using Carpa.Web.Script;
 using NorvoDor.Utils;
-using NorvoDor.Utils.EnumUtils;
+using static NorvoDor.Utils.EnumUtils;
 using System;
 using System.Data;
 namespace NorvoDor.B2B.DAL.ReportBase
