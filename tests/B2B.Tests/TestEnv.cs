@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Specialized;
+using System.IO;
+using System.Reflection;
+using System.Web;
+using System.Web.SessionState;
+using Carpa.Web.Script;
+using NorvoDor.Utils;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace B2B.Tests
+{
+    /// <summary>
+    /// Points the code at the test database (B2B_DB, default b2b, on 127.0.0.1:B2B_DB_PORT) and gives it
+    /// an HttpContext with a session, as the site has.
+    /// </summary>
+    public static class TestEnv
+    {
+        public static string Db { get { return Environment.GetEnvironmentVariable("B2B_DB") ?? "b2b"; } }
+        public static string Port { get { return Environment.GetEnvironmentVariable("B2B_DB_PORT") ?? "3307"; } }
+        public static string ConnectionString
+        {
+            get { return "Data Source=127.0.0.1;Port=" + Port + ";Initial Catalog=" + Db + ";User Id=b2b;Password=b2b;"; }
+        }
+
+        static TestEnv()
+        {
+            NameValueCollection settings = System.Configuration.ConfigurationManager.AppSettings;
+            PropertyInfo readOnly = typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance);
+            readOnly.SetValue(settings, false);
+            settings["B2BConnectDB"] = ConnectionString;
+        }
+
+        /// <summary>A fresh request with an empty session, as a new visitor has.</summary>
+        public static HttpContext NewContext(string url = "http://127.0.0.1/")
+        {
+            Uri uri = new Uri(url);
+            HttpContext context = new HttpContext(new HttpRequest("", uri.GetLeftPart(UriPartial.Path), uri.Query.TrimStart('?')),
+                                                  new HttpResponse(new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test",
+                new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true,
+                HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            HttpContext.Current = context;
+            return context;
+        }
+
+        /// <summary>Behind the registration check: sets the session user the way LoginData.DoLogin does.</summary>
+        public static string LoginAs(string usercode = "test01")
+        {
+            NewContext();
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                db.AddParameter("@usercode", usercode);
+                IHashObject row = db.SelectFirstRow("select btypeid, btypename from Btype where usercode = @usercode");
+                IHashObject user = new HashObject();
+                user["userid"] = row.GetValue<string>("btypeid", "");
+                user["usercode"] = usercode;
+                user["username"] = row.GetValue<string>("btypename");
+                AppUtils.UserInfo.UserID = user.GetValue<string>("userid", "");
+                AppUtils.UserInfo.LoginUser = user;
+                return AppUtils.UserInfo.UserID;
+            }
+        }
+
+        /// <summary>Runs SQL with named parameters (pairs of name, value) and gives the first row or null.</summary>
+        public static IHashObject Row(string sql, params object[] nameValues)
+        {
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                for (int i = 0; i + 1 < nameValues.Length; i += 2) db.AddParameter((string)nameValues[i], nameValues[i + 1]);
+                return db.SelectFirstRow(sql);
+            }
+        }
+    }
+}
