@@ -9,7 +9,7 @@ namespace PayLib
         /// The log path is read once, when the class is first used, so a later change to SysDir
         /// does not move the log.
         /// </summary>
-        public static string path = B2B_ImgManager.AppUtils.SysDir;
+        public static string path = B2B_DbManger.AppUtils.SysDir;
 
         /// <summary>
         /// 打印提示性调试信息

@@ -1,0 +1,142 @@
+using System;
+using System.ComponentModel;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using B2B_ImgManager;
+using Carpa.Web.Script;
+using Xunit;
+using AppUtils = B2B_DbManger.AppUtils;
+
+namespace B2B.Tests.Desktop
+{
+    /// <summary>Job 14: the setup tool's SetUp, driven as its window drives it.</summary>
+    public class SetUpTests
+    {
+        /// <summary>SysDir, the current directory when AppUtils is first used: ncarpa.exe and b2b/Web.config.</summary>
+        static readonly string Work = Path.Combine(Path.GetTempPath(), "b2b-desktop-" + Guid.NewGuid().ToString("N"));
+
+        static SetUpTests()
+        {
+            Directory.CreateDirectory(Path.Combine(Work, "b2b"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ncarpa.exe"), Path.Combine(Work, "ncarpa.exe"));
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Work;
+            Assert.Equal(Work, AppUtils.SysDir);
+            Environment.CurrentDirectory = cwd;
+        }
+
+        /// <summary>What the window's fields set.</summary>
+        static void Fields(string password = "b2b")
+        {
+            AppUtils.DataSource = "127.0.0.1," + TestEnv.Port;
+            AppUtils.CataLog = TestEnv.Db;
+            AppUtils.UserId = "b2b";
+            AppUtils.PassWord = password;
+        }
+
+        static string Setting(string file, string key)
+        {
+            ExeConfigurationFileMap map = new ExeConfigurationFileMap { ExeConfigFilename = file };
+            return SetUp.GetAppConfig(ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None), key);
+        }
+
+        [Fact]
+        public void TestConnectionListsDatabases()
+        {
+            Fields();
+            IHashObject ret = new SetUp().TestCnn_GetDataBaselst(AppUtils.DbConntion);
+            Assert.Equal(0, ret["recode"]);
+            Assert.Contains(ret.GetValue<IHashObjectList>("result"), db => db.GetValue<string>("name") == TestEnv.Db);
+
+            Fields("wrong");
+            ret = new SetUp().TestCnn_GetDataBaselst(AppUtils.DbConntion);
+            Assert.Equal(-1, ret["recode"]);
+            Assert.Equal("数据库连接错误", ret["remsg"]);
+        }
+
+        [Fact]
+        public void PicturePathAndDbIdComeFromDatabase()
+        {
+            Fields();
+            IHashObject ret = new SetUp().GetImgDirFromDb();
+            IHashObject config;
+            using (DbHelper db = AppUtils.CreateDbHelper()) config = db.SelectFirstRow("select picpath, dbguid from b2b_config order by id limit 1");
+            Assert.Equal(0, ret["recode"]);
+            Assert.Equal(config["picpath"], ret["picpath"]);
+            Assert.Equal(config["dbguid"], ret["dbid"]);
+            Assert.Equal(config["dbguid"], AppUtils.DbId);
+
+            Fields("wrong");
+            Assert.Equal("数据库连接错误！", Assert.Throws<Exception>(() => new SetUp().GetImgDirFromDb()).Message);
+        }
+
+        [Fact]
+        public void PublishServesPictureFolderAndRewritesWebConfigs()
+        {
+            Fields();
+            string dbid = new SetUp().GetImgDirFromDb().GetValue<string>("dbid");
+            string pics = Path.Combine(Work, "pics"), run = Path.Combine(Work, "run"), site = Path.Combine(Work, "b2b", "Web.config");
+            byte[] picture = { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10 };
+            Directory.CreateDirectory(Path.Combine(pics, dbid));
+            File.WriteAllBytes(Path.Combine(pics, dbid, "p.png"), picture);
+            File.WriteAllText(Path.Combine(pics, "Web.config"), "<configuration><appSettings><add key=\"old\" value=\"1\" /></appSettings></configuration>");
+            File.WriteAllText(site, "<configuration>\n  <appSettings>\n    <add key=\"B2BConnectDB\" value=\"" + TestEnv.ConnectionString +
+                "\" />\n    <add key=\"WriteImagePath\" value=\"D:\\img\\" + dbid + "\" />\n  </appSettings>\n</configuration>\n");
+
+            // nginx as scripts/site.sh runs it: its server block includes $B2B_RUN/vdirs/*.conf.
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Directory.CreateDirectory(Path.Combine(run, "vdirs"));
+            File.WriteAllText(Path.Combine(run, "nginx.conf"), "pid " + run + "/nginx.pid; error_log " + run + "/error.log; events {} http { access_log off; " +
+                "client_body_temp_path " + run + "; proxy_temp_path " + run + "; fastcgi_temp_path " + run + "; uwsgi_temp_path " + run +
+                "; scgi_temp_path " + run + "; server { listen 127.0.0.1:" + port + "; include " + run + "/vdirs/*.conf; } }");
+            string oldRun = Environment.GetEnvironmentVariable("B2B_RUN");
+            Environment.SetEnvironmentVariable("B2B_RUN", run);
+            Nginx(run, "");
+            try
+            {
+                AppUtils.ImgDir = pics;
+                DoWorkEventArgs e = new DoWorkEventArgs(null);
+                new SetUp().bckgrodwrk_DoWork(null, e);
+                Assert.Equal(true, e.Result);
+
+                Assert.Equal(pics + "\\" + dbid, Setting(site, "WriteImagePath"));
+                Assert.EndsWith("/RWXB2Bimage/" + dbid + "/", Setting(site, "VisitImagePath"));
+                Assert.Equal(TestEnv.ConnectionString, Setting(Path.Combine(pics, "Web.config"), "B2BConnectDB"));
+                Assert.Equal("", Setting(Path.Combine(pics, "Web.config"), "old"));
+                Assert.Equal(picture, Get("http://127.0.0.1:" + port + "/RWXB2Bimage/" + dbid + "/p.png"));
+            }
+            finally
+            {
+                Nginx(run, "-s stop");
+                Environment.SetEnvironmentVariable("B2B_RUN", oldRun);
+                Directory.Delete(Work, true);
+            }
+        }
+
+        static void Nginx(string run, string args)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("nginx", "-e " + run + "/error.log -c " + run + "/nginx.conf " + args) { UseShellExecute = false };
+            using (Process p = Process.Start(start)) p.WaitForExit();
+        }
+
+        /// <summary>The reload takes a moment: tries for a few seconds.</summary>
+        static byte[] Get(string url)
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    using (WebClient client = new WebClient { Proxy = null }) return client.DownloadData(url);
+                }
+                catch (WebException) when (i < 25) { Thread.Sleep(200); }
+            }
+        }
+    }
+}
