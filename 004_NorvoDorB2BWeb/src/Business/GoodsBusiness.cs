@@ -1,13 +1,11 @@
 using LitJson;
 using NorvoDor.B2B.DAL;
-using Carpa.Web.Executor;
 using Carpa.Web.Script;
 using System.Linq;
 using Carpa.Web;
 using NorvoDor.Utils;
 using NorvoDor.B2B.DAL.GoodsBase;
 using NorvoDor.B2B.DAL.Base;
-using NorvoDor.B2B.DAL.B2BBase;
 
 namespace NorvoDor.B2B.Web.Business
 { /// <summary>

@@ -2,7 +2,6 @@ using Carpa.Web.Script;
 using NorvoDor.B2B.DAL;
 using NorvoDor.B2B.DAL.ShareBase;
 using NorvoDor.Utils;
-using NorvoDor.B2B.Web.Model;
 
 namespace NorvoDor.B2B.Web.Business
 {

@@ -8,7 +8,6 @@ using Carpa.Web.Script;
 using NorvoDor.Utils;
 using NorvoDor.B2B.DAL;
 using NorvoDor.B2B.Web.Business;
-using NorvoDor.B2B.Web.Util;
 using NorvoDor.B2B.Web.SysUtils;
 using NorvoDor.B2B.Web.ActionFilters;
 

@@ -1,7 +1,6 @@
 using Carpa.Web.Script;
 using NorvoDor.B2B.Web.ActionFilters;
 using NorvoDor.B2B.Web.Business;
-using NorvoDor.B2B.Web.ExtendHtmlHelper;
 using NorvoDor.Utils;
 using NorvoDor.B2B.Web.SysUtils;
 using System;

@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.Mvc;
 using NorvoDor.B2B.Web.Business;
 using Carpa.Web.Script;
-using NorvoDor.B2B.Web.ExtendHtmlHelper;
 using NorvoDor.B2B.Web.ActionFilters;
 
 namespace NorvoDor.B2B.Web.Controllers

@@ -3,7 +3,6 @@ using System.Web.Mvc;
 using NorvoDor.B2B.Web.ActionFilters;
 using Carpa.Web.Script;
 using NorvoDor.Utils;
-using NorvoDor.B2B.Web.Common;
 using NorvoDor.B2B.Web.Business;
 
 namespace NorvoDor.B2B.Web.Controllers

@@ -2,7 +2,6 @@ using System.Web;
 using System.Web.Mvc;
 using NorvoDor.B2B.Web.ActionFilters;
 using Carpa.Web.Script;
-using NorvoDor.B2B.Web.Common;
 
 namespace NorvoDor.B2B.Web.Controllers
 {

@@ -6,7 +6,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity.Infrastructure;
 using Carpa.Web.Script;
 using NorvoDor.Utils;
-using NorvoDor.Utils.Models;
 
 
 namespace NorvoDor.B2B.Web.Models

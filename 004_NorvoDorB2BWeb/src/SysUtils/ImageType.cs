@@ -1,4 +1,3 @@
-using Carpa.Web.Executor;
 using ThoughtWorks.QRCode.Codec;
 
 namespace NorvoDor.B2B.Web.SysUtils
