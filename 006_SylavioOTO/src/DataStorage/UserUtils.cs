@@ -174,9 +174,9 @@ namespace Sylavio.OTO.DataStorage
 
         public UserLogin(string userid, string bizid, string acntid, string plugid, string whsid, string dbconstring)
         {
-            _userid = userid;
-            _bizid = bizid; _acntid = acntid; _plugid = plugid; _whsid = whsid;
-            _dbcon = dbconstring;
+            UserID = userid;
+            BizID = bizid; AcntID = acntid; PlugID = plugid; WhsID = whsid;
+            DBConString = dbconstring;
         }
     }
 }
