@@ -43,7 +43,7 @@ namespace NorvoDor.Utils
             objReturn.Field = objIn.GetValue<string>("field");
             objReturn.DataType = (UserFieldUtils.EnumDataType)datatype[0] ;
 
-            return null;
+            return objReturn;
         }
 
         /// <summary>
