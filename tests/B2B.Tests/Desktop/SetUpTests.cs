@@ -87,7 +87,7 @@ namespace B2B.Tests.Desktop
             File.WriteAllText(site, "<configuration>\n  <appSettings>\n    <add key=\"B2BConnectDB\" value=\"" + TestEnv.ConnectionString +
                 "\" />\n    <add key=\"WriteImagePath\" value=\"D:\\img\\" + dbid + "\" />\n  </appSettings>\n</configuration>\n");
 
-            // nginx as scripts/site.sh runs it: its server block includes $B2B_RUN/vdirs/*.conf.
+            // A minimal nginx of our own (scripts/site.sh is not there yet) with the site's include of $B2B_RUN/vdirs/*.conf.
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -98,7 +98,8 @@ namespace B2B.Tests.Desktop
                 "; scgi_temp_path " + run + "; server { listen 127.0.0.1:" + port + "; include " + run + "/vdirs/*.conf; } }");
             string oldRun = Environment.GetEnvironmentVariable("B2B_RUN");
             Environment.SetEnvironmentVariable("B2B_RUN", run);
-            Nginx(run, "");
+            Process server = Nginx(run, "-g \"daemon off;\"");
+            for (int i = 0; i < 50 && !File.Exists(run + "/nginx.pid"); i++) Thread.Sleep(100);
             try
             {
                 AppUtils.ImgDir = pics;
@@ -114,16 +115,16 @@ namespace B2B.Tests.Desktop
             }
             finally
             {
-                Nginx(run, "-s stop");
+                Nginx(run, "-s stop").WaitForExit();
+                server.WaitForExit();
                 Environment.SetEnvironmentVariable("B2B_RUN", oldRun);
                 Directory.Delete(Work, true);
             }
         }
 
-        static void Nginx(string run, string args)
+        static Process Nginx(string run, string args)
         {
-            ProcessStartInfo start = new ProcessStartInfo("nginx", "-e " + run + "/error.log -c " + run + "/nginx.conf " + args) { UseShellExecute = false };
-            using (Process p = Process.Start(start)) p.WaitForExit();
+            return Process.Start(new ProcessStartInfo("nginx", "-e " + run + "/error.log -c " + run + "/nginx.conf " + args) { UseShellExecute = false });
         }
 
         /// <summary>The reload takes a moment: tries for a few seconds.</summary>
