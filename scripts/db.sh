@@ -12,7 +12,7 @@ if ! [ -S "$sock" ] || ! mariadb -uroot --socket="$sock" -e "select 1" >/dev/nul
     mkdir -p "$dir/data"
     mariadb-install-db --user=root --datadir="$dir/data" --auth-root-authentication-method=normal >"$dir/install.log" 2>&1
   fi
-  (mariadbd --user=root --datadir="$dir/data" --socket="$sock" --port="$port" --bind-address=127.0.0.1 \
+  (setsid mariadbd --user=root --datadir="$dir/data" --socket="$sock" --port="$port" --bind-address=127.0.0.1 \
      --pid-file="$dir/pid" --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci \
      --log-bin-trust-function-creators=1 >"$dir/server.log" 2>&1 &)
   for i in $(seq 1 60); do mariadb -uroot --socket="$sock" -e "select 1" >/dev/null 2>&1 && break; sleep 0.5; done

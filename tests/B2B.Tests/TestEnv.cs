@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Specialized;
+using System.Configuration;
 using System.IO;
 using System.Reflection;
 using System.Web;
@@ -13,24 +13,15 @@ using Xunit;
 namespace B2B.Tests
 {
     /// <summary>
-    /// Points the code at the test database (B2B_DB, default b2b, on 127.0.0.1:B2B_DB_PORT) and gives it
-    /// an HttpContext with a session, as the site has.
+    /// The test database (B2B_DB, default b2b; the build writes it into the test config) and an
+    /// HttpContext with a session, as the site has.
     /// </summary>
     public static class TestEnv
     {
         public static string Db { get { return Environment.GetEnvironmentVariable("B2B_DB") ?? "b2b"; } }
-        public static string Port { get { return Environment.GetEnvironmentVariable("B2B_DB_PORT") ?? "3307"; } }
         public static string ConnectionString
         {
-            get { return "Data Source=127.0.0.1;Port=" + Port + ";Initial Catalog=" + Db + ";User Id=b2b;Password=b2b;"; }
-        }
-
-        static TestEnv()
-        {
-            NameValueCollection settings = System.Configuration.ConfigurationManager.AppSettings;
-            PropertyInfo readOnly = typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance);
-            readOnly.SetValue(settings, false);
-            settings["B2BConnectDB"] = ConnectionString;
+            get { return "Data Source=127.0.0.1;Port=3307;Initial Catalog=" + Db + ";User Id=b2b;Password=b2b;"; }
         }
 
         /// <summary>A fresh request with an empty session, as a new visitor has.</summary>
@@ -43,6 +34,11 @@ namespace B2B.Tests
                 new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true,
                 HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             HttpContext.Current = context;
+            // Under Mono, System.Web turns the configuration over to the web host, which is not here:
+            // the test assembly's own config file stays in force.
+            FieldInfo system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            if (system != null && system.GetValue(null).GetType().Namespace == "System.Web.Configuration")
+                system.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
             return context;
         }
 

@@ -32,7 +32,7 @@ namespace B2B.Tests.Desktop
         /// <summary>What the window's fields set.</summary>
         static void Fields(string password = "b2b")
         {
-            AppUtils.DataSource = "127.0.0.1," + TestEnv.Port;
+            AppUtils.DataSource = "127.0.0.1,3307";
             AppUtils.CataLog = TestEnv.Db;
             AppUtils.UserId = "b2b";
             AppUtils.PassWord = password;
