@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Opens the setup tool (002_B2BImgManager) from its build folder, with b2b/ pointing at the web shop's site.
+set -e
+root=$(cd "$(dirname "$0")/.." && pwd)
+bin=$root/002_B2BImgManager/bin/Debug/net48
+[ -f "$bin/B2B_ImgManager.exe" ] || dotnet build "$root/B2B.slnx"
+cd "$bin"
+ln -sfn "$root/004_NorvoDorB2BWeb" b2b
+export MONO_IOMAP=all
+if [ -n "$DISPLAY" ]; then exec mono B2B_ImgManager.exe; else exec xvfb-run -a mono B2B_ImgManager.exe; fi
