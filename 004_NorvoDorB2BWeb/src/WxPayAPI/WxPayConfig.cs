@@ -1,5 +1,6 @@
 using System.Configuration;
-using System.Web;
+using System.Net;
+using System.Net.Sockets;
 using Carpa.Web.Script;
 using NorvoDor.B2B.Web.Business;
 
@@ -32,13 +33,18 @@ namespace NorvoDor.B2B.Web.WxPayAPI
             get { return NorvoDor.B2B.Web.SysUtils.AppB2BSettings.SystemUrlPath + "/OnLinePay/WXNotify"; }
         }
 
-        //商户系统后台机器IP
+        //商户系统后台机器IP（本机第一个IPv4地址）
         public static string IP
         {
             get
             {
-                string ip = HttpContext.Current == null ? null : HttpContext.Current.Request.ServerVariables["LOCAL_ADDR"];
-                return string.IsNullOrEmpty(ip) ? "127.0.0.1" : ip;
+                try
+                {
+                    foreach (IPAddress address in Dns.GetHostAddresses(Dns.GetHostName()))
+                        if (address.AddressFamily == AddressFamily.InterNetwork) return address.ToString();
+                }
+                catch (SocketException) { }
+                return "127.0.0.1";
             }
         }
 
