@@ -347,7 +347,7 @@ namespace NorvoDor.B2B.Web.Business
                 data = CartData.GetInstance().GetCartList(db, userid);
                 if (AppUtils.ReturnObject.CheckReturnObjectIsOk(data))
                 {
-                    returndata.Add("count", (from p in data.GetValue<IHashObjectList>("data") select p.GetValue<decimal>("qty", 0)).Sum());
+                    returndata.Add("count", (from p in data.GetValue<IHashObjectList>("data", new HashObjectList()) select p.GetValue<decimal>("qty", 0)).Sum());
                 }
             }
             return returndata;

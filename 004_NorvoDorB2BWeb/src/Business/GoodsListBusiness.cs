@@ -79,7 +79,7 @@ namespace NorvoDor.B2B.Web.Business
 
                     rel["allpage"] = PagerUtils.CalcutePage(rel.GetValue<int>("sumindex", 0), pagesize);
                     rel["curpage"] = pageindex;
-                    IHashObjectList objdata = rel.GetValue<IHashObjectList>("listdata");
+                    IHashObjectList objdata = rel.GetValue<IHashObjectList>("listdata", new HashObjectList());
                     string ptypes = "";
                     // Builds a comma list from each row's ptypeid. For example, ids 7 and 9 give
                     // ",7,9", which is trimmed to "7,9" below.

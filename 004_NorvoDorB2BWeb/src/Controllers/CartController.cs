@@ -35,9 +35,8 @@ namespace NorvoDor.B2B.Web.Controllers
         [HttpPost]
         public JsonResult GetCartCount()
         {
-            // retInfo starts as null, so on a lost session the helper has to fill it before it is
-            // returned.
-            IHashObject retInfo = null;
+            // retInfo starts as the standard return object, which the helper fills on a lost session.
+            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
             if (IsLostSessionForJsonResult(ref retInfo))
             {
                 return Json(retInfo);
