@@ -13,7 +13,7 @@ DELIMITER $$
 -- Helpers
 -- ---------------------------------------------------------------------------------------------
 
--- Parses a packed SKU string into tmp_gc_sku (seq, ptypeid, colorid, sizeid, qty).
+-- Parses a packed SKU string into tmp_gc_sku (seq, ptypeid, colorid, sizeid, qty); "" gives it empty.
 -- withgoods = 1: entries are "ptypeid,colorid,sizeid,qty", else "colorid,sizeid,qty" of goodsid.
 -- summode = 1: a SKU given twice has its quantities added, else the last one counts.
 -- Errors: -1 an entry without its fields, -2 a quantity that is not a number.
@@ -655,11 +655,10 @@ begin
   if v_goods = '' or v_color = '' or v_size = '' then
     set errorcode = -1, errmessage = '参数错误！';
   else
-    drop temporary table if exists tmp_gc_sku;
-    create temporary table tmp_gc_sku (seq int not null primary key, colorid varchar(50) not null,
-                                       sizeid varchar(50) not null, qty decimal(18,4) not null);
-    insert into tmp_gc_sku values (1, v_color, v_size, v_qty);
-    call pB2B_GoodsCart_CheckLines(userid, v_goods, errorcode, errmessage);
+    call pB2B_GoodsCart_ParseSKU(concat(v_color, ',', v_size, ',', v_qty), 0, v_goods, 0, errorcode, errmessage);
+    if errorcode = 0 then
+      call pB2B_GoodsCart_CheckLines(userid, v_goods, errorcode, errmessage);
+    end if;
     drop temporary table if exists tmp_gc_sku;
   end if;
 
@@ -692,10 +691,7 @@ begin
   declare v_qty varchar(50) default trim(ifnull(bugqty, ''));
 
   set errorcode = 0, errmessage = '', carqty = 0, picname = '';
-  drop temporary table if exists tmp_gc_sku;
-  create temporary table tmp_gc_sku (seq int not null auto_increment primary key, ptypeid varchar(50) not null,
-                                     colorid varchar(50) not null, sizeid varchar(50) not null,
-                                     qty decimal(18,4) not null);
+  call pB2B_GoodsCart_ParseSKU('', 0, v_goods, 1, errorcode, errmessage);
   if v_goods = '' or v_qty = '' then
     set errorcode = -1, errmessage = '参数错误！';
   elseif v_qty not rlike '^[+-]?([0-9]{1,12}([.][0-9]*)?|[.][0-9]+)$' then
