@@ -37,6 +37,7 @@ namespace NorvoDor.B2B.Web.Controllers
 
             //得到前端传递过来的查询参数
             IHashObject _params = HashPageParams();
+            Session["Params"] = _params;
             OrderBusiness business = OrderBusiness.GetInstance();
             IHashObject hashOrder = business.GetSubmitOrder(_params);
             // A failed business result becomes an exception here, so the view is never rendered
@@ -175,17 +176,16 @@ namespace NorvoDor.B2B.Web.Controllers
 
             IHashObject hashOrder = business.GetSubmitOrder(_params);
             if (!NorvoDor.Utils.ReturnObject.GetInstance().CheckReturnObjectIsOk(hashOrder)) throw new Exception(hashOrder.GetValue<string>("returnmessage"));
-            // In this GET path Type is read as a string ("cart" or "buynow"), unlike the POST
-            // Index, which reads it as an int from 0 to 3. The two paths accept different shapes
-            // of the same key.
-            ViewBag.TheType = _params.GetValue<string>("Type");
-            if (ViewBag.TheType == "cart")
+            // The POST Index keeps its form in the session; here it is read again, Type as the same
+            // int (0 cart, 1 buy now; the other types are not shown again).
+            ViewBag.TheType = _params.GetValue<int>("Type");
+            if (ViewBag.TheType == 0)
             {
-                ViewBag.IDSTR = _params.GetValue<string>("cartid");
+                ViewBag.IDSTR = _params.GetValue<string>("datastr");
             }
             else
             {
-                if (ViewBag.TheType == "buynow")
+                if (ViewBag.TheType == 1)
                 {
                     ViewBag.GoodsID = _params.GetValue<string>("goodsid");
                     ViewBag.IDSTR = _params.GetValue<string>("datastr");
@@ -200,7 +200,7 @@ namespace NorvoDor.B2B.Web.Controllers
 
             #region 地区联动数据
             IHashObjectList lstaddr = null;
-            IHashObject objUserAddrRel = UserCenterBusiness.GetInstance().GetUserInfo();
+            IHashObject objUserAddrRel = UserCenterBusiness.GetInstance().GetUserAddrInfo();
             lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
             ViewBag.lstaddr = lstaddr;
             #endregion
