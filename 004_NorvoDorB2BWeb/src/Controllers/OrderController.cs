@@ -239,7 +239,7 @@ namespace NorvoDor.B2B.Web.Controllers
             // redirects home, and only a failed one is rendered as the model.
             if (NorvoDor.Utils.AppUtils.ReturnObject.CheckReturnObjectIsOk(hashOrder))
             {
-                return Redirect("../Home/Index");
+                return Redirect("~/Home/Index");
             }
             else
             {
