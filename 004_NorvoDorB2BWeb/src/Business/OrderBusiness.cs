@@ -107,7 +107,7 @@ namespace NorvoDor.B2B.Web.Business
                     }
                     //数据组织
                     IHashObject fobject = GetFastOrderGoodsObj(db, fastIds, userID, orderDal);
-                    if (string.IsNullOrEmpty(fastIds))
+                    if (!AppUtils.ReturnObject.CheckReturnObjectIsOk(fobject))
                     {
                         return AppUtils.ReturnObject.GetReturnObject("数据错误", null);
                     }

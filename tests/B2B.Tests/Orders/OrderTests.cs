@@ -62,6 +62,7 @@ namespace B2B.Tests.Orders
             IHashObject goods = Assert.Single(confirm.GetValue<IHashObjectList>("goodslist"));
             Assert.Equal(117m, goods.GetValue<decimal>("total"));
             Assert.Equal(117m, Assert.Single(((IHashObject)((ViewResult)C().Get_Index()).Model).GetValue<IHashObjectList>("goodslist")).GetValue<decimal>("total"));
+            Assert.Equal("数据错误", Assert.Throws<Exception>(() => C(new { Type = "2", datastr = "P001,C06,S02,1" }).Index()).Message);
 
             IHashObject made = CarToOrder(datastr, 117m, true);
             Assert.Equal(0, made.GetValue<int>("returndata"));
