@@ -121,6 +121,25 @@ namespace Carpa.Web.Script
             }
         }
 
+        /// <summary>The rows of the first result set, each kept as it came (no key is inferred, so no row merges).</summary>
+        static DataTable Read(DbDataReader reader)
+        {
+            DataTable table = new DataTable();
+            for (int i = 0; i < reader.FieldCount; i++)
+            {
+                string name = reader.GetName(i);
+                while (table.Columns.Contains(name)) name += "_";
+                table.Columns.Add(name, reader.GetFieldType(i));
+            }
+            object[] values = new object[reader.FieldCount];
+            while (reader.Read())
+            {
+                reader.GetValues(values);
+                table.Rows.Add(values);
+            }
+            return table;
+        }
+
         /// <summary>Runs the procedure: the first result set as a table, and the OUT values.</summary>
         DataTable Run(string procName, IHashObject outputs)
         {
@@ -140,11 +159,11 @@ namespace Carpa.Web.Script
                     cmd.Parameters.Add(sqlParam);
                     if (mine != null && sqlParam.Direction != ParameterDirection.Input) outs[mine] = sqlParam;
                 }
-                DataTable table = new DataTable();
+                DataTable table;
                 using (DbDataReader reader = cmd.ExecuteReader())
                 {
-                    if (reader.FieldCount > 0) table.Load(reader);
-                    else while (reader.NextResult() && reader.FieldCount == 0) { }
+                    while (reader.FieldCount == 0 && reader.NextResult()) { }
+                    table = Read(reader);
                 }
                 if (outputs != null)
                     foreach (KeyValuePair<Param, MySqlParameter> o in outs) outputs[o.Key.Name] = o.Value.Value;
@@ -188,9 +207,7 @@ namespace Carpa.Web.Script
             {
                 foreach (Param p in parameters) cmd.Parameters.AddWithValue("@" + p.Name, p.Value);
                 parameters.Clear();
-                DataTable table = new DataTable();
-                using (DbDataReader reader = cmd.ExecuteReader()) table.Load(reader);
-                return table;
+                using (DbDataReader reader = cmd.ExecuteReader()) return Read(reader);
             }
         }
 

@@ -380,27 +380,4 @@ begin
   end if;
 end$$
 
--- The payment view of one order head of the dealer (OrderData.GetOrderPayInfo for the submit-success
--- pages). The payment procedures (60_pay.sql, loaded after this file) define it for the pay pages too,
--- with the same columns; this one lets the order pages work on their own.
-drop procedure if exists pB2B_PayOrder_GetPayBuOrderID$$
-create procedure pB2B_PayOrder_GetPayBuOrderID(
-  in userid varchar(50),
-  in orderid varchar(50),
-  out errorcode int,
-  out errmessage varchar(200))
-begin
-  declare v_id int default fB2B_OrderID(orderid);
-
-  set errorcode = 0, errmessage = '';
-  if not exists (select 1 from order_head h where h.orderid = v_id and h.btypeid = userid and h.deleted = 0) then
-    set errorcode = -1, errmessage = '订单不存在！';
-  end if;
-
-  select h.orderid, h.billnumber, h.ordertime, h.orderstt, h.deliverytype, h.qty, h.total, h.paytotal,
-         h.total - h.paytotal as unpaytotal, h.recname, h.recaddress, h.rectel, h.remark
-  from order_head h
-  where h.orderid = v_id and h.btypeid = userid and h.deleted = 0;
-end$$
-
 DELIMITER ;

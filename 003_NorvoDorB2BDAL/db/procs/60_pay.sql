@@ -248,7 +248,7 @@ begin
   join payorder_detail d on d.orderid = p.orderid
   join order_head h on h.orderid = d.ogorderid
   where p.orderid = orderid and p.deleted = 0 and (userid = '0' or p.btypeid = userid)
-  order by d.id;
+  order by h.orderid;
 end$$
 
 -- Marks a pay order paid, once: a second report of the same payment changes nothing. An advance
