@@ -142,14 +142,14 @@ namespace B2B.Tests.Orders
         }
 
         [Theory]
-        [InlineData("GoodsSKU_GetPageData", 3)]
-        [InlineData("GetSearchChangeGoodsList", 1)]
-        public void FastOrderSkuSearch_PagesTheSkusFound(string action, int pages)
+        [InlineData("GoodsSKU_GetPageData", 3, 6)]
+        [InlineData("GetSearchChangeGoodsList", 1, 17)]
+        public void FastOrderSkuSearch_PagesTheSkusFound(string action, int pages, int rows)
         {
             TestEnv.LoginAs("test02");
             IHashObject ret = J((ActionResult)typeof(OrderController).GetMethod(action).Invoke(C(new { searchtext = "T恤", p = "1" }), null));
             Assert.Equal(pages, ret.GetValue<IHashObject>("page").GetValue<int>("allpage"));
-            Assert.NotEmpty(ret.GetValue<IHashObjectList>("list"));
+            Assert.Equal(rows, ret.GetValue<IHashObjectList>("list").Count);
             Assert.All(ret.GetValue<IHashObjectList>("list"), r => Assert.Contains("T恤", r.GetValue<string>("goodsname")));
         }
 
