@@ -148,14 +148,11 @@ begin
   declare v_start int default greatest(ifnull(startindex, 1), 1);
   declare v_end int default ifnull(endindex, 20);
   declare v_sort int default ifnull(sort, 3);
-  declare v_desc int default case when sorttype = 0 then 0 else 1 end;
-  declare v_discount decimal(18,4) default 1;
   declare v_kind int default 0;            -- 0 all, 1 category, 3 crowd, 4 season, 5 brand, 6 related, 7/8/9 flags, -1 none
   declare v_ctgid varchar(50) default null;
   declare v_relctg varchar(50) default null;
 
   set sumindex = 0, sttname = '', qryid = '', ctgpath = '';
-  set v_discount = ifnull((select b.discount from Btype b where b.btypeid = userid), 1);
 
   if v_stt in (1, 2) then
     if v_id = '' then
@@ -219,53 +216,10 @@ begin
     set sttname = '全部商品', ctgpath = '全部商品';
   end if;
 
-  drop temporary table if exists tmp_goods_bytype;
-  create temporary table tmp_goods_bytype (
-    ptypeid varchar(50) not null primary key,
-    rn int not null
-  );
-
-  insert into tmp_goods_bytype (ptypeid, rn)
-  select p.ptypeid,
-         row_number() over (order by
-           case when v_sort = 1 and v_desc = 0 then p.ordercount end asc,
-           case when v_sort = 1 and v_desc = 1 then p.ordercount end desc,
-           case when v_sort = 2 and v_desc = 0 then p.price end asc,
-           case when v_sort = 2 and v_desc = 1 then p.price end desc,
-           case when v_sort not in (1, 2) and v_desc = 0 then p.createtime end asc,
-           case when v_sort not in (1, 2) and v_desc = 1 then p.createtime end desc,
-           p.ptypeid)
-  from ptype p
-  left join ctg c on c.ctgid = p.ctgid
-  left join brand b on b.brandid = p.brandid
-  where p.deleted = 0 and p.issj = 1
-    and (   v_kind = 0
-         or (v_kind = 1 and (c.ctgid = v_ctgid or c.parid = v_ctgid))
-         or (v_kind = 3 and p.crowd = v_id)
-         or (v_kind = 4 and p.season = v_id)
-         or (v_kind = 5 and (b.brandid = v_id or b.parid = v_id))
-         or (v_kind = 6 and p.ctgid = v_relctg and p.ptypeid <> v_id)
-         or (v_kind = 7 and p.ishot = 1)
-         or (v_kind = 8 and p.isrec = 1)
-         or (v_kind = 9 and p.ispromo = 1));
-
-  set sumindex = (select count(*) from tmp_goods_bytype);
-
-  select t.rn as rowno, p.ptypeid, p.goodscode, p.goodsname, p.ctgid, c.ctgname, p.brandid, b.brandname,
-         p.unit, p.price, p.retailprice, round(p.price * v_discount, 2) as nowprice, p.minqty,
-         p.issj, p.skuflag, p.skuname, p.crowd, p.season, p.ishot, p.isrec, p.ispromo, p.ordercount,
-         p.createtime,
-         ifnull((select i.picname from ptype_img i where i.ptypeid = p.ptypeid and i.imgtype = 1
-                 order by i.sortno, i.id limit 1), '') as picname,
-         ifnull((select sum(k.stockqty) from ptype_sku k where k.ptypeid = p.ptypeid), 0) as stockqty
-  from tmp_goods_bytype t
-  join ptype p on p.ptypeid = t.ptypeid
-  left join ctg c on c.ctgid = p.ctgid
-  left join brand b on b.brandid = p.brandid
-  where t.rn between v_start and v_end
-  order by t.rn;
-
-  drop temporary table if exists tmp_goods_bytype;
+  -- the goods and the page: the same picking as the goods list (20_goods_cart.sql)
+  call pB2B_GoodsCart_Pick(v_stt, v_id);
+  call pB2B_GoodsCart_PickPage(v_start, v_end, v_sort, sorttype, userid, sumindex);
+  drop temporary table if exists tmp_gc_pick;
 end$$
 
 -- The category tree (two levels; roots have parid '0'). isall = 1 adds a first root
