@@ -358,9 +358,9 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                 subStr = subStr.IndexOf(";") == 0 ? subStr.Substring(1) : subStr;
                 subStr2 = subStr2.LastIndexOf(";") == subStr2.Length - 1 ? subStr2.Substring(0, subStr2.Length - 1) : subStr2;
                 subStr2 = subStr2.IndexOf(";") == 0 ? subStr2.Substring(1) : subStr2;
-                retobject = ExecuteProBatchAddCart(userid, goodsid, subStr, _db);
+                retobject = ExecuteProBatchUpdateCart(userid, goodsid, subStr, _db);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(retobject)) return retobject;
-                retobject = ExecuteProBatchAddCart(userid, goodsid, subStr2, _db);
+                retobject = ExecuteProBatchUpdateCart(userid, goodsid, subStr2, _db);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(retobject)) return retobject;
                 return retobject;
             }

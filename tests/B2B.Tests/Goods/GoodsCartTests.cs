@@ -80,6 +80,9 @@ namespace B2B.Tests.Goods
                 string carid = J(Fake.Controller<GoodsController>(form: new { goodsid = "P002", colorid = "C01", sizeid = "S02", qty = "4" }).GoodsList_Car_AddGoods()).GetValue<string>("carid");
                 Assert.Equal(0, J(Fake.Controller<GoodsController>(form: new { datastr = "P001,C01,S02,5;P007,C05,S01,2" }).BatchUpdateCart()).GetValue<int>("returndata"));
                 Assert.Equal(0, J(Fake.Controller<GoodsController>(form: new { goodsid = "P001", colsizeidstr = "C02,S03,0" }).BatchUpdateCartByGoods()).GetValue<int>("returndata"));
+                // over 7999 characters the list goes in two calls, each setting (not adding to) the quantity
+                string longList = string.Join(";", Enumerable.Repeat("C01,S02,5", 900));
+                Assert.Equal(0, J(Fake.Controller<GoodsController>(form: new { goodsid = "P001", colsizeidstr = longList }).BatchUpdateCartByGoods()).GetValue<int>("returndata"));
                 Assert.Equal(0, J(Fake.Controller<GoodsController>(form: new { goodsid = "P002", colorid = "C01", sizeid = "S02", carid }).GoodsList_Car_DelGoods()).GetValue<int>("returndata"));
                 string cartid = TestEnv.Row("select carid from cart where btypeid = '1001' and ptypeid = 'P007' and colorid = 'C01' and sizeid = 'S01'").GetValue<string>("carid");
                 Assert.Equal(0, J(Fake.Controller<CartController>(form: new { cartid }).DelCartByID()).GetValue<int>("returndata"));
