@@ -6,12 +6,14 @@ using System.Net.Http;
 using System.Web.Mvc;
 using B2B.Tests.Web;
 using Carpa.Web.Script;
+using NorvoDor.B2B.DAL.OrderBase;
 using NorvoDor.B2B.Web.Controllers;
+using NorvoDor.Utils;
 using Xunit;
 
 namespace B2B.Tests.Returns
 {
-    /// <summary>Jobs 8 (returns) and 10 (reports), as dealer test02, on orders of its own in 2023.</summary>
+    /// <summary>Jobs 8 (returns) and 10 (reports), as dealer test02, on orders of its own dated in 2022 (returns) and 2023 (reports).</summary>
     [Collection("site")]
     public class ReturnsReportsTests
     {
@@ -24,15 +26,21 @@ namespace B2B.Tests.Returns
         static ReturnGoodsController RG(object form = null) { return Fake.Controller<ReturnGoodsController>(form); }
         static ReportController RP(object form) { return Fake.Controller<ReportController>(form); }
 
-        /// <summary>An order of test02 ("ptypeid,colorid,sizeid,qty;…") placed at time and shipped in full, as the ERP ships.</summary>
+        /// <summary>An order of test02 ("ptypeid,colorid,sizeid,qty;…") made by OrderData.CarToOrder as OrderBusiness.SubmitOrder
+        /// runs it behind the registration check, then dated at time and shipped in full, as the ERP ships.</summary>
         static string ShippedOrder(string time, string goods)
         {
             TestEnv.LoginAs("test02");
-            string id = TestEnv.Row("insert into order_head (billnumber, vchcode, btypeid) values ('', uuid_short(), '1002') returning orderid").GetValue<string>("orderid");
-            foreach (string[] g in goods.Split(';').Select(s => s.Split(',')))
-                TestEnv.Row("insert into order_detail (orderid, ptypeid, colorid, sizeid, qty, price, total) select @id, p.ptypeid, @c, @s, @q, p.price, p.price * @q from ptype p where p.ptypeid = @p",
-                    "@id", id, "@p", g[0], "@c", g[1], "@s", g[2], "@q", g[3]);
-            TestEnv.Row("update order_head h set h.billnumber = concat('DD', h.orderid), h.qty = (select sum(d.qty) from order_detail d where d.orderid = h.orderid), h.total = (select sum(d.total) from order_detail d where d.orderid = h.orderid) where h.orderid = @id", "@id", id);
+            string id;
+            using (DbHelper db = AppUtils.CreateDbHelper())
+            {
+                db.BeginTransaction();
+                IHashObject made = OrderData.GetInstance().CarToOrder(new HashObject(new[] { "userid", "goodsstr", "total", "remark", "recid", "delivery" },
+                    AppUtils.UserInfo.UserID, goods, 0m, "", "", EnumUtils.Delivery_Type.物流送货), db, false);
+                db.CommitTransaction();
+                Assert.Equal(0, made.GetValue<int>("returndata"));
+                id = made.GetValue<string>("orderid");
+            }
             TestEnv.Row("update order_head set ordertime = @t, orderstt = 3 where orderid = @id; update order_detail set deliveryqty = qty where orderid = @id", "@t", time, "@id", id);
             return id;
         }
@@ -40,7 +48,7 @@ namespace B2B.Tests.Returns
         [Fact]
         public void Return_PartOfAnOrder_ListOpenDelete()
         {
-            string og = ShippedOrder("2023-01-10 10:00", "P001,C01,S02,3;P002,C01,S02,1");
+            string og = ShippedOrder("2022-01-10 10:00", "P001,C01,S02,3;P002,C01,S02,1");
             string bill = TestEnv.Row("select billnumber from order_head where orderid = @id", "@id", og).GetValue<string>("billnumber");
             Func<IHashObjectList> canReturn = () => L(J(RG(new { orderid = og }).ReturnOrderCanReturnGoods_GetPageData()), "list");
             Assert.Equal(new[] { 3m, 1m }, canReturn().Select(r => D(r, "canreturnqty")));
@@ -70,7 +78,7 @@ namespace B2B.Tests.Returns
         [InlineData(null, null)]
         public void SaveReturn_RefusesMoreThanDeliveredAndMissingGoods(string datastr, string message)
         {
-            string og = ShippedOrder("2023-01-11 10:00", "P001,C01,S02,3");
+            string og = ShippedOrder("2022-01-11 10:00", "P001,C01,S02,3");
             IHashObject ret = J(RG(new { orderid = "", datastr = datastr == null ? null : string.Format(datastr, og) }).SaveReturnOrder());
             Assert.Equal(-1, ret.GetValue<int>("returndata"));
             if (message != null) Assert.Contains(message, ret.GetValue<string>("returnmessage"));
@@ -80,7 +88,7 @@ namespace B2B.Tests.Returns
         [Fact]
         public void ReturnOrder_ErrorPaths_UnknownProcessedOrLostSession()
         {
-            string og = ShippedOrder("2023-01-12 10:00", "P001,C01,S02,2");
+            string og = ShippedOrder("2022-01-12 10:00", "P001,C01,S02,2");
             Assert.Equal(0, J(RG(new { orderid = "0", datastr = og + ",P001,C01,S02,1", remark = "processed" }).SaveReturnOrder()).GetValue<int>("returndata"));
             string id = TestEnv.Row("select max(orderid) as id from returned_head where btypeid = '1002' and remark = 'processed'").GetValue<string>("id");
             TestEnv.Row("update returned_head set orderstt = 1 where orderid = @id", "@id", id);
