@@ -42,10 +42,16 @@ namespace B2B.Tests
             return context;
         }
 
-        /// <summary>Behind the registration check: sets the session user the way LoginData.DoLogin does.</summary>
+        /// <summary>Behind the registration check: a new request whose session user is set the way LoginData.DoLogin does.</summary>
         public static string LoginAs(string usercode = "test01")
         {
             NewContext();
+            return SetSessionUser(usercode);
+        }
+
+        /// <summary>Sets the session user of the current request the way LoginData.DoLogin does.</summary>
+        public static string SetSessionUser(string usercode)
+        {
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 db.AddParameter("@usercode", usercode);

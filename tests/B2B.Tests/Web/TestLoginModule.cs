@@ -1,7 +1,4 @@
-using System;
 using System.Web;
-using Carpa.Web.Script;
-using NorvoDor.Utils;
 
 namespace B2B.Tests.Web
 {
@@ -17,17 +14,7 @@ namespace B2B.Tests.Web
             {
                 string usercode = app.Context.Request.Headers["X-Test-User"];
                 if (string.IsNullOrEmpty(usercode) || app.Context.Session == null) return;
-                using (DbHelper db = AppUtils.CreateDbHelper())
-                {
-                    db.AddParameter("@usercode", usercode);
-                    IHashObject row = db.SelectFirstRow("select btypeid, btypename from Btype where usercode = @usercode");
-                    IHashObject user = new HashObject();
-                    user["userid"] = row.GetValue<string>("btypeid", "");
-                    user["usercode"] = usercode;
-                    user["username"] = row.GetValue<string>("btypename");
-                    AppUtils.UserInfo.UserID = user.GetValue<string>("userid", "");
-                    AppUtils.UserInfo.LoginUser = user;
-                }
+                TestEnv.SetSessionUser(usercode);
             };
         }
 
