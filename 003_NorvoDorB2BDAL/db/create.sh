@@ -12,3 +12,6 @@ for f in "$here"/procs/*.sql; do [ -e "$f" ] && my "$db" < "$f"; done
 for f in "$here"/../../stubs/erp/*.sql; do [ -e "$f" ] && my "$db" < "$f"; done
 # CheckRegCode's raw SQL reads dbo.Btype: MariaDB takes dbo as a database.
 my -e "create database if not exists dbo; create or replace view dbo.Btype as select * from \`$db\`.Btype;"
+# The ERP stand-in's picture folder: blank placeholders (big/, small/, b2b/) under b2b_config.picpath/<dbguid>/.
+pics=$(my -N "$db" -e "select concat(picpath, '/', dbguid) from b2b_config order by id limit 1")
+mkdir -p "$pics" && cp -r "$here/../../stubs/erp/pictures/." "$pics/"

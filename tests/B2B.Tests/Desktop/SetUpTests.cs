@@ -77,15 +77,14 @@ namespace B2B.Tests.Desktop
         [Fact]
         public void PublishServesPictureFolderAndRewritesWebConfigs()
         {
+            // 读取图片路径, then 发布 on the site's Web.config as shipped.
             Fields();
-            string dbid = new SetUp().GetImgDirFromDb().GetValue<string>("dbid");
-            string pics = Path.Combine(Work, "pics"), run = Path.Combine(Work, "run"), site = Path.Combine(Work, "b2b", "Web.config");
-            byte[] picture = { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10 };
-            Directory.CreateDirectory(Path.Combine(pics, dbid));
-            File.WriteAllBytes(Path.Combine(pics, dbid, "p.png"), picture);
+            IHashObject read = new SetUp().GetImgDirFromDb();
+            string dbid = read.GetValue<string>("dbid"), pics = read.GetValue<string>("picpath");
+            string run = Path.Combine(Work, "run"), site = Path.Combine(Work, "b2b", "Web.config");
+            File.Copy(Path.Combine(B2B.Tests.Web.SiteFixture.Root, "004_NorvoDorB2BWeb", "Web.config"), site);
+            string connect = Setting(site, "B2BConnectDB");
             File.WriteAllText(Path.Combine(pics, "Web.config"), "<configuration><appSettings><add key=\"old\" value=\"1\" /></appSettings></configuration>");
-            File.WriteAllText(site, "<configuration>\n  <appSettings>\n    <add key=\"B2BConnectDB\" value=\"" + TestEnv.ConnectionString +
-                "\" />\n    <add key=\"WriteImagePath\" value=\"D:\\img\\" + dbid + "\" />\n  </appSettings>\n</configuration>\n");
 
             // A minimal nginx of our own (scripts/site.sh is not there yet) with the site's include of $B2B_RUN/vdirs/*.conf.
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -109,9 +108,9 @@ namespace B2B.Tests.Desktop
 
                 Assert.Equal(pics + "\\" + dbid, Setting(site, "WriteImagePath"));
                 Assert.EndsWith("/RWXB2Bimage/" + dbid + "/", Setting(site, "VisitImagePath"));
-                Assert.Equal(TestEnv.ConnectionString, Setting(Path.Combine(pics, "Web.config"), "B2BConnectDB"));
+                Assert.Equal(connect, Setting(Path.Combine(pics, "Web.config"), "B2BConnectDB"));
                 Assert.Equal("", Setting(Path.Combine(pics, "Web.config"), "old"));
-                Assert.Equal(picture, Get("http://127.0.0.1:" + port + "/RWXB2Bimage/" + dbid + "/p.png"));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(pics, dbid, "big", "P001_1.jpg")), Get("http://127.0.0.1:" + port + "/RWXB2Bimage/" + dbid + "/big/P001_1.jpg"));
             }
             finally
             {
