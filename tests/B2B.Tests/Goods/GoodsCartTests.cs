@@ -18,7 +18,6 @@ namespace B2B.Tests.Goods
         readonly SiteFixture site;
         public GoodsCartTests(SiteFixture site) { this.site = site; }
 
-        static IHashObject J(object result) { return (IHashObject)((JsonResult)result).Data; }
         static string Ids(IHashObject model) { return string.Join(",", model.GetValue<IHashObjectList>("listdata", new HashObjectList()).Select(g => g.GetValue<string>("ptypeid"))); }
         static void ClearCart() { TestEnv.Row("delete from cart where btypeid = @u", "@u", "1001"); }
 
@@ -40,7 +39,7 @@ namespace B2B.Tests.Goods
         public void GoodsList_LoadPageData_FiltersByAttributesAndPrice_AndPages()
         {
             TestEnv.LoginAs("test01");
-            IHashObject page = J(Fake.Controller<GoodsController>(form: new { p = "1", typestt = "2", typeid = "01", attr = "A0101,A0202", minprice = "40", sortname = "2", sortorder = "Asc" }).GoodsList_LoadPageData());
+            IHashObject page = Fake.Json(Fake.Controller<GoodsController>(form: new { p = "1", typestt = "2", typeid = "01", attr = "A0101,A0202", minprice = "40", sortname = "2", sortorder = "Asc" }).GoodsList_LoadPageData());
             Assert.Equal("P002", Ids(page));
             page = GoodsListBusiness.GetInstance().GetGoodsListPagerData(new HashObject(new[] { "p", "sortname", "sortorder" }, new object[] { "3", "2", "Asc" }), 4, true);
             Assert.Equal("P011,P007,P010", Ids(page));
@@ -73,32 +72,32 @@ namespace B2B.Tests.Goods
             ClearCart();
             try
             {
-                Assert.Equal(0, J(Fake.Controller<GoodsController>(form: new { goodsid = "P001", datastr = "C01,S02,2;C02,S03,1" }).BatchAddCart()).GetValue<int>("returndata"));
-                Assert.Equal(0, J(Fake.Controller<CartController>(form: new { goodsid = "P001", datastr = "C01,S02,1" }).BatchAddCart()).GetValue<int>("returndata"));
-                IHashObject all = J(Fake.Controller<CartController>(form: new { goodsid = "P007", count = "1" }).AddAllSKU());
+                Assert.Equal(0, Fake.Json(Fake.Controller<GoodsController>(form: new { goodsid = "P001", datastr = "C01,S02,2;C02,S03,1" }).BatchAddCart()).GetValue<int>("returndata"));
+                Assert.Equal(0, Fake.Json(Fake.Controller<CartController>(form: new { goodsid = "P001", datastr = "C01,S02,1" }).BatchAddCart()).GetValue<int>("returndata"));
+                IHashObject all = Fake.Json(Fake.Controller<CartController>(form: new { goodsid = "P007", count = "1" }).AddAllSKU());
                 Assert.Equal(new object[] { 6m, 6m, 10m, true }, new object[] { all.GetValue<decimal>("skucount"), all.GetValue<decimal>("qty"), all.GetValue<decimal>("carqty"), all.GetValue<string>("picname").EndsWith("P007_1.jpg") });
-                string carid = J(Fake.Controller<GoodsController>(form: new { goodsid = "P002", colorid = "C01", sizeid = "S02", qty = "4" }).GoodsList_Car_AddGoods()).GetValue<string>("carid");
-                Assert.Equal(0, J(Fake.Controller<GoodsController>(form: new { datastr = "P001,C01,S02,5;P007,C05,S01,2" }).BatchUpdateCart()).GetValue<int>("returndata"));
-                Assert.Equal(0, J(Fake.Controller<GoodsController>(form: new { goodsid = "P001", colsizeidstr = "C02,S03,0" }).BatchUpdateCartByGoods()).GetValue<int>("returndata"));
+                string carid = Fake.Json(Fake.Controller<GoodsController>(form: new { goodsid = "P002", colorid = "C01", sizeid = "S02", qty = "4" }).GoodsList_Car_AddGoods()).GetValue<string>("carid");
+                Assert.Equal(0, Fake.Json(Fake.Controller<GoodsController>(form: new { datastr = "P001,C01,S02,5;P007,C05,S01,2" }).BatchUpdateCart()).GetValue<int>("returndata"));
+                Assert.Equal(0, Fake.Json(Fake.Controller<GoodsController>(form: new { goodsid = "P001", colsizeidstr = "C02,S03,0" }).BatchUpdateCartByGoods()).GetValue<int>("returndata"));
                 // over 7999 characters the list goes in two calls, each setting (not adding to) the quantity
                 string longList = string.Join(";", Enumerable.Repeat("C01,S02,5", 900));
-                Assert.Equal(0, J(Fake.Controller<GoodsController>(form: new { goodsid = "P001", colsizeidstr = longList }).BatchUpdateCartByGoods()).GetValue<int>("returndata"));
-                Assert.Equal(0, J(Fake.Controller<GoodsController>(form: new { goodsid = "P002", colorid = "C01", sizeid = "S02", carid }).GoodsList_Car_DelGoods()).GetValue<int>("returndata"));
+                Assert.Equal(0, Fake.Json(Fake.Controller<GoodsController>(form: new { goodsid = "P001", colsizeidstr = longList }).BatchUpdateCartByGoods()).GetValue<int>("returndata"));
+                Assert.Equal(0, Fake.Json(Fake.Controller<GoodsController>(form: new { goodsid = "P002", colorid = "C01", sizeid = "S02", carid }).GoodsList_Car_DelGoods()).GetValue<int>("returndata"));
                 string cartid = TestEnv.Row("select carid from cart where btypeid = '1001' and ptypeid = 'P007' and colorid = 'C01' and sizeid = 'S01'").GetValue<string>("carid");
-                Assert.Equal(0, J(Fake.Controller<CartController>(form: new { cartid }).DelCartByID()).GetValue<int>("returndata"));
+                Assert.Equal(0, Fake.Json(Fake.Controller<CartController>(form: new { cartid }).DelCartByID()).GetValue<int>("returndata"));
 
-                IHashObjectList list = J(Fake.Controller<CartController>(form: new { x = "" }).GetCartList()).GetValue<IHashObjectList>("data");
+                IHashObjectList list = Fake.Json(Fake.Controller<CartController>(form: new { x = "" }).GetCartList()).GetValue<IHashObjectList>("data");
                 Assert.Equal("P001,P007", string.Join(",", list.Select(g => g.GetValue<string>("ptypeid"))));
                 Assert.Equal(new[] { 5m, 6m, 1m, 5m }, new[] { list[0].GetValue<decimal>("qty"), list[1].GetValue<decimal>("qty"), list[0].GetValue<decimal>("skucount"), list[1].GetValue<decimal>("skucount") });
                 Assert.StartsWith("P001,C01,S02,5", list[0].GetValue<string>("datastr"));
                 IHashObjectList shop = (IHashObjectList)((ViewResult)Fake.Controller<GoodsController>().ShopCart(null)).Model;
                 Assert.Equal(195m, shop[0].GetValue<decimal>("total"));
-                Assert.Equal(11m, J(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
-                Assert.Equal(0, J(Fake.Controller<CartController>(form: new { goodsid = "P007" }).DelCartByGoodsID()).GetValue<int>("returndata"));
-                Assert.Equal(5m, J(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
+                Assert.Equal(11m, Fake.Json(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
+                Assert.Equal(0, Fake.Json(Fake.Controller<CartController>(form: new { goodsid = "P007" }).DelCartByGoodsID()).GetValue<int>("returndata"));
+                Assert.Equal(5m, Fake.Json(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
             }
             finally { ClearCart(); }
-            Assert.Equal(0m, J(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
+            Assert.Equal(0m, Fake.Json(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
         }
 
         [Theory]
@@ -115,7 +114,7 @@ namespace B2B.Tests.Goods
             if (login) TestEnv.LoginAs("test01"); else TestEnv.NewContext();
             object form = new { goodsid = "P001", colorid, sizeid, qty, count = qty, datastr };
             Controller c = controller == "Cart" ? (Controller)Fake.Controller<CartController>(form) : Fake.Controller<GoodsController>(form);
-            IHashObject ret = J(c.GetType().GetMethod(action).Invoke(c, null));
+            IHashObject ret = Fake.Json(c.GetType().GetMethod(action).Invoke(c, null));
             Assert.Equal(-1, ret.GetValue<int>("returndata"));
             Assert.Equal(message, ret.GetValue<string>("returnmessage"));
             Assert.Equal(!login, ret.GetValue<string>("rediret_url", "").EndsWith("/Login/Index"));

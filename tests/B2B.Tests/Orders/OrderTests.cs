@@ -23,7 +23,6 @@ namespace B2B.Tests.Orders
         readonly SiteFixture site;
         public OrderTests(SiteFixture site) { this.site = site; }
 
-        static IHashObject J(ActionResult r) { return (IHashObject)((JsonResult)r).Data; }
         static OrderController C(object form = null) { return Fake.Controller<OrderController>(form); }
 
         /// <summary>OrderData.CarToOrder as OrderBusiness.SubmitOrder runs it behind the registration check.</summary>
@@ -43,7 +42,7 @@ namespace B2B.Tests.Orders
         public void SubmitOrder_IsAnsweredByTheRegistrationCheck()
         {
             TestEnv.LoginAs("test02");
-            IHashObject ret = J(C(new { type = "0", idstr = "P001,C01,S02,1", total = "39", delivery = "1", recid = "", remark = "" }).SubmitOrder());
+            IHashObject ret = Fake.Json(C(new { type = "0", idstr = "P001,C01,S02,1", total = "39", delivery = "1", recid = "", remark = "" }).SubmitOrder());
             Assert.Equal(-1, ret.GetValue<int>("returndata"));
             Assert.Equal("注册码错误", ret.GetValue<string>("returnmessage"));
         }
@@ -70,7 +69,7 @@ namespace B2B.Tests.Orders
             Assert.Equal(0L, TestEnv.Row("select count(*) n from cart where btypeid = @u", "@u", user).GetValue<long>("n"));
             string bill = TestEnv.Row("select billnumber from order_head where orderid = @id", "@id", id).GetValue<string>("billnumber");
 
-            IHashObject row = Assert.Single(J(C(new { orderstt = "2", searchtext = bill, p = "1" }).MyOrder_GetPageData()).GetValue<IHashObjectList>("list"));
+            IHashObject row = Assert.Single(Fake.Json(C(new { orderstt = "2", searchtext = bill, p = "1" }).MyOrder_GetPageData()).GetValue<IHashObjectList>("list"));
             Assert.Equal("处理中", row.GetValue<string>("orderstttext"));
 
             IHashObject order = ((ViewResult)C().OrderDetail(id)).ViewBag.OrderData;
@@ -93,17 +92,17 @@ namespace B2B.Tests.Orders
             Assert.Equal("合计：|3|0|117", rowText(10));
 
             // Receipt needs the ERP to ship it; a shipped order can no longer be deleted.
-            Assert.Equal("订单尚未发货，不能确认收货！", J(C(new { orderid = id }).MyOrder_SureReceipt()).GetValue<string>("returnmessage"));
+            Assert.Equal("订单尚未发货，不能确认收货！", Fake.Json(C(new { orderid = id }).MyOrder_SureReceipt()).GetValue<string>("returnmessage"));
             TestEnv.Row("update order_head set orderstt = 3 where orderid = @id", "@id", id);
-            Assert.Equal(0, J(C(new { orderid = id }).MyOrder_SureReceipt()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(C(new { orderid = id }).MyOrder_SureReceipt()).GetValue<int>("returndata"));
             Assert.Equal(4, ((IHashObject)((ViewResult)C().OrderDetail(id)).ViewBag.OrderData).GetValue<int>("orderstt"));
-            Assert.Equal("订单已发货，不能删除！", J(C(new { orderid = id }).MyOrder_Del()).GetValue<string>("returnmessage"));
+            Assert.Equal("订单已发货，不能删除！", Fake.Json(C(new { orderid = id }).MyOrder_Del()).GetValue<string>("returnmessage"));
 
             // A quick order (type 4: the cart stays) is deleted while it is processed.
             TestEnv.Row("insert into cart (btypeid, ptypeid, colorid, sizeid, qty) values (@u, 'P003', 'C01', 'S02', 5)", "@u", user);
             string quick = CarToOrder("P003,C01,S02,1", 0m, false).GetValue<string>("orderid");
             Assert.Equal(5m, TestEnv.Row("select qty from cart where btypeid = @u", "@u", user).GetValue<decimal>("qty"));
-            Assert.Equal(0, J(C(new { orderid = quick }).MyOrder_Del()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(C(new { orderid = quick }).MyOrder_Del()).GetValue<int>("returndata"));
             Assert.IsType<RedirectToRouteResult>(C().OrderDetail(quick));
 
             TestEnv.Row("delete from cart where btypeid = @u; delete from order_detail where orderid in (@a, @b); delete from order_head where orderid in (@a, @b)", "@u", user, "@a", id, "@b", quick);
@@ -118,7 +117,7 @@ namespace B2B.Tests.Orders
         public void OrderActions_AnswerMissingIdsAndALostSession(string action, bool login, string orderid, string message)
         {
             if (login) TestEnv.LoginAs("test02"); else TestEnv.NewContext();
-            IHashObject ret = J((ActionResult)typeof(OrderController).GetMethod(action).Invoke(C(new { orderid }), null));
+            IHashObject ret = Fake.Json((ActionResult)typeof(OrderController).GetMethod(action).Invoke(C(new { orderid }), null));
             Assert.Equal(-1, ret.GetValue<int>("returndata"));
             Assert.Equal(message, ret.GetValue<string>("returnmessage"));
         }
@@ -147,7 +146,7 @@ namespace B2B.Tests.Orders
         public void FastOrderSkuSearch_PagesTheSkusFound(string action, int pages, int rows)
         {
             TestEnv.LoginAs("test02");
-            IHashObject ret = J((ActionResult)typeof(OrderController).GetMethod(action).Invoke(C(new { searchtext = "T恤", p = "1" }), null));
+            IHashObject ret = Fake.Json((ActionResult)typeof(OrderController).GetMethod(action).Invoke(C(new { searchtext = "T恤", p = "1" }), null));
             Assert.Equal(pages, ret.GetValue<IHashObject>("page").GetValue<int>("allpage"));
             Assert.Equal(rows, ret.GetValue<IHashObjectList>("list").Count);
             Assert.All(ret.GetValue<IHashObjectList>("list"), r => Assert.Contains("T恤", r.GetValue<string>("goodsname")));

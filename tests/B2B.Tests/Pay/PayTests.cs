@@ -42,7 +42,6 @@ namespace B2B.Tests.Pay
                 "@b", "PAYT" + Guid.NewGuid().ToString("N").Substring(0, 12), "@t", total).GetValue<string>("id");
         }
         static IHashObject Row(string table, string id) { return TestEnv.Row("select * from " + table + " where orderid = @id", "@id", id); }
-        static IHashObject Json(ActionResult result) { return (IHashObject)((JsonResult)result).Data; }
         static PayController Pay(object form = null) { return Fake.Controller<PayController>(form); }
         static string Lines(params string[] ids)
         {
@@ -51,7 +50,7 @@ namespace B2B.Tests.Pay
         /// <summary>Saves an online pay order (paymode 2) for an order: payform 1 Alipay, 2 WeChat.</summary>
         static string Online(string order, int payform)
         {
-            return Json(Pay(new { paymode = "2", payform = payform.ToString(), ogorderid = Lines(order) }).SavePayMentOrder()).GetValue<string>("orderid");
+            return Fake.Json(Pay(new { paymode = "2", payform = payform.ToString(), ogorderid = Lines(order) }).SavePayMentOrder()).GetValue<string>("orderid");
         }
         /// <summary>The test's own call to the stand-in: the trade is paid (notify: the gateway tells the shop).</summary>
         static HttpResponseMessage Paid(string outTradeNo, bool notify = true)
@@ -80,7 +79,7 @@ namespace B2B.Tests.Pay
         public void PayableOrders_AreListedWithTheirOpenAmount()
         {
             string id = Order(100);
-            IHashObjectList list = Json(Pay(new { p = "1", searchtext = Row("order_head", id)["billnumber"] }).PayOrder_OgOrderList_GetPageData()).GetValue<IHashObjectList>("list");
+            IHashObjectList list = Fake.Json(Pay(new { p = "1", searchtext = Row("order_head", id)["billnumber"] }).PayOrder_OgOrderList_GetPageData()).GetValue<IHashObjectList>("list");
             Assert.Equal(100m, list.Single().GetValue<decimal>("unpaytotal"));
         }
 
@@ -91,22 +90,22 @@ namespace B2B.Tests.Pay
             IHashObject page = (IHashObject)((ViewResult)Pay().PayOrder_paymentOrder(a + "," + b)).Model;
             Assert.Equal(2, page.GetValue<IHashObjectList>("orderlist").Count);
             Assert.NotEmpty(page.GetValue<IHashObjectList>("accountlist"));
-            IHashObject up = Json(Fake.Controller<PayController>(new { type = "2" }, files: new Fake.FakeFiles().Add("file", "v.png", "image/png", new byte[100])).FileUpload());
+            IHashObject up = Fake.Json(Fake.Controller<PayController>(new { type = "2" }, files: new Fake.FakeFiles().Add("file", "v.png", "image/png", new byte[100])).FileUpload());
             Assert.Equal(0, up.GetValue<int>("returndata"));
 
-            IHashObject saved = Json(Pay(new { paymode = "1", ogorderid = Lines(a, b), accountid = "AC01", pzimg = up["imgurl"], img = up["imagename"], explain = "转账" }).SavePayMentOrder());
+            IHashObject saved = Fake.Json(Pay(new { paymode = "1", ogorderid = Lines(a, b), accountid = "AC01", pzimg = up["imgurl"], img = up["imagename"], explain = "转账" }).SavePayMentOrder());
             string id = saved.GetValue<string>("orderid");
             Assert.StartsWith(id + "_", saved.GetValue<string>("out_trade_no"));
             Assert.Equal(50.5m, Row("order_head", b).GetValue<decimal>("paytotal"));
 
-            IHashObjectList list = Json(Pay(new { p = "1", orderstt = "0", searchtext = Row("payorder", id)["ordercode"] }).PayOrderList_GetPageData()).GetValue<IHashObjectList>("list");
+            IHashObjectList list = Fake.Json(Pay(new { p = "1", orderstt = "0", searchtext = Row("payorder", id)["ordercode"] }).PayOrderList_GetPageData()).GetValue<IHashObjectList>("list");
             Assert.Equal(id, list.Single().GetValue<string>("orderid"));
             IHashObject detail = (IHashObject)((ViewResult)Pay().PayOrderDetail(id)).Model;
             Assert.Equal(150.5m, detail.GetValue<decimal>("paytotal"));
             Assert.Equal(up["imagename"], detail["img"]);
             Assert.Equal(new[] { a, b }, detail.GetValue<IHashObjectList>("ogorderlist").Select(o => o.GetValue<string>("ogorderid")));
 
-            Assert.Equal(0, Json(Pay(new { orderid = id }).PayOrder_Del()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(Pay(new { orderid = id }).PayOrder_Del()).GetValue<int>("returndata"));
             Assert.Equal(0m, Row("order_head", b).GetValue<decimal>("paytotal"));
             Assert.IsType<RedirectResult>(Pay().PayOrderDetail(id));
         }
@@ -117,7 +116,7 @@ namespace B2B.Tests.Pay
         public void BankTransfer_WithoutVoucherOrOverTheOpenAmount_IsRefused(string pzimg, int amount, string message)
         {
             string a = Order(10);
-            IHashObject r = Json(Pay(new { paymode = "1", ogorderid = a + ",b,10," + amount, accountid = "AC01", pzimg }).SavePayMentOrder());
+            IHashObject r = Fake.Json(Pay(new { paymode = "1", ogorderid = a + ",b,10," + amount, accountid = "AC01", pzimg }).SavePayMentOrder());
             Assert.Equal(message, r["returnmessage"]);
         }
 
@@ -131,18 +130,18 @@ namespace B2B.Tests.Pay
         {
             Fake.FakeFiles files = new Fake.FakeFiles();
             for (int i = 0; i < count; i++) files.Add("file" + i, name, "image/png", new byte[size]);
-            Assert.Equal(message, Json(Fake.Controller<PayController>(new { type = "2" }, files: files).FileUpload())["returnmessage"]);
+            Assert.Equal(message, Fake.Json(Fake.Controller<PayController>(new { type = "2" }, files: files).FileUpload())["returnmessage"]);
         }
 
         [Fact]
         public void AdvancePayment_IsSavedWithoutOrders()
         {
             Assert.NotEmpty(((IHashObject)((ViewResult)Pay().PayOrder_Advance()).Model).GetValue<IHashObjectList>("accountlist"));
-            Assert.Equal("数据错误", Json(Pay(new { paymode = "1", total = "0", accountid = "AC01", pzimg = "v.png" }).SavePayOrder_Advance())["returnmessage"]);
-            string id = Json(Pay(new { paymode = "1", total = "300", accountid = "AC01", pzimg = "v.png", img = "v.png", explain = "预付" }).SavePayOrder_Advance()).GetValue<string>("orderid");
+            Assert.Equal("数据错误", Fake.Json(Pay(new { paymode = "1", total = "0", accountid = "AC01", pzimg = "v.png" }).SavePayOrder_Advance())["returnmessage"]);
+            string id = Fake.Json(Pay(new { paymode = "1", total = "300", accountid = "AC01", pzimg = "v.png", img = "v.png", explain = "预付" }).SavePayOrder_Advance()).GetValue<string>("orderid");
             IHashObject row = Row("payorder", id);
             Assert.Equal(new object[] { 2, 300m, 0 }, new object[] { row.GetValue<int>("paytype"), row.GetValue<decimal>("paytotal"), row.GetValue<int>("paystt") });
-            Assert.Equal(0, Json(Pay(new { orderid = id }).PayOrder_Del()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(Pay(new { orderid = id }).PayOrder_Del()).GetValue<int>("returndata"));
         }
 
         [Fact]
@@ -153,12 +152,12 @@ namespace B2B.Tests.Pay
             string url = new BarcodeReader().Decode(new Bitmap(new MemoryStream(png.FileContents))).Text;
             Assert.StartsWith("weixin://wxpay/bizpayurl?pr=", url);
 
-            Assert.Equal("查询订单付款未通过", Json(Pay(new { out_trade_no = no }).QueryOrderIsSuccess())["returnmessage"]);
+            Assert.Equal("查询订单付款未通过", Fake.Json(Pay(new { out_trade_no = no }).QueryOrderIsSuccess())["returnmessage"]);
             Assert.Equal(0, Row("payorder", id).GetValue<int>("paystt"));
             Paid(no, false);
-            Assert.Equal(0, Json(Pay(new { out_trade_no = no }).QueryOrderIsSuccess()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(Pay(new { out_trade_no = no }).QueryOrderIsSuccess()).GetValue<int>("returndata"));
             Assert.Equal(1, Row("payorder", id).GetValue<int>("paystt"));
-            Assert.Equal(-1, Json(Pay(new { orderid = id }).PayOrder_Del()).GetValue<int>("returndata"));
+            Assert.Equal(-1, Fake.Json(Pay(new { orderid = id }).PayOrder_Del()).GetValue<int>("returndata"));
         }
 
         [Fact]

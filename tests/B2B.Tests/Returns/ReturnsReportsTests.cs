@@ -20,7 +20,6 @@ namespace B2B.Tests.Returns
         readonly SiteFixture site;
         public ReturnsReportsTests(SiteFixture site) { this.site = site; }
 
-        static IHashObject J(JsonResult r) { return (IHashObject)r.Data; }
         static IHashObjectList L(IHashObject h, string key) { return h.GetValue<IHashObjectList>(key, new HashObjectList()); }
         static decimal D(IHashObject h, string key) { return h.GetValue<decimal>(key, 0); }
         static ReturnGoodsController RG(object form = null) { return Fake.Controller<ReturnGoodsController>(form); }
@@ -50,14 +49,14 @@ namespace B2B.Tests.Returns
         {
             string og = ShippedOrder("2022-01-10 10:00", "P001,C01,S02,3;P002,C01,S02,1");
             string bill = TestEnv.Row("select billnumber from order_head where orderid = @id", "@id", og).GetValue<string>("billnumber");
-            Func<IHashObjectList> canReturn = () => L(J(RG(new { orderid = og }).ReturnOrderCanReturnGoods_GetPageData()), "list");
+            Func<IHashObjectList> canReturn = () => L(Fake.Json(RG(new { orderid = og }).ReturnOrderCanReturnGoods_GetPageData()), "list");
             Assert.Equal(new[] { 3m, 1m }, canReturn().Select(r => D(r, "canreturnqty")));
 
-            IHashObject saved = J(RG(new { orderid = "", datastr = og + ",P001,C01,S02,2", remark = "质量问题" }).SaveReturnOrder());
+            IHashObject saved = Fake.Json(RG(new { orderid = "", datastr = og + ",P001,C01,S02,2", remark = "质量问题" }).SaveReturnOrder());
             Assert.Equal(0, saved.GetValue<int>("returndata"));
             Assert.Equal(new[] { 1m, 1m }, canReturn().Select(r => D(r, "canreturnqty")));
 
-            IHashObjectList list = L(J(RG(new { p = "1", searchtext = bill }).ReturnOrderList_GetPageData()), "list");
+            IHashObjectList list = L(Fake.Json(RG(new { p = "1", searchtext = bill }).ReturnOrderList_GetPageData()), "list");
             IHashObject row = Assert.Single(list);
             Assert.Equal(78m, D(row, "total"));
             string id = row.GetValue<string>("orderid");
@@ -66,9 +65,9 @@ namespace B2B.Tests.Returns
             Assert.Equal("P001", Assert.Single(L(model, "ogorderlist")).GetValue<string>("ptypeid"));
             Assert.Contains(row.GetValue<string>("ordercode"), site.Get("ReturnGoods/OrderEdit/" + id, "test02").Value);
 
-            Assert.Equal(0, J(RG(new { orderid = id }).ReturnGoods_Del()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(RG(new { orderid = id }).ReturnGoods_Del()).GetValue<int>("returndata"));
             Assert.Equal(new[] { 3m, 1m }, canReturn().Select(r => D(r, "canreturnqty")));
-            Assert.Empty(L(J(RG(new { p = "1", searchtext = bill }).ReturnOrderList_GetPageData()), "list"));
+            Assert.Empty(L(Fake.Json(RG(new { p = "1", searchtext = bill }).ReturnOrderList_GetPageData()), "list"));
         }
 
         [Theory]
@@ -79,7 +78,7 @@ namespace B2B.Tests.Returns
         public void SaveReturn_RefusesMoreThanDeliveredAndMissingGoods(string datastr, string message)
         {
             string og = ShippedOrder("2022-01-11 10:00", "P001,C01,S02,3");
-            IHashObject ret = J(RG(new { orderid = "", datastr = datastr == null ? null : string.Format(datastr, og) }).SaveReturnOrder());
+            IHashObject ret = Fake.Json(RG(new { orderid = "", datastr = datastr == null ? null : string.Format(datastr, og) }).SaveReturnOrder());
             Assert.Equal(-1, ret.GetValue<int>("returndata"));
             if (message != null) Assert.Contains(message, ret.GetValue<string>("returnmessage"));
             Assert.Equal(0m, D(TestEnv.Row("select sum(returnqty) as q from order_detail where orderid = @id", "@id", og), "q"));
@@ -89,16 +88,16 @@ namespace B2B.Tests.Returns
         public void ReturnOrder_ErrorPaths_UnknownProcessedOrLostSession()
         {
             string og = ShippedOrder("2022-01-12 10:00", "P001,C01,S02,2");
-            Assert.Equal(0, J(RG(new { orderid = "0", datastr = og + ",P001,C01,S02,1", remark = "processed" }).SaveReturnOrder()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(RG(new { orderid = "0", datastr = og + ",P001,C01,S02,1", remark = "processed" }).SaveReturnOrder()).GetValue<int>("returndata"));
             string id = TestEnv.Row("select max(orderid) as id from returned_head where btypeid = '1002' and remark = 'processed'").GetValue<string>("id");
             TestEnv.Row("update returned_head set orderstt = 1 where orderid = @id", "@id", id);
 
             Assert.Equal("退货单不存在！", Assert.Throws<Exception>(() => RG().OrderEdit("999999")).Message);
-            Assert.Contains("已处理", J(RG(new { orderid = id }).ReturnGoods_Del()).GetValue<string>("returnmessage"));
-            Assert.Contains("已处理", J(RG(new { orderid = id, datastr = og + ",P001,C01,S02,1" }).SaveReturnOrder()).GetValue<string>("returnmessage"));
-            Assert.Equal("请选择要删除的退货单！", J(RG(new { p = "1" }).ReturnGoods_Del()).GetValue<string>("returnmessage"));
+            Assert.Contains("已处理", Fake.Json(RG(new { orderid = id }).ReturnGoods_Del()).GetValue<string>("returnmessage"));
+            Assert.Contains("已处理", Fake.Json(RG(new { orderid = id, datastr = og + ",P001,C01,S02,1" }).SaveReturnOrder()).GetValue<string>("returnmessage"));
+            Assert.Equal("请选择要删除的退货单！", Fake.Json(RG(new { p = "1" }).ReturnGoods_Del()).GetValue<string>("returnmessage"));
             TestEnv.NewContext();
-            Assert.Equal("用户登录信息已失效，请重新登录！", J(RG(new { p = "1" }).ReturnOrderList_GetPageData()).GetValue<string>("returnmessage"));
+            Assert.Equal("用户登录信息已失效，请重新登录！", Fake.Json(RG(new { p = "1" }).ReturnOrderList_GetPageData()).GetValue<string>("returnmessage"));
         }
 
         [Fact]
@@ -110,32 +109,32 @@ namespace B2B.Tests.Returns
             string b = ShippedOrder("2023-03-20 15:30", "P002,C01,S02,2");                   // 90
             ShippedOrder("2023-04-10 09:00", "P003,C01,S02,1");                              // 89
             TestEnv.Row("insert into payorder (btypeid, paydate, paytotal, paystt) values ('1002', '2023-03-06', 50, 1); insert into payorder_detail (orderid, ogorderid, paytotal) values (last_insert_id(), @a, 50)", "@a", a);
-            Assert.Equal(0, J(RG(new { datastr = a + ",P001,C01,S02,1;" + b + ",P002,C01,S02,2", remark = "report" }).SaveReturnOrder()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(RG(new { datastr = a + ",P001,C01,S02,1;" + b + ",P002,C01,S02,2", remark = "report" }).SaveReturnOrder()).GetValue<int>("returndata"));
             TestEnv.Row("update returned_head set orderdate = '2023-03-21 11:00' where btypeid = '1002' and remark = 'report' and deleted = 0");
 
             Func<IHashObject, Dictionary<int, decimal>> byPeriod = r => L(r, "listdata").Where(x => D(x, "total") != 0).ToDictionary(x => x.GetValue<int>("period"), x => D(x, "total"));
-            Assert.Equal(new Dictionary<int, decimal> { { 3, 207 }, { 4, 89 } }, byPeriod(J(RP(new { datetime = "2023-03-05" }).GetOrderYearReport())));
-            Assert.Equal(new Dictionary<int, decimal> { { 5, 117 }, { 20, 90 } }, byPeriod(J(RP(new { datetime = "2023-03-05" }).GetOrderMonthReport())));
-            Assert.Equal(new Dictionary<int, decimal> { { 10, 117 } }, byPeriod(J(RP(new { datetime = "2023-03-05" }).GetOrderDayReport())));
+            Assert.Equal(new Dictionary<int, decimal> { { 3, 207 }, { 4, 89 } }, byPeriod(Fake.Json(RP(new { datetime = "2023-03-05" }).GetOrderYearReport())));
+            Assert.Equal(new Dictionary<int, decimal> { { 5, 117 }, { 20, 90 } }, byPeriod(Fake.Json(RP(new { datetime = "2023-03-05" }).GetOrderMonthReport())));
+            Assert.Equal(new Dictionary<int, decimal> { { 10, 117 } }, byPeriod(Fake.Json(RP(new { datetime = "2023-03-05" }).GetOrderDayReport())));
 
             var range = new { startdate = "2023-03-01", enddate = "2023-04-30", reporttype = "1" };
-            IHashObject pay = L(J(RP(range).GetPayOrderReport()), "listdata").First(x => x.GetValue<string>("orderid") == a);
+            IHashObject pay = L(Fake.Json(RP(range).GetPayOrderReport()), "listdata").First(x => x.GetValue<string>("orderid") == a);
             Assert.Equal(new[] { 117m, 50m, 39m, 67m }, new[] { "total", "paytotal", "returntotal", "unpaytotal" }.Select(k => D(pay, k)));
-            IHashObject funds = J(RP(range).GetPayMentReport()).GetValue<IHashObject>("data");
+            IHashObject funds = Fake.Json(RP(range).GetPayMentReport()).GetValue<IHashObject>("data");
             Assert.Equal(new[] { 296m, 50m, 246m, 129m }, new[] { "ordertotal", "paytotal", "unpaytotal", "returntotal" }.Select(k => D(funds, k)));
 
-            IHashObject ret = J(RP(range).GetReturnOrderReport());
+            IHashObject ret = Fake.Json(RP(range).GetReturnOrderReport());
             Assert.Equal(new[] { 129m, 3m }, new[] { "sumtotal", "sumqty" }.Select(k => D(ret, k)));
             Assert.Equal("2023-03-21", Assert.Single(L(ret, "listdata")).GetValue<string>("orderdate"));
-            IHashObject day = J(RP(new { datetime = "2023-03-21", p = "1" }).GetDayReturnOrder());
+            IHashObject day = Fake.Json(RP(new { datetime = "2023-03-21", p = "1" }).GetDayReturnOrder());
             Assert.Equal(new[] { 39m, 90m }, L(day, "list").Select(x => D(x, "total")));
             Assert.Equal(129m, D(day.GetValue<IHashObject>("page"), "sumtotal"));
 
-            Assert.Equal(4, L(J(RP(range).GetOrderGoodsReport()), "listdata").Count);
-            IHashObjectList goods = L(J(RP(new { range.startdate, range.enddate, reporttype = "0" }).GetOrderGoodsReport()), "listdata");
+            Assert.Equal(4, L(Fake.Json(RP(range).GetOrderGoodsReport()), "listdata").Count);
+            IHashObjectList goods = L(Fake.Json(RP(new { range.startdate, range.enddate, reporttype = "0" }).GetOrderGoodsReport()), "listdata");
             Assert.Equal(new[] { 3m, 117m }, new[] { "qty", "total" }.Select(k => D(goods.First(x => x.GetValue<string>("ptypeid") == "P001"), k)));
             Assert.Equal(3, goods.Count);
-            Assert.Equal("统计类型错误！", J(RP(new { range.startdate, range.enddate, reporttype = "5" }).GetOrderGoodsReport()).GetValue<string>("returnmessage"));
+            Assert.Equal("统计类型错误！", Fake.Json(RP(new { range.startdate, range.enddate, reporttype = "5" }).GetOrderGoodsReport()).GetValue<string>("returnmessage"));
         }
 
         [Theory]

@@ -23,7 +23,6 @@ namespace B2B.Tests.UserCenter
         public UserCenterTests(SiteFixture site) { this.site = site; }
 
         static UserCenterController Uc(object form = null, object query = null, Fake.FakeFiles files = null) { return Fake.Controller<UserCenterController>(form, query, files); }
-        static IHashObject J(ActionResult r) { return (IHashObject)((JsonResult)r).Data; }
         static IHashObject Addr(int recvid)
         {
             foreach (IHashObject a in (IHashObjectList)((ViewResult)Uc().Index()).ViewBag.lstaddr)
@@ -36,20 +35,20 @@ namespace B2B.Tests.UserCenter
         public void Addresses_AddChangeSetDefaultDelete()
         {
             TestEnv.LoginAs("test02");
-            int a = J(Uc(new { recvid = "", chk = "1", name = "李娜", phone = "13900139002", addr = "文三路90号", province = "330000", city = "330100", district = "330106" }).SaveRecAddr()).GetValue<int>("recvid");
-            int b = J(Uc(new { recvid = "0", chk = "", name = "王芳", phone = "13700137000", addr = "中山路1号" }).SaveRecAddr()).GetValue<int>("recvid");
+            int a = Fake.Json(Uc(new { recvid = "", chk = "1", name = "李娜", phone = "13900139002", addr = "文三路90号", province = "330000", city = "330100", district = "330106" }).SaveRecAddr()).GetValue<int>("recvid");
+            int b = Fake.Json(Uc(new { recvid = "0", chk = "", name = "王芳", phone = "13700137000", addr = "中山路1号" }).SaveRecAddr()).GetValue<int>("recvid");
             Assert.Equal("浙江省杭州市西湖区文三路90号", string.Concat(new[] { "proname", "cityname", "countyname", "recaddr" }.Select(k => Addr(a).GetValue<string>(k))));
             Assert.Equal(new[] { 1, 0 }, new[] { Addr(a).GetValue<int>("isdefault"), Addr(b).GetValue<int>("isdefault") });
 
-            Assert.Equal(0, J(Uc(new { recvid = b.ToString() }).SetDefault()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(Uc(new { recvid = b.ToString() }).SetDefault()).GetValue<int>("returndata"));
             Assert.Equal(new[] { 0, 1 }, new[] { Addr(a).GetValue<int>("isdefault"), Addr(b).GetValue<int>("isdefault") });
 
-            Assert.Equal(a, J(Uc(new { recvid = a.ToString(), name = "李娜", phone = "13900139002", addr = "文二路1号", province = "330000", city = "330200", district = "330203" }).SaveRecAddr()).GetValue<int>("recvid"));
+            Assert.Equal(a, Fake.Json(Uc(new { recvid = a.ToString(), name = "李娜", phone = "13900139002", addr = "文二路1号", province = "330000", city = "330200", district = "330203" }).SaveRecAddr()).GetValue<int>("recvid"));
             Assert.Equal("宁波市海曙区文二路1号", Addr(a).GetValue<string>("cityname") + Addr(a).GetValue<string>("countyname") + Addr(a).GetValue<string>("recaddr"));
 
             foreach (int id in new[] { a, b })
             {
-                Assert.Equal(0, J(Uc(new { recvid = id.ToString() }).DelAddr()).GetValue<int>("returndata"));
+                Assert.Equal(0, Fake.Json(Uc(new { recvid = id.ToString() }).DelAddr()).GetValue<int>("returndata"));
                 Assert.Null(Addr(id));
             }
         }
@@ -59,8 +58,8 @@ namespace B2B.Tests.UserCenter
         {
             TestEnv.LoginAs("test02");
             Assert.Contains((IHashObjectList)((ViewResult)Uc().Index()).ViewBag.lstprov, p => p.GetValue<string>("areaname") == "浙江省");
-            Assert.Equal(new[] { "杭州市", "宁波市" }, J(Uc(new { id = "330000" }).GetArea()).GetValue<IHashObjectList>("objdata").Select(c => c.GetValue<string>("areaname")));
-            IHashObject both = J(Uc(new { proid = "440000", cityid = "440300" }).GetCityAndCountyArea());
+            Assert.Equal(new[] { "杭州市", "宁波市" }, Fake.Json(Uc(new { id = "330000" }).GetArea()).GetValue<IHashObjectList>("objdata").Select(c => c.GetValue<string>("areaname")));
+            IHashObject both = Fake.Json(Uc(new { proid = "440000", cityid = "440300" }).GetCityAndCountyArea());
             Assert.Equal(new[] { "广州市", "深圳市" }, both.GetValue<IHashObjectList>("lstcity").Select(c => c.GetValue<string>("areaname")));
             Assert.Equal(new[] { "福田区", "南山区" }, both.GetValue<IHashObjectList>("lstcounty").Select(c => c.GetValue<string>("areaname")));
         }
@@ -69,9 +68,9 @@ namespace B2B.Tests.UserCenter
         public void SaveRecInfo_ChangesTheDealersReceiver()
         {
             TestEnv.LoginAs("test02");
-            Assert.Equal(0, J(Uc(new { recname = "王芳", recaddress = "杭州市中山路1号", rectel = "13700137000" }).Index_SaveRecInfo()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(Uc(new { recname = "王芳", recaddress = "杭州市中山路1号", rectel = "13700137000" }).Index_SaveRecInfo()).GetValue<int>("returndata"));
             Assert.Equal("王芳杭州市中山路1号13700137000", TestEnv.Row("select concat(recname, recaddress, rectel) s from Btype where btypeid = '1002'").GetValue<string>("s"));
-            Assert.Equal(0, J(Uc(new { recname = "李娜", recaddress = "浙江省杭州市西湖区文三路90号", rectel = "13900139002" }).Index_SaveRecInfo()).GetValue<int>("returndata"));
+            Assert.Equal(0, Fake.Json(Uc(new { recname = "李娜", recaddress = "浙江省杭州市西湖区文三路90号", rectel = "13900139002" }).Index_SaveRecInfo()).GetValue<int>("returndata"));
         }
 
         [Fact]
@@ -80,8 +79,8 @@ namespace B2B.Tests.UserCenter
             TestEnv.LoginAs("test02");
             try
             {
-                Assert.Equal("原密码错误！", J(Uc(new { oldpwd = "wrong", newpwd = "uc-1" }).Index_SavePwd()).GetValue<string>("returnmessage"));
-                Assert.Equal(0, J(Uc(new { oldpwd = "654321", newpwd = "uc-1" }).Index_SavePwd()).GetValue<int>("returndata"));
+                Assert.Equal("原密码错误！", Fake.Json(Uc(new { oldpwd = "wrong", newpwd = "uc-1" }).Index_SavePwd()).GetValue<string>("returnmessage"));
+                Assert.Equal(0, Fake.Json(Uc(new { oldpwd = "654321", newpwd = "uc-1" }).Index_SavePwd()).GetValue<int>("returndata"));
                 using (DbHelper db = AppUtils.CreateDbHelper())
                 {
                     Assert.Equal(-1, LoginData.GetInstance().DoLogin(new HashObject(new[] { "username", "userpwd" }, "test02", "654321"), db).GetValue<int>("returndata"));
@@ -99,8 +98,8 @@ namespace B2B.Tests.UserCenter
         public void FileUpload_StoresTheHeadPicture_PageShowsIt()
         {
             TestEnv.LoginAs("test02");
-            Assert.Equal("上传文件过大。", J(Uc(new { a = "" }, files: new Fake.FakeFiles().Add("file", "big.png", "image/png", new byte[1024 * 1024 + 1])).FileUpload()).GetValue<string>("returnmessage"));
-            IHashObject r = J(Uc(new { a = "" }, files: new Fake.FakeFiles().Add("file", "head.png", "image/png", new byte[] { 137, 80, 78, 71 })).FileUpload());
+            Assert.Equal("上传文件过大。", Fake.Json(Uc(new { a = "" }, files: new Fake.FakeFiles().Add("file", "big.png", "image/png", new byte[1024 * 1024 + 1])).FileUpload()).GetValue<string>("returnmessage"));
+            IHashObject r = Fake.Json(Uc(new { a = "" }, files: new Fake.FakeFiles().Add("file", "head.png", "image/png", new byte[] { 137, 80, 78, 71 })).FileUpload());
             string name = TestEnv.Row("select headimg from Btype where btypeid = '1002'").GetValue<string>("headimg");
             string file = Path.Combine(AppB2BSettings.SystemUrlPath_Physical, "HeadImg", name);
             try
@@ -128,7 +127,7 @@ namespace B2B.Tests.UserCenter
         public void EmptyFieldsOrNoUser_AreRefused(string action, string message)
         {
             if (action == "GetArea") TestEnv.NewContext(); else TestEnv.LoginAs("test02");
-            IHashObject r = J((ActionResult)typeof(UserCenterController).GetMethod(action).Invoke(Uc(new { name = "", recvid = "", id = "0" }), null));
+            IHashObject r = Fake.Json((ActionResult)typeof(UserCenterController).GetMethod(action).Invoke(Uc(new { name = "", recvid = "", id = "0" }), null));
             Assert.Equal(-1, r.GetValue<int>("returndata"));
             Assert.Equal(message, r.GetValue<string>("returnmessage"));
         }
@@ -138,11 +137,11 @@ namespace B2B.Tests.UserCenter
         {
             TestEnv.LoginAs("test02");
             int count = TestEnv.Row("select count(*) n from news").GetValue<int>("n");
-            IHashObject r = J(Uc(new { p = "2" }).GetNewsList());
+            IHashObject r = Fake.Json(Uc(new { p = "2" }).GetNewsList());
             Assert.Equal(new[] { (count + 4) / 5, 2 }, new[] { r.GetValue<IHashObject>("page").GetValue<int>("allpage"), r.GetValue<IHashObject>("page").GetValue<int>("curpage") });
             Assert.Equal(Math.Min(5, count - 5), r.GetValue<IHashObjectList>("list").Count);
 
-            IHashObject first = J(Uc(new { p = "1" }).GetNewsList()).GetValue<IHashObjectList>("list")[0];
+            IHashObject first = Fake.Json(Uc(new { p = "1" }).GetNewsList()).GetValue<IHashObjectList>("list")[0];
             string id = first.GetValue<string>("newsid");
             Assert.Equal(first.GetValue<string>("title"), ((IHashObject)((ViewResult)Uc().Notice(id)).ViewBag.info).GetValue<string>("title"));
             Assert.Equal(first.GetValue<string>("title"), ((IHashObject)((ViewResult)Uc(query: new { id }).latestInfoDetail()).ViewBag.info).GetValue<string>("title"));
@@ -174,9 +173,9 @@ namespace B2B.Tests.UserCenter
                 using (HttpClient client = site.Client(null))
                     Assert.Contains("保存成功！", client.PostAsync("Editor/Save", new FormUrlEncodedContent(new Dictionary<string, string> { { "newsid", "" }, { "author", "uc-test" }, { "title", "UC资讯" }, { "content", "<p>a</p>" } })).Result.Content.ReadAsStringAsync().Result);
                 string id = TestEnv.Row("select newsid from news where author = 'uc-test'").GetValue<string>("newsid");
-                Assert.Equal(0, J(Fake.Controller<EditorController>(new { newsid = id, author = "uc-test", title = "UC资讯2", content = "<p>b</p>" }).Save()).GetValue<int>("returndata"));
+                Assert.Equal(0, Fake.Json(Fake.Controller<EditorController>(new { newsid = id, author = "uc-test", title = "UC资讯2", content = "<p>b</p>" }).Save()).GetValue<int>("returndata"));
                 Assert.Equal("UC资讯2<p>b</p>", TestEnv.Row("select concat(title, content) s from news where newsid = @id", "@id", id).GetValue<string>("s"));
-                Assert.Equal("请输入标题！", J(Fake.Controller<EditorController>(new { newsid = id, title = "" }).Save()).GetValue<string>("returnmessage"));
+                Assert.Equal("请输入标题！", Fake.Json(Fake.Controller<EditorController>(new { newsid = id, title = "" }).Save()).GetValue<string>("returnmessage"));
             }
             finally
             {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using Carpa.Web.Script;
 
 namespace B2B.Tests.Web
 {
@@ -21,6 +22,9 @@ namespace B2B.Tests.Web
             controller.Url = new UrlHelper(new RequestContext(context, new RouteData()));
             return controller;
         }
+
+        /// <summary>The HashObject a controller's JsonResult carries.</summary>
+        public static IHashObject Json(object result) { return (IHashObject)((JsonResult)result).Data; }
 
         static NameValueCollection ToCollection(object values)
         {
