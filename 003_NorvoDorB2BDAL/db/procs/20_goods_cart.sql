@@ -815,14 +815,20 @@ begin
   delete c from cart c where c.btypeid = userid;
 end$$
 
--- CarData.AddCarData passes only the dealer (no goods): nothing to add.
+-- CarData.AddCarData: adds qty of one SKU (colorid, sizeid) of goods ptypeid to the dealer's cart,
+-- as 加入购物车 (pB2B_Car_BatchUpdateData) does.
 drop procedure if exists pB2B_Car_AddData$$
 create procedure pB2B_Car_AddData(
   in userid varchar(50),
+  in ptypeid varchar(50),
+  in colorid varchar(50),
+  in sizeid varchar(50),
+  in qty int,
   out errorcode int,
   out errmessage varchar(200))
 begin
-  set errorcode = 0, errmessage = '';
+  call pB2B_Car_BatchUpdateData(userid, ptypeid, concat(ifnull(colorid, ''), ',', ifnull(sizeid, ''), ',', ifnull(qty, 0)),
+                                errorcode, errmessage);
 end$$
 
 DELIMITER ;

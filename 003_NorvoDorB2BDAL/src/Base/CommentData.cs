@@ -293,12 +293,15 @@ namespace NorvoDor.B2B.DAL.Base
                 
                 int skuflag = 0;
                 string skuname = string.Empty;
-                _db.AddParameter("ptypeid", "");
+                IHashObject outparam = new HashObject();
+                _db.AddParameter("ptypeid", goodsInfo.GetValue<string>("goodsid", ""));
                 _db.AddOutputParameter("errorCode", errorCode);
                 _db.AddOutputParameter("errmessage", errmessage);
                 _db.AddOutputParameter("skuflag", skuflag);
                 _db.AddOutputParameter("skuname", skuname);
-                DataTable dt = _db.ExecuteProcedure("pB2B_Goods_GetSKUByGoods");
+                DataTable dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Goods_GetSKUByGoods", ref outparam);
+                skuflag = outparam.GetValue<int>("skuflag", 0);
+                skuname = outparam.GetValue<string>("skuname", "");
 
                 if (dt == null || dt.Rows.Count == 0)
                 {

@@ -307,7 +307,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
 
             if (output != null && output.GetValue<int>("errorcode", 0) < 0)
             {
-                return returnob;
+                return AppUtils.ReturnObject.GetReturnObject(output.GetValue<string>("errmessage", "错误"), null);
             }
 
             IHashObjectList ret1 = dt.ConvertDataTableTHashObjectList();

@@ -298,14 +298,14 @@ namespace NorvoDor.B2B.DAL.OrderBase
             try
             {
                 if (!isbegin) db.BeginTransaction();
-                GoodsStrS = goodsstr.Split(';');
+                GoodsStrS = goodsstr.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 if (GoodsStrS.Length <= 0)
                 {
                     if (!isbegin && db.HasBegunTransaction)
                     {
                         db.RollbackTransaction();
-                        return AppUtils.ReturnObject.GetReturnObject("没有可以提交的商品", null);
                     }
+                    return AppUtils.ReturnObject.GetReturnObject("没有可以提交的商品", null);
                 }
 
                 // Each entry is staged on its own before the order procedure runs, and the order
@@ -502,14 +502,14 @@ namespace NorvoDor.B2B.DAL.OrderBase
             try
             {
                 if (!isbegin) db.BeginTransaction();
-                GoodsStrS = goodsstr.Split(';');
+                GoodsStrS = goodsstr.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 if (GoodsStrS.Length <= 0)
                 {
                     if (!isbegin && db.HasBegunTransaction)
                     {
                         db.RollbackTransaction();
-                        return AppUtils.ReturnObject.GetReturnObject("没有可以提交的商品", null);
                     }
+                    return AppUtils.ReturnObject.GetReturnObject("没有可以提交的商品", null);
                 }
 
                 foreach (var goods in GoodsStrS)

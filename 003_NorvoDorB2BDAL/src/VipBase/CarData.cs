@@ -81,6 +81,10 @@ namespace NorvoDor.B2B.DAL.VipBase
                 IHashObject Params_In = new HashObject();
 
                 _db.AddParameter("@userid", userid);
+                _db.AddParameter("@ptypeid", Params.GetValue<string>("goodsid", ""));
+                _db.AddParameter("@colorid", Params.GetValue<string>("colorid", ""));
+                _db.AddParameter("@sizeid", Params.GetValue<string>("sizeid", ""));
+                _db.AddParameter("@qty", Params.GetValue<int>("qty", 0));
 
                 _db.AddOutputParameter("errorcode", "");
                 _db.AddOutputParameter("errmessage", "");
@@ -119,6 +123,7 @@ namespace NorvoDor.B2B.DAL.VipBase
             {
                 IHashObject Params_In = new HashObject();
 
+                _db.AddParameter("@IDStr", Params.GetValue<string>("cartid", ""));
                 _db.AddParameter("@userid", userid);
 
                 _db.AddOutputParameter("errorcode", "");

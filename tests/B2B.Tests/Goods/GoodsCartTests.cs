@@ -4,7 +4,9 @@ using System.Linq;
 using System.Net;
 using System.Web.Mvc;
 using Carpa.Web.Script;
+using NorvoDor.B2B.DAL.Base;
 using NorvoDor.B2B.Web.Business;
+using NorvoDor.Utils;
 using NorvoDor.B2B.Web.Controllers;
 using B2B.Tests.Web;
 using Xunit;
@@ -58,6 +60,9 @@ namespace B2B.Tests.Goods
             Assert.Equal("C01,C02,C04", string.Join(",", sku.Select(s => s.GetValue<string>("colorid"))));
             Assert.Equal("S02,M,37;S03,L,42;S04,XL,47", sku[0].GetValue<string>("sizes"));
             Assert.Equal(1, model.GetValue<int>("skuflag"));
+            IHashObject name;
+            using (DbHelper db = AppUtils.CreateDbHelper()) name = CommentData.GetInstance().GetGoodsSkuName(new HashObject { { "goodsid", "P001" } }, db);
+            Assert.Equal(new object[] { "C01", 1, "颜色/尺码" }, new object[] { name.GetValue<IHashObject>("objdata").GetValue<string>("colorid"), name.GetValue<IHashObject>("objdata").GetValue<int>("skuflag"), name.GetValue<IHashObject>("objdata").GetValue<string>("skuname") });
             Assert.Equal("P001_1.jpg,P001_2.jpg", string.Join(",", model.GetValue<IHashObjectList>("goodsimgs").Select(i => i.GetValue<string>("picname"))));
             Assert.Equal("P001_d1.jpg", model.GetValue<IHashObjectList>("goodsdetailimgs")[0].GetValue<string>("picname"));
             Assert.Equal("P002", string.Join(",", model.GetValue<IHashObjectList>("linkgoods").Select(g => g.GetValue<string>("ptypeid"))));
@@ -94,6 +99,12 @@ namespace B2B.Tests.Goods
                 Assert.Equal(195m, shop[0].GetValue<decimal>("total"));
                 Assert.Equal(11m, Fake.Json(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
                 Assert.Equal(0, Fake.Json(Fake.Controller<CartController>(form: new { goodsid = "P007" }).DelCartByGoodsID()).GetValue<int>("returndata"));
+                Assert.Equal(5m, Fake.Json(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
+                // CarBusiness: adds the qty of one SKU, then deletes that line by its id
+                Assert.Equal(0, CarBusiness.GetInstance().AddCarData(new HashObject { { "goodsid", "P002" }, { "colorid", "C01" }, { "sizeid", "S02" }, { "qty", "3" } }).GetValue<int>("returndata"));
+                Assert.Equal(8m, Fake.Json(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
+                string p002 = TestEnv.Row("select carid from cart where btypeid = '1001' and ptypeid = 'P002'").GetValue<string>("carid");
+                Assert.Equal(0, CarBusiness.GetInstance().DelCarData(new HashObject { { "cartid", p002 } }).GetValue<int>("returndata"));
                 Assert.Equal(5m, Fake.Json(Fake.Controller<CartController>(form: new { x = "" }).GetCartCount()).GetValue<decimal>("count"));
             }
             finally { ClearCart(); }
