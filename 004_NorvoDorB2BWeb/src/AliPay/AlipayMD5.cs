@@ -32,8 +32,9 @@ namespace NorvoDor.B2B.Web.AliPay
 
             prestr = prestr + key;
 
-            MD5 md5 = new MD5CryptoServiceProvider();
-            byte[] t = md5.ComputeHash(Encoding.GetEncoding(_input_charset).GetBytes(prestr));
+            byte[] t;
+            using (MD5 md5 = new MD5CryptoServiceProvider())
+                t = md5.ComputeHash(Encoding.GetEncoding(_input_charset).GetBytes(prestr));
             for (int i = 0; i < t.Length; i++)
             {
                 // PadLeft keeps two digits per byte. For example, 0x0a becomes "0a", not "a".

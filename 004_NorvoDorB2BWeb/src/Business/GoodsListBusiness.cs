@@ -23,8 +23,8 @@ namespace NorvoDor.B2B.Web.Business
         }
 
         /// <summary>
-        /// The page number comes from "p"; a missing, empty, zero or negative value falls back to
-        /// page 1. Query errors come back as a return object carrying the exception message instead
+        /// The page number comes from "p"; a missing, empty, non-numeric, zero or negative value falls
+        /// back to page 1. Query errors come back as a return object carrying the exception message instead
         /// of being thrown.
         /// </summary>
         public IHashObject GetGoodsListPagerData(IHashObject Params, int pagesize, bool isAttr)
@@ -34,7 +34,7 @@ namespace NorvoDor.B2B.Web.Business
             {
                 page = Params.GetValue<string>("p");
             }
-            int pageindex = int.Parse(page) >= 1 ? int.Parse(page) : 1;
+            int pageindex = int.TryParse(page, out int parsed) && parsed >= 1 ? parsed : 1;
 
             using (DbHelper db = AppUtils.CreateDbHelper(""))
             {
@@ -69,7 +69,7 @@ namespace NorvoDor.B2B.Web.Business
             {
                 page = Params.GetValue<string>("p");
             }
-            int pageindex = int.Parse(page) >= 1 ? int.Parse(page) : 1;
+            int pageindex = int.TryParse(page, out int parsed) && parsed >= 1 ? parsed : 1;
 
             using (DbHelper db = AppUtils.CreateDbHelper(""))
             {

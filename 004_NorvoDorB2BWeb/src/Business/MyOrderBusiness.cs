@@ -37,8 +37,8 @@ namespace NorvoDor.B2B.Web.Business
             {
                 strPage = PageParmas.GetValue<string>("p");
             }
-            // int.Parse throws on non-numeric input; zero or negative pages are clamped to 1.
-            int pageindex = int.Parse(strPage) >= 1 ? int.Parse(strPage) : 1;
+            // Non-numeric, zero or negative pages are clamped to 1.
+            int pageindex = int.TryParse(strPage, out int parsed) && parsed >= 1 ? parsed : 1;
             IHashObject retInfo = GetOrderListPagerData(PageParmas, pageindex, pagesize);
 
             // Total page count is derived from the "sumindex" row total, which defaults to 0 when

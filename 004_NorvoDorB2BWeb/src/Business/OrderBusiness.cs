@@ -407,7 +407,7 @@ namespace NorvoDor.B2B.Web.Business
             {
                 nowPage = PageParmas.GetValue<string>("p");
             }
-            int curPage = int.Parse(nowPage) >= 1 ? int.Parse(nowPage) : 1;
+            int curPage = int.TryParse(nowPage, out int parsed) && parsed >= 1 ? parsed : 1;
             #endregion
 
             IHashObject tempData = GetGoodsSKUPagerData(PageParmas, curPage, pagesize);

@@ -163,7 +163,7 @@ namespace NorvoDor.B2B.Web.Business
                 sheet1.GetRow(rownum).CreateCell(5).SetCellValue(deliverytotal.ClearDigitLastZero().ToString());
                 sheet1.GetRow(rownum).CreateCell(6).SetCellValue(amounttotal.ClearDigitLastZero().ToString());
                 // A new ID per export keeps parallel exports from writing to the same file. The
-                // file is left in the xls folder after the export.
+                // file is removed from the xls folder once it has been read back.
                 string fname = AppUtils.GetCuid();
                 fname = AppDomain.CurrentDomain.BaseDirectory + "/xls/" + fname + ".xls";
                 FileStream file = new FileStream(fname, FileMode.Create);//产生文件
@@ -203,6 +203,7 @@ namespace NorvoDor.B2B.Web.Business
                 {
                     if (filestm != null)
                         filestm.Dispose();
+                    File.Delete(fname);
                 }
             }
             catch(Exception e)

@@ -269,7 +269,7 @@ namespace NorvoDor.B2B.Web.Business
             {
                 p = PageParmas.GetValue<string>("p");
             }
-            int pageindex = int.Parse(p) >= 1 ? int.Parse(p) : 1;
+            int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
             IHashObject returnObject = this.GetOrderListPagerData(PageParmas, pageindex, pagesize);
 
             PageData["allpage"] = SysUtils.PagerUtils.CalcutePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
@@ -315,7 +315,7 @@ namespace NorvoDor.B2B.Web.Business
             {
                 p = PageParmas.GetValue<string>("p");
             }
-            int pageindex = int.Parse(p) >= 1 ? int.Parse(p) : 1;
+            int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
             IHashObject returnObject = PayOrder_OgOrderList_GetPageData(PageParmas, pageindex, pagesize);
 
             PageData["allpage"] = SysUtils.PagerUtils.CalcutePage(returnObject.GetValue<int>("sumindex", 0), pagesize);

@@ -36,7 +36,7 @@ namespace NorvoDor.B2B.Web.Business
             }
             // A non-numeric "p" throws FormatException, and zero or a negative value falls back to
             // page 1.
-            int pageindex = int.Parse(p) >= 1 ? int.Parse(p) : 1;
+            int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
             data = GetOrderListPagerData(PageParmas, pageindex, pagesize);
             // "sumindex" is the total row count, and it defaults to 0 when absent.
@@ -93,7 +93,7 @@ namespace NorvoDor.B2B.Web.Business
             {
                 p = PageParmas.GetValue<string>("p");
             }
-            int pageindex = int.Parse(p) >= 1 ? int.Parse(p) : 1;
+            int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
             data = GetCanReturnListPagerData(PageParmas, pageindex, pagesize);
             PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalcutePage(data.GetValue<int>("sumindex", 0), pagesize);

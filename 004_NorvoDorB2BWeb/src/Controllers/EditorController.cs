@@ -54,10 +54,17 @@ namespace NorvoDor.B2B.Web.Controllers
             string title = Request.Params["title"];
             string content = Request.Params["content"];
 
-            
-            
+            // 与编辑页相同的签名校验，签名不符不得保存
+            string sstr = CharCrypt.Encrypt_MD5("SIGN_SALT_PREFIX" + Request.Params["action"] + author + newsid + Request.Params["timestamp"] + "SIGN_SALT_SUFFIX");
+            string sign = Request.Params["sign"];
 
             IHashObject returnObj = new HashObject();
+            if (sign == null || sstr.ToUpper() != sign.ToUpper())
+            {
+                returnObj["returndata"] = -1;
+                returnObj["returnmessage"] = "签名错误，无权编辑资讯。";
+                return Json(returnObj);
+            }
             using (DbHelper db = AppUtils.CreateDbHelper(""))
             {
                 try

@@ -170,8 +170,12 @@ namespace NorvoDor.B2B.Web.Controllers
         public ActionResult Get_Index()
         {
             // The parameters come from the session rather than the request. If "Params" is absent
-            // or not an IHashObject, _params is null and the later GetValue calls fail.
+            // or not an IHashObject, the user is sent home.
             IHashObject _params = Session["Params"] as IHashObject;
+            if (_params == null)
+            {
+                return Redirect("~/Home/Index");
+            }
             OrderBusiness business = OrderBusiness.GetInstance();
 
             IHashObject hashOrder = business.GetSubmitOrder(_params);
@@ -235,9 +239,8 @@ namespace NorvoDor.B2B.Web.Controllers
             }
             OrderBusiness business = OrderBusiness.GetInstance();
             IHashObject hashOrder = business.SubmitOrderSuccess(id);
-            // The outcome is inverted compared with OrderSubmitSuccess: a successful return object
-            // redirects home, and only a failed one is rendered as the model.
-            if (NorvoDor.Utils.AppUtils.ReturnObject.CheckReturnObjectIsOk(hashOrder))
+            // A failed return object redirects home; a successful one is rendered as the model.
+            if (!NorvoDor.Utils.AppUtils.ReturnObject.CheckReturnObjectIsOk(hashOrder))
             {
                 return Redirect("~/Home/Index");
             }

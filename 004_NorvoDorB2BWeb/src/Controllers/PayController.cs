@@ -291,6 +291,8 @@ namespace NorvoDor.B2B.Web.Controllers
             //订单信息
             IHashObject payorderdata = business.GetPayOrderByID(orderid);
             IHashObject payorder = payorderdata.GetValue<IHashObject>("data");
+            if (!NorvoDor.Utils.AppUtils.ReturnObject.CheckReturnObjectIsOk(payorderdata) || payorder == null)
+                throw new Exception("数据错误");
             Decimal paytotal = payorder.GetValue<Decimal>("paytotal");
             NativePay nativePay = new NativePay();
             String url = nativePay.GetPayUrl(id, paytotal);
@@ -302,7 +304,8 @@ namespace NorvoDor.B2B.Web.Controllers
             System.Drawing.Bitmap image = qrCodeEncoder.Encode(url, System.Text.Encoding.Default);
             MemoryStream ms = new MemoryStream();
             image.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-            return File(ms.ToArray(), "png");
+            image.Dispose();
+            return File(ms.ToArray(), "image/png");
         }
 
         /// <summary>

@@ -127,8 +127,9 @@ namespace B2B.Tests.Orders
         [InlineData("Order/MyOrder?orderstt=3", "action=\"/Order/MyOrder_GetPageData\"")]
         [InlineData("Order/OrderDetail/{0}", "DD202504020001")]
         [InlineData("Order/OrderSubmitSuccess/{0}", "DD202504020001")]
-        [InlineData("Order/SubmitOrderSuccess/0", "订单不存在！")]
-        [InlineData("Order/SubmitOrderSuccess/{0}", "→/Home/Index")]
+        [InlineData("Order/SubmitOrderSuccess/0", "→/Home/Index")]
+        [InlineData("Order/SubmitOrderSuccess/{0}", "DD202504020001")]
+        [InlineData("Order/Index", "→/Home/Index")]
         public void OrderPages_Render(string path, string text)
         {
             string id = TestEnv.Row("select orderid from order_head where billnumber = 'DD202504020001'").GetValue<string>("orderid");

@@ -165,17 +165,20 @@ namespace B2B.Tests.UserCenter
         }
 
         [Fact]
-        public void EditorSave_AddsAndChangesNews_TitleRequired()
+        public void EditorSave_WithTheEditorsSign_AddsAndChangesNews_TitleRequired()
         {
             TestEnv.NewContext();
             try
             {
                 using (HttpClient client = site.Client(null))
-                    Assert.Contains("保存成功！", client.PostAsync("Editor/Save", new FormUrlEncodedContent(new Dictionary<string, string> { { "newsid", "" }, { "author", "uc-test" }, { "title", "UC资讯" }, { "content", "<p>a</p>" } })).Result.Content.ReadAsStringAsync().Result);
+                    Assert.Contains("保存成功！", client.PostAsync("Editor/Save", new FormUrlEncodedContent(new Dictionary<string, string> { { "newsid", "" }, { "author", "uc-test" }, { "title", "UC资讯" }, { "content", "<p>a</p>" },
+                        { "action", "add" }, { "timestamp", "1700000000" }, { "sign", Sign("add" + "uc-test" + "1700000000") } })).Result.Content.ReadAsStringAsync().Result);
                 string id = TestEnv.Row("select newsid from news where author = 'uc-test'").GetValue<string>("newsid");
-                Assert.Equal(0, Fake.Json(Fake.Controller<EditorController>(new { newsid = id, author = "uc-test", title = "UC资讯2", content = "<p>b</p>" }).Save()).GetValue<int>("returndata"));
+                string sign = Sign("edit" + "uc-test" + id + "1700000000");
+                Assert.Equal(0, Fake.Json(Fake.Controller<EditorController>(new { newsid = id, author = "uc-test", title = "UC资讯2", content = "<p>b</p>", action = "edit", timestamp = "1700000000", sign }).Save()).GetValue<int>("returndata"));
+                Assert.Equal("签名错误，无权编辑资讯。", Fake.Json(Fake.Controller<EditorController>(new { newsid = id, author = "uc-test", title = "UC资讯3", content = "<p>c</p>" }).Save()).GetValue<string>("returnmessage"));
                 Assert.Equal("UC资讯2<p>b</p>", TestEnv.Row("select concat(title, content) s from news where newsid = @id", "@id", id).GetValue<string>("s"));
-                Assert.Equal("请输入标题！", Fake.Json(Fake.Controller<EditorController>(new { newsid = id, title = "" }).Save()).GetValue<string>("returnmessage"));
+                Assert.Equal("请输入标题！", Fake.Json(Fake.Controller<EditorController>(new { newsid = id, author = "uc-test", title = "", action = "edit", timestamp = "1700000000", sign }).Save()).GetValue<string>("returnmessage"));
             }
             finally
             {
