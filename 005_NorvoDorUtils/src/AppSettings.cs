@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 
 
@@ -16,9 +17,9 @@ namespace NorvoDor.Utils
                 {
                    return System.Configuration.ConfigurationManager.AppSettings["B2BConnectDB"];
                 }
-                catch
+                catch (Exception ex)
                 {
-                    return "未找到配置信息！";
+                    throw new ConfigurationErrorsException("未找到配置信息！", ex);
                 }
 
             }

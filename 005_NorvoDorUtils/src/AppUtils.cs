@@ -123,7 +123,7 @@ namespace NorvoDor.Utils
                         char c = str[i];
                         char e = encodeKey[i % nLenEncodeKey];
                         int r = (int)c + (int)e;
-                        if (r > 127)
+                        if (r > 127 && c < 128)
                         {
                             strResult += (char)(r - 128);
                         }

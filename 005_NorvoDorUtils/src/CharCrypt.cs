@@ -6,8 +6,8 @@ namespace NorvoDor.Utils
 {
     public class CharCrypt
     {
-        //加密密码
-        private const string sKey = "ENCRYPTION_KEY";
+        //加密密码，取自配置文件 appSettings 的 CharCryptKey
+        private static string sKey { get { return System.Configuration.ConfigurationManager.AppSettings["CharCryptKey"]; } }
 
         /// <summary>
         /// MD5 加密

@@ -377,7 +377,7 @@ namespace NorvoDor.Utils
             foreach (IHashObject obj in lstData)
             {
                 IHashObject newObj = (IHashObject)obj.Clone();
-                if (newObj.ContainsKey(strOldKey))
+                if (newObj.ContainsKey(strOldKey) && strOldKey != strNewKey)
                 {
                     newObj[strNewKey] = newObj[strOldKey];
                     newObj.Remove(strOldKey);
@@ -408,8 +408,9 @@ namespace NorvoDor.Utils
                 if (!data.ContainsKey(Key)) continue;
                 if (data[Key] == null && Value == null)
                     return lstData.IndexOf(data);
-                // Values are compared as strings, for example 1 and "1" match. Value must be
-                // non-null here, and so must the stored value unless both are null.
+                // A null on one side only is no match. Otherwise values are compared as strings,
+                // for example 1 and "1" match.
+                if (data[Key] == null || Value == null) continue;
                 if (data.GetValue<object>(Key).ToString().Equals(Value.ToString()))
                     return lstData.IndexOf(data);
             }

@@ -64,7 +64,7 @@ namespace NorvoDor.Utils
         {
             get
             {
-                return GetSession<string>("UserID", "用户ID", "",false);
+                return GetSession<string>("UserID", "用户ID", "",true);
             }
 
         }

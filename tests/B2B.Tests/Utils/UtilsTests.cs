@@ -159,6 +159,13 @@ namespace B2B.Tests.Utils
         }
 
         [Fact]
+        public void NotNullUserID_WithNoSessionUserOrCookie_AsksForALogin()
+        {
+            TestEnv.NewContext();
+            Assert.StartsWith("请点击登录", Assert.Throws<Exception>(() => AppUtils.UserInfo.NotNullUserID).Message);
+        }
+
+        [Fact]
         public void DataUtils_ListQueries()
         {
             IList list = new List<object> { H("a", 1, "q", 5m), H("a", 2, "q", 8m), H("a", 3, "q", null) };
@@ -166,6 +173,7 @@ namespace B2B.Tests.Utils
             Assert.Equal(2, ((IHashObject)kept.Cast<object>().Single())["a"]);
             Assert.Equal(1, DataUtils.GetListIndex(list, "a", "2", 0));
             Assert.Equal(-1, DataUtils.GetListIndex(list, "a", 1, 1));
+            Assert.Equal(2, DataUtils.GetListIndex(list, "q", null, 0));
             IList renamed = DataUtils.ChangeListKey(list, "q", "qty");
             Assert.Equal("qty,5,q", string.Join(",", ((IHashObject)renamed[0]).Keys.Last(), ((IHashObject)renamed[0])["qty"], ((IHashObject)list[0]).Keys.Last()));
             Assert.Equal(new[] { "a" }, ((IHashObject)DataUtils.GetListPartKeys(list, new[] { "a" })[2]).Keys);
