@@ -56,8 +56,7 @@ namespace Sylavio.OTO
             {
                 addFlag = redisClient.Add<HashSet<string>>(Key, (HashSet<string>)Value);
             }
-            // This returns true whether or not Add stored the value.
-            return true;
+            return addFlag;
         }
 
         public static bool WriteRedisData(string Key, List<string> Value)
@@ -67,7 +66,7 @@ namespace Sylavio.OTO
             {
                 addFlag = redisClient.Add<List<string>>(Key, (List<string>)Value);
             }
-            return true;
+            return addFlag;
         }
 
         public static bool WriteRedisData<T>(string Key, T Value, bool isRemove)
@@ -107,11 +106,12 @@ namespace Sylavio.OTO
             T user;
             using (IRedisClient redisClient = prcm.GetClient())
             {
+                // A missing key gives defaultValue, for value types too.
+                if (!redisClient.ContainsKey(Key))
+                    return defaultValue;
                 user = redisClient.Get<T>(Key);
             }
 
-            // For value types, user is never null, so defaultValue is never returned and a missing
-            // key gives default(T).
             if (user == null)
                 return defaultValue;
             else

@@ -44,6 +44,7 @@ namespace ServiceStack.Redis
         bool Add<T>(string key, T value);
         T Get<T>(string key);
         string GetValue(string key);
+        bool ContainsKey(string key);
         List<string> GetAllKeys();
         bool Remove(string key);
         IHasNamed<IRedisSet> Sets { get; }
@@ -101,6 +102,11 @@ namespace ServiceStack.Redis
         public string GetValue(string key)
         {
             return db.StringGet(key);
+        }
+
+        public bool ContainsKey(string key)
+        {
+            return db.KeyExists(key);
         }
 
         public List<string> GetAllKeys()

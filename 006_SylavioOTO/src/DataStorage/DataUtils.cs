@@ -226,9 +226,8 @@ namespace Sylavio.OTO.DataStorage
             }
 
             byte[] _buf;
-            // FileShare.None makes a second reader that opens the file at the same moment fail
-            // with an IOException instead of sharing it.
-            using (var _f = (new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.None)))
+            // FileShare.Read lets a second reader open the file at the same moment.
+            using (var _f = (new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.Read)))
             {
                 _buf = new byte[_f.Length];
                 _f.Read(_buf, 0, _buf.Length);

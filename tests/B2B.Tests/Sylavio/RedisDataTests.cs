@@ -27,6 +27,8 @@ namespace B2B.Tests.Sylavio
             string setKey = NewKey(), listKey = NewKey();
             Assert.True(RedisData.WriteRedisData(setKey, new HashSet<string> { "b", "a" }));
             Assert.True(RedisData.WriteRedisData(listKey, new List<string> { "x", "y", "x" }));
+            Assert.False(RedisData.WriteRedisData(setKey, new HashSet<string> { "c" }));
+            Assert.False(RedisData.WriteRedisData(listKey, new List<string> { "z" }));
             Assert.Equal(new[] { "a", "b" }, RedisData.ReadRedisData<HashSet<string>>(setKey).OrderBy(s => s));
             Assert.Equal(new[] { "x", "y", "x" }, RedisData.ReadRedisData<List<string>>(listKey));
         }
@@ -49,6 +51,7 @@ namespace B2B.Tests.Sylavio
             Assert.Null(RedisData.ReadRedisData<List<string>>(key));
             Assert.Equal(0, RedisData.ReadRedisData<int>(key));
             Assert.Equal("none", new RedisData().ReadRedisData(key, "none"));
+            Assert.Equal(7, new RedisData().ReadRedisData(key, 7));
         }
 
         [Fact]
