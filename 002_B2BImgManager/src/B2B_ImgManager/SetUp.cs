@@ -70,11 +70,11 @@ namespace B2B_ImgManager
             }
             catch (Exception ex)
             {
-                // After any error, clicking OK on the box makes the method return true, so a
-                // failed publish still reports success.
+                // After any error the box is shown and the method returns false, so a failed
+                // publish is reported as a failure.
                 if (MessageBox.Show(ex.Message, "错误信息", MessageBoxButtons.OK, MessageBoxIcon.Error) == DialogResult.OK)
                 {
-                    Sucee = true;
+                    Sucee = false;
                 }
             }
             return Sucee;
@@ -96,9 +96,8 @@ namespace B2B_ImgManager
                 // Takes the last path segment of WriteImagePath as the database id, e.g.
                 // "D:\img\abc" gives "abc"; with no backslash the id is empty.
                 AppUtils.DbId = string.IsNullOrEmpty(path) ? "" : (indexof < 0) ? "" : path.Substring(indexof + 1, path.Length - indexof - 1);
-                // Keeps everything before the last backslash. If the path is non-empty but has no
-                // backslash, indexof is -1 and Substring throws.
-                string ImgPath = string.IsNullOrEmpty(path) ? "" : path.Substring(0, indexof);   
+                // Keeps everything before the last backslash; a path with no backslash is kept whole.
+                string ImgPath = string.IsNullOrEmpty(path) ? "" : (indexof < 0) ? path : path.Substring(0, indexof);   
                 #endregion
 
                 string ImgImgDir = AppUtils.WebName + "image";
@@ -109,7 +108,7 @@ namespace B2B_ImgManager
 
                 Process p = new Process();
                 p.StartInfo.FileName = ncarpaExe;
-                p.StartInfo.Arguments = string.Format("{0}  {1} {2}", ImgImgDir, AppUtils.ImgDir, "-version v4.0.30319");//外部参数
+                p.StartInfo.Arguments = string.Format("{0}  \"{1}\" {2}", ImgImgDir, AppUtils.ImgDir, "-version v4.0.30319");//外部参数
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.RedirectStandardOutput = true;

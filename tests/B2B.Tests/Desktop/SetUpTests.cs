@@ -81,6 +81,11 @@ namespace B2B.Tests.Desktop
             Fields();
             IHashObject read = new SetUp().GetImgDirFromDb();
             string dbid = read.GetValue<string>("dbid"), pics = read.GetValue<string>("picpath");
+            // The folder typed in the window holds a space: ncarpa.exe gets it as one argument.
+            string spaced = Path.Combine(Work, "pic dir");
+            Directory.CreateDirectory(Path.Combine(spaced, dbid, "big"));
+            File.Copy(Path.Combine(pics, dbid, "big", "P001_1.jpg"), Path.Combine(spaced, dbid, "big", "P001_1.jpg"));
+            pics = spaced;
             string run = Path.Combine(Work, "run"), site = Path.Combine(Work, "b2b", "Web.config");
             File.Copy(Path.Combine(B2B.Tests.Web.SiteFixture.Root, "004_NorvoDorB2BWeb", "Web.config"), site);
             string connect = Setting(site, "B2BConnectDB");
