@@ -72,8 +72,8 @@ namespace NorvoDor.Utils
         {
             DateTime curtDate = Convert.ToDateTime(DateTime.Now.ToShortDateString());
             string sql = "IF  exists(select 1  from  TB_OrderType where  typecode = @typecode) \r\n   BEGIN\r\n\t  IF  exists(select 1  from  TB_OrderType where  typecode = @typecode and codeday = @date) \t  \r\n\t\tBEGIN\r\n\t\t\tupdate  TB_OrderType set codemaxid = codemaxid + 1 where typecode = @typecode and codeday = @date       ----不存在则更新数据\r\n\t\t\tselect codemaxid from TB_OrderType where typecode = @typecode and codeday = @date\r\n\t\tEND\r\n\t  else\r\n\t\tBEGIN\r\n\t\t\tupdate  TB_OrderType set codemaxid = 1, codeday = @date where typecode = @typecode       ----不存在则更新数据\r\n\t\t\tselect 1 as codemaxid\r\n\t\tEND\r\n    END\r\nelse \r\n   begin             \r\n      insert into TB_OrderType(typecode,codeday,codemaxid) values(@typecode, @date,1)   ----不存在则插入数据\r\n      select 1 as codemaxid\r\n   end";
-            // The check, update and read run in one transaction, so two requests for the same type
-            // cannot read the same number.
+            // The check, update and read run in one transaction, so the number a request sets is
+            // the one it reads; another request for the same type waits for its commit.
             bool begun = db.HasBegunTransaction;
             if (!begun) db.BeginTransaction();
             IHashObject obj;

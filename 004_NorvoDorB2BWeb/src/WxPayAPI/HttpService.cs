@@ -59,7 +59,7 @@ namespace NorvoDor.B2B.Web.WxPayAPI
                 {
                     string physicsPath = System.Web.HttpContext.Current.Request.PhysicalApplicationPath;
                     string path = physicsPath ?? "";
-                    X509Certificate2 cert = new X509Certificate2( path + WxPayConfig.SSLCERT_PATH , WxPayConfig.SSLCERT_PASSWORD);
+                    X509Certificate2 cert = new X509Certificate2( path + WxPayConfig.SSLCERT_PATH , "");
                     request.ClientCertificates.Add(cert);
                     LogUtils.LogToTxt("WxPayApi:PostXml used cert");
                 }

@@ -24,9 +24,8 @@ namespace NorvoDor.B2B.Web.WxPayAPI
         //公众帐号secert（仅JSAPI支付的时候需要配置）
         public static string APPSECRET { get { return Get("appsecret"); } }
 
-        //商户证书（相对站点根目录的路径、证书密码，密码默认为商户号），仅退款等需要证书的接口使用
+        //商户证书文件（相对站点根目录），仅退款等需要证书的接口使用
         public static string SSLCERT_PATH { get { return ConfigurationManager.AppSettings["WxPaySslCertPath"] ?? "cert/apiclient_cert.p12"; } }
-        public static string SSLCERT_PASSWORD { get { return ConfigurationManager.AppSettings["WxPaySslCertPassword"] ?? MCHID; } }
 
         //微信付款收款的进销存账户
         public static string JXCAccountid { get { return Get("accountid"); } }
