@@ -61,8 +61,8 @@ namespace B2B.Tests.Goods
             Assert.Equal("S02,M,37;S03,L,42;S04,XL,47", sku[0].GetValue<string>("sizes"));
             Assert.Equal(1, model.GetValue<int>("skuflag"));
             IHashObject name;
-            using (DbHelper db = AppUtils.CreateDbHelper()) name = CommentData.GetInstance().GetGoodsSkuName(new HashObject { { "goodsid", "P001" } }, db);
-            Assert.Equal(new object[] { "C01", 1, "颜色/尺码" }, new object[] { name.GetValue<IHashObject>("objdata").GetValue<string>("colorid"), name.GetValue<IHashObject>("objdata").GetValue<int>("skuflag"), name.GetValue<IHashObject>("objdata").GetValue<string>("skuname") });
+            using (DbHelper db = AppUtils.CreateDbHelper()) name = CommentData.GetInstance().GetGoodsSkuName(new HashObject { { "goodsid", "P001" } }, db).GetValue<IHashObject>("objdata");
+            Assert.Equal(new object[] { "C01", 1, "颜色/尺码" }, new object[] { name.GetValue<string>("colorid"), name.GetValue<int>("skuflag"), name.GetValue<string>("skuname") });
             Assert.Equal("P001_1.jpg,P001_2.jpg", string.Join(",", model.GetValue<IHashObjectList>("goodsimgs").Select(i => i.GetValue<string>("picname"))));
             Assert.Equal("P001_d1.jpg", model.GetValue<IHashObjectList>("goodsdetailimgs")[0].GetValue<string>("picname"));
             Assert.Equal("P002", string.Join(",", model.GetValue<IHashObjectList>("linkgoods").Select(g => g.GetValue<string>("ptypeid"))));
