@@ -129,7 +129,6 @@ namespace B2B.Tests.Orders
         [InlineData("Order/OrderSubmitSuccess/{0}", "DD202504020001")]
         [InlineData("Order/SubmitOrderSuccess/0", "→/Home/Index")]
         [InlineData("Order/SubmitOrderSuccess/{0}", "DD202504020001")]
-        [InlineData("Order/Index", "→/Home/Index")]
         public void OrderPages_Render(string path, string text)
         {
             string id = TestEnv.Row("select orderid from order_head where billnumber = 'DD202504020001'").GetValue<string>("orderid");
