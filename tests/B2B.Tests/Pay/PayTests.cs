@@ -201,7 +201,7 @@ namespace B2B.Tests.Pay
                 Assert.Contains("支付成功", client.GetStringAsync(paid.Headers.Location).Result);
 
                 Dictionary<string, string> back = HttpUtility.ParseQueryString(paid.Headers.Location.Query).AllKeys.ToDictionary(k => k, k => HttpUtility.ParseQueryString(paid.Headers.Location.Query)[k]);
-                back["sign"] = "0" + back["sign"].Substring(1);
+                back["sign"] = (back["sign"][0] == '0' ? "1" : "0") + back["sign"].Substring(1);
                 Assert.Equal("fail", client.PostAsync("OnLinePay/AliNotify", new FormUrlEncodedContent(back)).Result.Content.ReadAsStringAsync().Result);
                 back["total_fee"] = "1.00";
                 back["sign"] = AliSign(back);
