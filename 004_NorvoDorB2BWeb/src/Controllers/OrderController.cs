@@ -239,16 +239,17 @@ namespace NorvoDor.B2B.Web.Controllers
             }
             OrderBusiness business = OrderBusiness.GetInstance();
             IHashObject hashOrder = business.SubmitOrderSuccess(id);
-            // A failed return object redirects home; a successful one is rendered as the model.
+            // A failed return object redirects home; a successful one shows the placed order on the
+            // same page as OrderSubmitSuccess.
             if (!NorvoDor.Utils.AppUtils.ReturnObject.CheckReturnObjectIsOk(hashOrder))
             {
                 return Redirect("~/Home/Index");
             }
             else
             {
-                ViewData.Model = hashOrder;
+                ViewData.Model = hashOrder.GetValue<IHashObject>("data");
             }
-            return View();
+            return View("OrderSubmitSuccess");
         }
 
         /// <summary>
