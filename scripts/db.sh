@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts MariaDB (the stand-in for SQL Server) on 127.0.0.1:${B2B_DB_PORT:-3307} and, when the
-# database ${B2B_DB:-b2b} is missing or "fresh" is given, creates it from 003_NorvoDorB2BDAL/db/.
+# database ${B2B_DB:-b2b} is missing or "fresh" is given, creates it from NorvoDor.B2B.DAL/db/.
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 dir=${B2B_DB_DIR:-/tmp/b2b-mariadb}
@@ -18,5 +18,5 @@ if ! [ -S "$sock" ] || ! mariadb -uroot --socket="$sock" -e "select 1" >/dev/nul
   for i in $(seq 1 60); do mariadb -uroot --socket="$sock" -e "select 1" >/dev/null 2>&1 && break; sleep 0.5; done
 fi
 if [ "$1" = fresh ] || ! mariadb -uroot --socket="$sock" -e "use \`$db\`" >/dev/null 2>&1; then
-  "$root/003_NorvoDorB2BDAL/db/create.sh" "$db" "$sock"
+  "$root/NorvoDor.B2B.DAL/db/create.sh" "$db" "$sock"
 fi
