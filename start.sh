@@ -5,5 +5,5 @@ cd "$(dirname "$0")"
 bash scripts/db.sh
 bash scripts/redis.sh
 bash scripts/paygate.sh
-[ -f 004_NorvoDorB2BWeb/bin/NorvoDor.B2B.Web.dll ] || dotnet build B2B.slnx
+[ -f NorvoDor.B2B.Web/bin/NorvoDor.B2B.Web.dll ] || dotnet build B2B.slnx
 bash scripts/site.sh

@@ -5,6 +5,6 @@ root=$(cd "$(dirname "$0")/.." && pwd)
 bin=$root/002_B2BImgManager/bin/Debug/net48
 [ -f "$bin/B2B_ImgManager.exe" ] || dotnet build "$root/B2B.slnx"
 cd "$bin"
-ln -sfn "$root/004_NorvoDorB2BWeb" b2b
+ln -sfn "$root/NorvoDor.B2B.Web" b2b
 export MONO_IOMAP=all
 if [ -n "$DISPLAY" ]; then exec mono B2B_ImgManager.exe; else exec xvfb-run -a mono B2B_ImgManager.exe; fi

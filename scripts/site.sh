@@ -1,10 +1,10 @@
 #!/usr/bin/env bash
 # Serves a site folder (default: the web shop) with fastcgi-mono-server4 behind nginx on 127.0.0.1.
-# usage: site.sh [site-dir] [port] [fastcgi-port] [run-dir]   (defaults: 004_NorvoDorB2BWeb 8080 9000 /tmp/b2b-run)
+# usage: site.sh [site-dir] [port] [fastcgi-port] [run-dir]   (defaults: NorvoDor.B2B.Web 8080 9000 /tmp/b2b-run)
 # nginx also includes run-dir/vdirs/*.conf: the virtual directories the setup tool publishes.
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
-site=$(cd "${1:-$root/004_NorvoDorB2BWeb}" && pwd)
+site=$(cd "${1:-$root/NorvoDor.B2B.Web}" && pwd)
 port=${2:-8080}; fcgi=${3:-9000}; run=${4:-${B2B_RUN:-/tmp/b2b-run}}
 mkdir -p "$run/vdirs" "$run/nginx" "$site/xls" "$site/log"
 export MONO_IOMAP=all

@@ -87,7 +87,7 @@ namespace B2B.Tests.Desktop
             File.Copy(Path.Combine(pics, dbid, "big", "P001_1.jpg"), Path.Combine(spaced, dbid, "big", "P001_1.jpg"));
             pics = spaced;
             string run = Path.Combine(Work, "run"), site = Path.Combine(Work, "b2b", "Web.config");
-            File.Copy(Path.Combine(B2B.Tests.Web.SiteFixture.Root, "004_NorvoDorB2BWeb", "Web.config"), site);
+            File.Copy(Path.Combine(B2B.Tests.Web.SiteFixture.Root, "NorvoDor.B2B.Web", "Web.config"), site);
             string connect = Setting(site, "B2BConnectDB");
             File.WriteAllText(Path.Combine(pics, "Web.config"), "<configuration><appSettings><add key=\"old\" value=\"1\" /></appSettings></configuration>");
 

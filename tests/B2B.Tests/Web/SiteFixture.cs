@@ -29,7 +29,7 @@ namespace B2B.Tests.Web
 
         public SiteFixture()
         {
-            string shipped = Path.Combine(Root, "004_NorvoDorB2BWeb");
+            string shipped = Path.Combine(Root, "NorvoDor.B2B.Web");
             foreach (string part in new[] { "bin", "Views", "npoi", "ViewStatic" })
                 if (Directory.Exists(Path.Combine(shipped, part))) Copy(Path.Combine(shipped, part), Path.Combine(SiteDir, part));
             File.Copy(Path.Combine(shipped, "Global.asax"), Path.Combine(SiteDir, "Global.asax"));

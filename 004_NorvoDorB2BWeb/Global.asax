@@ -1,1 +1,0 @@
-<%@ Application Codebehind="src/Global.asax.cs" Inherits="NorvoDor.B2B.Web.MvcApplication" Language="C#" %>

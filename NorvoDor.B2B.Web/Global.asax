@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="NorvoDor.B2B.Web.MvcApplication" Language="C#" %>
