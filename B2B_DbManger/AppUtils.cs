@@ -6,9 +6,9 @@ namespace B2B_DbManger
 {
     public static class AppUtils
     {
-        static string dbConntion = string.Empty;
+        static string dbConnection = string.Empty;
         static string dataSource = string.Empty;
-        static string cataLog = string.Empty;
+        static string catalog = string.Empty;
         static string userId = string.Empty;
         static string passWord = string.Empty;
         static string imgDir = string.Empty;
@@ -32,12 +32,12 @@ namespace B2B_DbManger
         }
 
         /// <summary>
-        /// 操作数据块
+        /// 操作数据库
         /// </summary>
-        public static string CataLog
+        public static string Catalog
         {
-            get { return AppUtils.cataLog; }
-            set { AppUtils.cataLog = value; }
+            get { return AppUtils.catalog; }
+            set { AppUtils.catalog = value; }
         }
 
         /// <summary>
@@ -61,12 +61,12 @@ namespace B2B_DbManger
         /// <summary>
         /// 数据库连接串
         /// </summary>
-        public static string DbConntion
+        public static string DbConnection
         {
             // The getter rebuilds the string from the four parts on every read, so a value set
             // here is overwritten and never returned.
             get { return GetDbConn(); }
-            set { dbConntion = value; }
+            set { dbConnection = value; }
         }
 
         /// <summary>
@@ -96,9 +96,9 @@ namespace B2B_DbManger
         {
             // Values are inserted as-is with no escaping; empty parts give an empty setting such
             // as "Data Source=;" rather than an error.
-            dbConntion = string.Format("Data Source={0};Initial Catalog={1};User Id = {2};Password ={3};",
-                DataSource, CataLog, UserId, PassWord);
-            return dbConntion;
+            dbConnection = string.Format("Data Source={0};Initial Catalog={1};User Id = {2};Password ={3};",
+                DataSource, Catalog, UserId, PassWord);
+            return dbConnection;
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace B2B_DbManger
         public static string Port { get { return port; } set { port = value; } }
 
         /// <summary>
-        /// Uses the connection string built from the current DataSource, CataLog, UserId and
+        /// Uses the connection string built from the current DataSource, Catalog, UserId and
         /// PassWord.
         /// </summary>
         public static DbHelper CreateDbHelper()
@@ -117,7 +117,7 @@ namespace B2B_DbManger
             DbHelper dbHelper = null;
             // Any failure from the helper's constructor is replaced by one generic message and the
             // original exception is dropped.
-            try { dbHelper = new DbHelper(DbConntion); }
+            try { dbHelper = new DbHelper(DbConnection); }
             catch (Exception) { throw new Exception("数据库连接错误！"); }
             return dbHelper;
         }

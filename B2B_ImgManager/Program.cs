@@ -65,7 +65,7 @@ namespace B2B_ImgManager
         void ApplyFields()
         {
             AppUtils.DataSource = server.Text;
-            AppUtils.CataLog = database.Text;
+            AppUtils.Catalog = database.Text;
             AppUtils.UserId = user.Text;
             AppUtils.PassWord = password.Text;
             AppUtils.ImgDir = imgDir.Text;
@@ -75,7 +75,7 @@ namespace B2B_ImgManager
         void TestConnection(object sender, EventArgs e)
         {
             ApplyFields();
-            IHashObject ret = setUp.TestCnn_GetDataBaselst(AppUtils.DbConntion);
+            IHashObject ret = setUp.TestConnection_GetDatabaseList(AppUtils.DbConnection);
             if (ret.GetValue<int>("recode", -1) != 0)
             {
                 result.Text = ret.GetValue<string>("remsg", "");
@@ -113,7 +113,7 @@ namespace B2B_ImgManager
         {
             ApplyFields();
             BackgroundWorker worker = new BackgroundWorker();
-            worker.DoWork += setUp.bckgrodwrk_DoWork;
+            worker.DoWork += setUp.backgroundWorker_DoWork;
             worker.RunWorkerCompleted += (s, args) =>
                 result.Text = args.Error != null ? args.Error.Message : (bool)args.Result ? "发布成功" : "发布失败";
             result.Text = "正在发布...";

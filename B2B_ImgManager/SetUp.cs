@@ -17,7 +17,7 @@ namespace B2B_ImgManager
     public class SetUp
     {
         //测试数据库连接
-        public IHashObject TestCnn_GetDataBaselst(string connstr)
+        public IHashObject TestConnection_GetDatabaseList(string connstr)
         {
             IHashObject ret = new HashObject(new string[] { "recode", "remsg", "result" }, 0, "ok");
             IHashObjectList dbs = null;
@@ -37,7 +37,7 @@ namespace B2B_ImgManager
             return ret;
         }
         
-        public void bckgrodwrk_DoWork(object sender, DoWorkEventArgs e)
+        public void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             e.Result = this.DoWork();
         }
@@ -47,7 +47,7 @@ namespace B2B_ImgManager
         /// </summary>
         public bool DoWork()
         {
-            bool Sucee = false;
+            bool success = false;
             try
             {
                 // Server name and port must be set before ModifyWebConfig, which builds
@@ -56,7 +56,7 @@ namespace B2B_ImgManager
                 AppUtils.Port = GetIIsWebServerPort();
                 // The virtual directory step also sets AppUtils.DbId, which ModifyWebConfig writes
                 // into both image addresses.
-                bool res = InstallVritualDirectory();
+                bool res = InstallVirtualDirectory();
                 if (!res)
                 {
                     throw new NullReferenceException("创建虚拟目录失败");
@@ -66,71 +66,65 @@ namespace B2B_ImgManager
                 {
                     throw new NullReferenceException("修改配置文件失败");
                 }
-                Sucee = true;
+                success = true;
             }
             catch (Exception ex)
             {
                 // After any error the box is shown and the method returns false, so a failed
                 // publish is reported as a failure.
-                if (MessageBox.Show(ex.Message, "错误信息", MessageBoxButtons.OK, MessageBoxIcon.Error) == DialogResult.OK)
-                {
-                    Sucee = false;
-                }
+                MessageBox.Show(ex.Message, "错误信息", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            return Sucee;
+            return success;
         }
         //创建IIS虚拟目录
-        private bool InstallVritualDirectory()
+        private bool InstallVirtualDirectory()
         {
             string ncarpaExe = AppUtils.SysDir + "\\ncarpa.exe";
             try
             {
                 #region 从配置文件读取路径及数据库guid
-                string AppName = AppUtils.SysDir + "\\b2b\\Web.config";
-                ExeConfigurationFileMap mp = new ExeConfigurationFileMap();
-                mp.ExeConfigFilename = AppName;
-                Configuration config = ConfigurationManager.OpenMappedExeConfiguration(mp, ConfigurationUserLevel.None);
+                string webConfigPath = AppUtils.SysDir + "\\b2b\\Web.config";
+                ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
+                fileMap.ExeConfigFilename = webConfigPath;
+                Configuration config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
                 string path = GetAppConfig(config, "WriteImagePath"); //从配置文件读取对应图片存放
                 int indexof = -1;
                 if (!string.IsNullOrEmpty(path)) indexof = path.LastIndexOf("\\");
                 // Takes the last path segment of WriteImagePath as the database id, e.g.
                 // "D:\img\abc" gives "abc"; with no backslash the id is empty.
                 AppUtils.DbId = string.IsNullOrEmpty(path) ? "" : (indexof < 0) ? "" : path.Substring(indexof + 1, path.Length - indexof - 1);
-                // Keeps everything before the last backslash; a path with no backslash is kept whole.
-                string ImgPath = string.IsNullOrEmpty(path) ? "" : (indexof < 0) ? path : path.Substring(0, indexof);   
                 #endregion
 
-                string ImgImgDir = AppUtils.WebName + "image";
+                string virtualDirName = AppUtils.WebName + "image";
                 IISAdmin admin = new IISAdmin();
                 // Removes any existing image virtual directory first so ncarpa.exe can create it
                 // again.
-                admin.DeleteVirtualDir(ImgImgDir);
+                admin.DeleteVirtualDir(virtualDirName);
 
                 Process p = new Process();
                 p.StartInfo.FileName = ncarpaExe;
-                p.StartInfo.Arguments = string.Format("{0}  \"{1}\" {2}", ImgImgDir, AppUtils.ImgDir, "-version v4.0.30319");//外部参数
+                p.StartInfo.Arguments = string.Format("{0}  \"{1}\" {2}", virtualDirName, AppUtils.ImgDir, "-version v4.0.30319");//外部参数
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.RedirectStandardOutput = true;
                 p.Start();
                 // Reads all output before WaitForExit so a full redirected output buffer cannot
                 // block the child process.
-                string output1 = p.StandardOutput.ReadToEnd();
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
-                if (!string.IsNullOrEmpty(output1))
+                if (!string.IsNullOrEmpty(output))
                 {
-                    Console.WriteLine(output1);
+                    Console.WriteLine(output);
                 }
 
                 //删除图片站点根目录下Web.config
-                if (System.IO.File.Exists(AppUtils.ImgDir + "/Web.config"))
+                if (File.Exists(AppUtils.ImgDir + "/Web.config"))
                 {
-                    System.IO.File.Delete(AppUtils.ImgDir + "/Web.config");
+                    File.Delete(AppUtils.ImgDir + "/Web.config");
                 }
                 // Only exit code 1 from ncarpa.exe counts as success here; 0 is treated as
                 // failure.
-                bool ret = p.ExitCode == 1;
-                return ret;
+                return p.ExitCode == 1;
             }
             catch (Exception ex)
             {
@@ -143,16 +137,14 @@ namespace B2B_ImgManager
         /// </summary>
         public static string GetAppConfig(Configuration config, string strKey)
         {
-            string ConfigValue;
-            string[] str = config.AppSettings.Settings.AllKeys;
-            for (int i = 0; i < str.Length; i++)
+            string[] keys = config.AppSettings.Settings.AllKeys;
+            for (int i = 0; i < keys.Length; i++)
             {
-                ConfigValue = str[i];
-                if (ConfigValue == strKey)
+                if (keys[i] == strKey)
                 {
                     // Only keys listed in AllKeys are looked up, so a missing key returns "" and
                     // does not throw.
-                    return config.AppSettings.Settings[strKey].Value.ToString();
+                    return config.AppSettings.Settings[strKey].Value;
                 }
             }
             return "";
@@ -166,32 +158,30 @@ namespace B2B_ImgManager
             bool issuccess = false;
             try
             {
-                string AppWebPath = AppUtils.ImgDir.Replace("\\", "/") + "/Web.config";
-                string AppName = AppUtils.SysDir + "\\b2b\\Web.config";
-                ExeConfigurationFileMap mp = new ExeConfigurationFileMap();
-                mp.ExeConfigFilename = AppName;
-                Configuration config = ConfigurationManager.OpenMappedExeConfiguration(mp, ConfigurationUserLevel.None);
+                string imgWebConfigPath = AppUtils.ImgDir.Replace("\\", "/") + "/Web.config";
+                string webConfigPath = AppUtils.SysDir + "\\b2b\\Web.config";
+                ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
+                fileMap.ExeConfigFilename = webConfigPath;
+                Configuration config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
                 // The connection string is read before WriteImagePath and VisitImagePath are
                 // changed in the same file.
-                string args = GetAppConfig(config, "B2BConnectDB");
+                string connectString = GetAppConfig(config, "B2BConnectDB");
 
-                ConfigurationOperator operate = new ConfigurationOperator(AppName);
+                ConfigurationOperator operate = new ConfigurationOperator(webConfigPath);
                 operate.SetAppSetting("WriteImagePath", AppUtils.ImgDir + "\\" + AppUtils.DbId);//写图片存放地址
                 if (string.IsNullOrEmpty(AppUtils.Port) || AppUtils.Port.Equals("80"))
                 {
-                    operate = new ConfigurationOperator(AppName);
-                    operate.SetAppSetting("VisitImagePath", string.Format("http://{0}/{1}/{2}", AppUtils.ServerName.ToString(), AppUtils.WebName.ToString() + "image", AppUtils.DbId + "/"));//访问图片地址
+                    operate.SetAppSetting("VisitImagePath", string.Format("http://{0}/{1}/{2}", AppUtils.ServerName, AppUtils.WebName + "image", AppUtils.DbId + "/"));//访问图片地址
                 }
                 else
                 {
-                    operate = new ConfigurationOperator(AppName);
-                    operate.SetAppSetting("VisitImagePath", string.Format("http://{0}/{1}/{2}", AppUtils.ServerName.ToString() + ":" + AppUtils.Port.ToString(), AppUtils.WebName.ToString() + "image", AppUtils.DbId + "/"));//访问图片地址
+                    operate.SetAppSetting("VisitImagePath", string.Format("http://{0}/{1}/{2}", AppUtils.ServerName + ":" + AppUtils.Port, AppUtils.WebName + "image", AppUtils.DbId + "/"));//访问图片地址
                 }
 
                 // Copies the B2BConnectDB value read from the b2b site's config into the image
                 // directory's Web.config.
-                operate = new ConfigurationOperator(AppWebPath);
-                operate.SetAppSetting("B2BConnectDB", args);
+                operate = new ConfigurationOperator(imgWebConfigPath);
+                operate.SetAppSetting("B2BConnectDB", connectString);
                 issuccess = true;
             }
             catch (Exception ex)
@@ -204,18 +194,16 @@ namespace B2B_ImgManager
         //获取本机IP地址
         private string GetIpAddress()
         {
-            string ipAddresStr = "localhost";
-            System.Net.IPAddress[] ip = System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName());
-            foreach (System.Net.IPAddress ipadr in ip)
+            System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName());
+            foreach (System.Net.IPAddress address in addresses)
             {
                 //InterNetwork为IPv4地址
-                if (ipadr.AddressFamily.ToString().ToLower().Equals("internetwork"))
+                if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                 {
-                    ipAddresStr = ipadr.ToString();
-                    return ipAddresStr;
+                    return address.ToString();
                 }
             }
-            return ipAddresStr;
+            return "localhost";
         }
         //获取IIs服务默认配置端口
         public string GetIIsWebServerPort()
@@ -230,10 +218,10 @@ namespace B2B_ImgManager
                     {
                         if (site.SchemaClassName.Equals("IIsWebServer"))
                         {
-                            string serverbingsStr = site.Properties["Serverbindings"].Value.ToString();
+                            string serverBindings = site.Properties["Serverbindings"].Value.ToString();
                             // Serverbindings has the form "ip:port:host", so index 1 is the port.
                             // Only the first IIsWebServer site is read.
-                            port = serverbingsStr.Split(':')[1];
+                            port = serverBindings.Split(':')[1];
                             break;
                         }
                     }
@@ -248,10 +236,10 @@ namespace B2B_ImgManager
             try
             {
                 string serverName = "W3SVC";
-                ServiceController service1 = new ServiceController(serverName);
+                ServiceController service = new ServiceController(serverName);
                 // Creating the controller does not query the service; reading ServiceName throws
                 // if W3SVC is not installed, which gives false.
-                if (service1.ServiceName.Equals(serverName))
+                if (service.ServiceName.Equals(serverName))
                     return true;
             }
             catch { }
@@ -263,7 +251,6 @@ namespace B2B_ImgManager
         /// </summary>
         public IHashObject GetImgDirFromDb()
         {
-            String recypath = string.Empty;
             IHashObject objParams = new HashObject();
             IHashObject ret = new HashObject(new string[] { "recode", "remsg" }, 0, "ok");
             DataTable pictable = null;

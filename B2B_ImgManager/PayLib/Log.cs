@@ -20,14 +20,14 @@ namespace PayLib
             {
                 Directory.CreateDirectory(path);
             }
-            string s = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            string timeStr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             // There is one file per calendar day, e.g. setdb_2024-01-31.log, and each call appends
             // to it.
             string FilePath = path + "/setdb_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
             StreamWriter stream = File.AppendText(FilePath);
             try
             {
-                string text = s + " " + type + " " + className + ": " + content;
+                string text = timeStr + " " + type + " " + className + ": " + content;
                 stream.WriteLine(text);
             }
             finally

@@ -1,4 +1,4 @@
-// Stand-in for ncarpa.exe, the outside tool the setup tool (002 SetUp) starts to create the IIS virtual
+// Stand-in for ncarpa.exe, the outside tool the setup tool (B2B_ImgManager's SetUp) starts to create the IIS virtual
 // directory: "ncarpa.exe <name> <folder> -version v4.0.30319". The web server here is nginx, whose
 // nginx.conf includes ${B2B_RUN:-/tmp/b2b-run}/vdirs/*.conf in its server block: it writes
 // vdirs/<name>.conf with "location /<name>/ { alias <folder>/; }", reloads nginx if it runs, and exits

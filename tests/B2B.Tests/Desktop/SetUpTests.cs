@@ -33,7 +33,7 @@ namespace B2B.Tests.Desktop
         static void Fields(string password = "b2b")
         {
             AppUtils.DataSource = "127.0.0.1,3307";
-            AppUtils.CataLog = TestEnv.Db;
+            AppUtils.Catalog = TestEnv.Db;
             AppUtils.UserId = "b2b";
             AppUtils.PassWord = password;
         }
@@ -48,12 +48,12 @@ namespace B2B.Tests.Desktop
         public void TestConnectionListsDatabases()
         {
             Fields();
-            IHashObject ret = new SetUp().TestCnn_GetDataBaselst(AppUtils.DbConntion);
+            IHashObject ret = new SetUp().TestConnection_GetDatabaseList(AppUtils.DbConnection);
             Assert.Equal(0, ret["recode"]);
             Assert.Contains(ret.GetValue<IHashObjectList>("result"), db => db.GetValue<string>("name") == TestEnv.Db);
 
             Fields("wrong");
-            ret = new SetUp().TestCnn_GetDataBaselst(AppUtils.DbConntion);
+            ret = new SetUp().TestConnection_GetDatabaseList(AppUtils.DbConnection);
             Assert.Equal(-1, ret["recode"]);
             Assert.Equal("数据库连接错误", ret["remsg"]);
         }
@@ -108,7 +108,7 @@ namespace B2B.Tests.Desktop
             {
                 AppUtils.ImgDir = pics;
                 DoWorkEventArgs e = new DoWorkEventArgs(null);
-                new SetUp().bckgrodwrk_DoWork(null, e);
+                new SetUp().backgroundWorker_DoWork(null, e);
                 Assert.Equal(true, e.Result);
 
                 Assert.Equal(pics + "\\" + dbid, Setting(site, "WriteImagePath"));
