@@ -13,7 +13,7 @@ using AppUtils = B2B_DbManger.AppUtils;
 
 namespace B2B.Tests.Desktop
 {
-    /// <summary>Job 14: the setup tool's SetUp, driven as its window drives it.</summary>
+    /// <summary>The setup tool's SetUp, driven as its window drives it.</summary>
     public class SetUpTests
     {
         /// <summary>SysDir, the current directory when AppUtils is first used: ncarpa.exe and b2b/Web.config.</summary>

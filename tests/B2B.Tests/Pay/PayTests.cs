@@ -18,7 +18,7 @@ using ZXing;
 
 namespace B2B.Tests.Pay
 {
-    /// <summary>Job 9: pay orders, advance payment, voucher upload, WeChat Pay and Alipay against the stand-in gateway.</summary>
+    /// <summary>Pay orders, advance payment, voucher upload, WeChat Pay and Alipay against the stand-in gateway.</summary>
     [Collection("site")]
     public class PayTests : IDisposable
     {
