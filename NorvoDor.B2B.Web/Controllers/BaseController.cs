@@ -27,8 +27,8 @@ namespace NorvoDor.B2B.Web.Controllers
         /// </summary>
         protected const int Sendmsg_Vali_Second = 120; //60为1分钟
 
-        public const string Rediret_Url_Key = "rediret_url";
-        protected string Rediret_Url = "";
+        public const string Redirect_Url_Key = "rediret_url";
+        protected string Redirect_Url = "";
 
         /// <summary>
         /// 获取get页面参数，返回StringColletion
@@ -37,11 +37,11 @@ namespace NorvoDor.B2B.Web.Controllers
         public virtual IDictionary<string, string> PageParams()
         {
             IDictionary<string, string> pagePara = new Dictionary<string, string>();
-            foreach (string str in this.Request.QueryString.AllKeys)
+            foreach (string key in this.Request.QueryString.AllKeys)
             {
                 // NameValueCollection joins repeated values of one key with commas, so each key
                 // shows up once here.
-                pagePara.Add(str, this.Request.QueryString[str]);
+                pagePara.Add(key, this.Request.QueryString[key]);
             }
             return pagePara;
         }
@@ -53,11 +53,11 @@ namespace NorvoDor.B2B.Web.Controllers
         public virtual IHashObject HashPageParams()
         {
             IHashObject pagePara = new HashObject();
-            foreach (string str in this.Request.Form.AllKeys)
+            foreach (string key in this.Request.Form.AllKeys)
             {
                 // The indexer overwrites, so a later key with the same name replaces an earlier
                 // one.
-                pagePara[str] = this.Request.Form[str];
+                pagePara[key] = this.Request.Form[key];
             }
             return pagePara;
         }
@@ -68,9 +68,9 @@ namespace NorvoDor.B2B.Web.Controllers
         public IHashObject HashPageParams(NameValueCollection page)
         {
             IHashObject pagePara = new HashObject();
-            foreach (string str in page.AllKeys)
+            foreach (string key in page.AllKeys)
             {
-                pagePara[str] = page[str];
+                pagePara[key] = page[key];
             }
             return pagePara;
         }
@@ -116,19 +116,19 @@ namespace NorvoDor.B2B.Web.Controllers
         /// </summary>
         public bool IsLostSessionForJsonResult(ref IHashObject objReturn)
         {
-            bool bbol = false;
+            bool sessionLost = false;
             if (String.IsNullOrEmpty(AppUtils.UserInfo.UserID))
             {
-                Rediret_Url = AppB2BSettings.SystemUrlPath + "/Login/Index";
+                Redirect_Url = AppB2BSettings.SystemUrlPath + "/Login/Index";
 
-                objReturn[Rediret_Url_Key] = Rediret_Url;
+                objReturn[Redirect_Url_Key] = Redirect_Url;
                 // -1 tells the client that the call failed.
                 objReturn["returndata"] = -1;
                 objReturn["returnmessage"] = "用户登录信息已失效，请重新登录！";
 
-                bbol = true;
+                sessionLost = true;
             }
-            return bbol;
+            return sessionLost;
         }
         #endregion
 
