@@ -24,12 +24,12 @@ namespace NorvoDor.B2B.Web.Controllers
             string timestamp = Request.Params["timestamp"];
             string sign = Request.Params["sign"];
 
-            string sstr = action + author + newsid + timestamp;
-            sstr = "SIGN_SALT_PREFIX" + sstr + "SIGN_SALT_SUFFIX";
-            sstr = CharCrypt.Encrypt_MD5(sstr);
+            string expectedSign = action + author + newsid + timestamp;
+            expectedSign = "SIGN_SALT_PREFIX" + expectedSign + "SIGN_SALT_SUFFIX";
+            expectedSign = CharCrypt.Encrypt_MD5(expectedSign);
 
             this.ViewBag.mtrue = 0;
-            if (sign != null && sstr.ToUpper() == sign.ToUpper()) {
+            if (sign != null && expectedSign.ToUpper() == sign.ToUpper()) {
                 this.ViewBag.mtrue = 1;
             }
 
@@ -55,11 +55,11 @@ namespace NorvoDor.B2B.Web.Controllers
             string content = Request.Params["content"];
 
             // 与编辑页相同的签名校验，签名不符不得保存
-            string sstr = CharCrypt.Encrypt_MD5("SIGN_SALT_PREFIX" + Request.Params["action"] + author + newsid + Request.Params["timestamp"] + "SIGN_SALT_SUFFIX");
+            string expectedSign = CharCrypt.Encrypt_MD5("SIGN_SALT_PREFIX" + Request.Params["action"] + author + newsid + Request.Params["timestamp"] + "SIGN_SALT_SUFFIX");
             string sign = Request.Params["sign"];
 
             IHashObject returnObj = new HashObject();
-            if (sign == null || sstr.ToUpper() != sign.ToUpper())
+            if (sign == null || expectedSign.ToUpper() != sign.ToUpper())
             {
                 returnObj["returndata"] = -1;
                 returnObj["returnmessage"] = "签名错误，无权编辑资讯。";
@@ -69,20 +69,20 @@ namespace NorvoDor.B2B.Web.Controllers
             {
                 try
                 {
-                    IHashObject hashPams = new HashObject();
+                    IHashObject outputParams = new HashObject();
                     db.AddParameter("@newsid", newsid);
                     db.AddParameter("@author", author);
                     db.AddParameter("@title", title);
                     db.AddParameter("@content ", content);
                     db.AddOutputParameter("errorcode", "");
                     db.AddOutputParameter("errmessage", "");
-                    db.ExecuteOutputParameterProcedureAndReturnValue("pB2B_News_AddOrMod", ref hashPams);
-                    if (hashPams != null)
+                    db.ExecuteOutputParameterProcedureAndReturnValue("pB2B_News_AddOrMod", ref outputParams);
+                    if (outputParams != null)
                     {
-                        if (hashPams.GetValue<int>("errorcode", 0) < 0)
+                        if (outputParams.GetValue<int>("errorcode", 0) < 0)
                         {
                             returnObj["returndata"] = -1;
-                            returnObj["returnmessage"] = hashPams["errmessage"];
+                            returnObj["returnmessage"] = outputParams["errmessage"];
                             return Json(returnObj);
                         }
                     }
