@@ -23,15 +23,15 @@ namespace NorvoDor.B2B.Web.Controllers
             IHashObject returnObj = null;
             returnObj = UserCenterBusiness.GetInstance().GetUserAddrInfo();
 
-            IHashObjectList lstc = null;
-            IHashObjectList latster = null;
-            lstc = returnObj.GetValue<IHashObjectList>("lstprov",null);
-            latster = returnObj.GetValue<IHashObjectList>("lstaddr", null);
+            IHashObjectList lstprov = null;
+            IHashObjectList lstaddr = null;
+            lstprov = returnObj.GetValue<IHashObjectList>("lstprov",null);
+            lstaddr = returnObj.GetValue<IHashObjectList>("lstaddr", null);
 
 
 
-            ViewBag.lstprov = lstc;
-            ViewBag.lstaddr = latster; 
+            ViewBag.lstprov = lstprov;
+            ViewBag.lstaddr = lstaddr; 
 
             return View();
         }
