@@ -116,8 +116,8 @@ namespace NorvoDor.B2B.Web.Controllers
 
             // The submit-order list pages 6 SKUs at a time, while the change-goods popup below
             // uses 50 per page from the same query.
-            IHashObjectList lstProduceCertificate = OrderBusiness.GetInstance().GetGoodsSKUPagerData(_params, 6, ref _hashPage);
-            _hashReturn.Add("list", lstProduceCertificate);
+            IHashObjectList lstGoodsSKU = OrderBusiness.GetInstance().GetGoodsSKUPagerData(_params, 6, ref _hashPage);
+            _hashReturn.Add("list", lstGoodsSKU);
             _hashReturn.Add("page", _hashPage);
 
             // Sent as text/html so that form-based callers can read the JSON body. GET is allowed
@@ -139,10 +139,10 @@ namespace NorvoDor.B2B.Web.Controllers
             IHashObject _hashPage = new HashObject();
 
             //查询商品的列表信息
-            IHashObjectList lstProduceCertificate = OrderBusiness.GetInstance().GetGoodsSKUPagerData(_params, 50, ref _hashPage);
+            IHashObjectList lstGoodsSKU = OrderBusiness.GetInstance().GetGoodsSKUPagerData(_params, 50, ref _hashPage);
 
             //返回的数据信息
-            _hashReturn.Add("list", lstProduceCertificate);
+            _hashReturn.Add("list", lstGoodsSKU);
             _hashReturn.Add("page", _hashPage);
 
             return Json(_hashReturn, "text/html", JsonRequestBehavior.AllowGet);
