@@ -38,14 +38,14 @@ namespace NorvoDor.B2B.Web.Controllers
                 // through as received.
                 searchtext = HttpUtility.UrlDecode(searchtext);
             }
-            IHashObject PageParmas = new HashObject();
-            PageParmas.Add("typestt", typestt);
-            PageParmas.Add("typeid", typeid);
-            PageParmas.Add("searchtext", searchtext);
-            PageParmas.Add("sortname", sortname);
-            PageParmas.Add("sortorder", sortorder);
+            IHashObject pageParams = new HashObject();
+            pageParams.Add("typestt", typestt);
+            pageParams.Add("typeid", typeid);
+            pageParams.Add("searchtext", searchtext);
+            pageParams.Add("sortname", sortname);
+            pageParams.Add("sortorder", sortorder);
             // The false flag marks the first-page render; the AJAX page loader passes true.
-            IHashObject retData = GoodsListBusiness.GetInstance().GetGoodsListPagerData(PageParmas, GoodsListPagerSize, false);
+            IHashObject retData = GoodsListBusiness.GetInstance().GetGoodsListPagerData(pageParams, GoodsListPagerSize, false);
             //PageInfo分页组件信息
             IHashObject PageInfo = new HashObject();
             // The view always starts on page 1; later pages come from GoodsList_LoadPageData.
@@ -78,13 +78,13 @@ namespace NorvoDor.B2B.Web.Controllers
             {
                 searchtext = HttpUtility.UrlDecode(searchtext);
             }
-            IHashObject PageParmas = new HashObject();
-            PageParmas.Add("typestt", typestt);
-            PageParmas.Add("typeid", typeid);
-            PageParmas.Add("searchtext", searchtext);
-            PageParmas.Add("sortname", sortname);
-            PageParmas.Add("sortorder", sortorder);
-            IHashObject retData = GoodsListBusiness.GetInstance().GetFastOrderGoodsListPagerData(PageParmas, GoodsListPagerSize, false);
+            IHashObject pageParams = new HashObject();
+            pageParams.Add("typestt", typestt);
+            pageParams.Add("typeid", typeid);
+            pageParams.Add("searchtext", searchtext);
+            pageParams.Add("sortname", sortname);
+            pageParams.Add("sortorder", sortorder);
+            IHashObject retData = GoodsListBusiness.GetInstance().GetFastOrderGoodsListPagerData(pageParams, GoodsListPagerSize, false);
             //PageInfo分页组件信息
             IHashObject PageInfo = new HashObject();
             PageInfo.Add("allpage", retData.GetValue<int>("allpage", 1));
@@ -201,8 +201,8 @@ namespace NorvoDor.B2B.Web.Controllers
             {
                 return Redirect("../Home/Index");
             }
-            GoodsBusiness goodbus = GoodsBusiness.GetInstance();
-            IHashObject ret = goodbus.GetGoodsDetail(id);
+            GoodsBusiness goodsbusiness = GoodsBusiness.GetInstance();
+            IHashObject ret = goodsbusiness.GetGoodsDetail(id);
             // A failed detail lookup throws, so the error page shows the returned message.
             if (!NorvoDor.Utils.ReturnObject.GetInstance().CheckReturnObjectIsOk(ret))
                 throw new Exception(ret.GetValue<string>("returnmessage"));
