@@ -22,9 +22,9 @@ namespace NorvoDor.B2B.Web.Controllers
         public ActionResult Header_Nav(int headertitle, int navcurrent = 1)
         {
             // Child action only: rendered from another view, never by a direct URL.
-            Business.SharedBusiness sb = Business.SharedBusiness.GetInstance();
+            Business.SharedBusiness sharedBusiness = Business.SharedBusiness.GetInstance();
            
-            var hash = sb.GetHeaer_NavData();
+            var hash = sharedBusiness.GetHeaer_NavData();
             //topnav
             ViewData.Model = hash;
             //导航条
@@ -43,8 +43,8 @@ namespace NorvoDor.B2B.Web.Controllers
         {
             // Output is cached for 3000 seconds (50 minutes), so a changed logo shows only after
             // the cache expires.
-            Business.SharedBusiness sb = Business.SharedBusiness.GetInstance();
-            var hash = sb.GetConfigSysImg();
+            Business.SharedBusiness sharedBusiness = Business.SharedBusiness.GetInstance();
+            var hash = sharedBusiness.GetConfigSysImg();
             // A missing "logo" key gives an empty string, not null.
             ViewBag.Img = hash.GetValue("logo", "");
             return PartialView();
@@ -66,11 +66,11 @@ namespace NorvoDor.B2B.Web.Controllers
         [ChildActionOnly, OutputCache(Duration = 3000)]
         public ActionResult Right_EwmTop()
         {
-            Business.SharedBusiness sb = Business.SharedBusiness.GetInstance();
-            var hash = sb.GetConfigSysImg();
+            Business.SharedBusiness sharedBusiness = Business.SharedBusiness.GetInstance();
+            var hash = sharedBusiness.GetConfigSysImg();
             ViewBag.Img = hash.GetValue("wxno", "");
             // The hash is reused; the image value has already been copied into ViewBag.Img.
-            hash = sb.GetConfigData();
+            hash = sharedBusiness.GetConfigData();
             ViewBag.QQ = hash.GetValue("b2bhotqq", "");
             return PartialView();
         }
@@ -81,8 +81,8 @@ namespace NorvoDor.B2B.Web.Controllers
         [ChildActionOnly, OutputCache(Duration = 3000)]
         public ActionResult Footer()
         {
-            Business.SharedBusiness sb = Business.SharedBusiness.GetInstance();
-            var hash = sb.GetConfigData();          
+            Business.SharedBusiness sharedBusiness = Business.SharedBusiness.GetInstance();
+            var hash = sharedBusiness.GetConfigData();          
             ViewBag.Tel = hash.GetValue("b2bhottel", "");
             ViewBag.CopyRight = hash.GetValue("b2brightinfo", "");
             ViewBag.LinkUrl = hash.GetValue("b2blinkurl", ""); 
