@@ -157,10 +157,10 @@ namespace NorvoDor.B2B.Web.Controllers
             IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             var hash = this.HashPageParams();
             IHashObject page = new HashObject();
-            ReportBusiness by = ReportBusiness.GetInstance();
+            ReportBusiness business = ReportBusiness.GetInstance();
             // Five rows per page. The page object is filled through the ref argument with the
             // paging values for the response.
-            IHashObjectList list = by.GetDayReturnOrder(hash, 5, ref page);
+            IHashObjectList list = business.GetDayReturnOrder(hash, 5, ref page);
             // The response keeps the keys "list" and "page", so the page script must read both
             // names.
             ret.Add("list", list);
