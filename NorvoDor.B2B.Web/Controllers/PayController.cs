@@ -427,11 +427,11 @@ namespace NorvoDor.B2B.Web.Controllers
                         if (total_fee == orderpaytotal)
                         {
                             LogUtils.LogToTxt("支付宝同步回调匹配成功");
-                            IHashObject n = business.PaySuccess(orderid);
-                            if (!NorvoDor.Utils.AppUtils.ReturnObject.CheckReturnObjectIsOk(n))
+                            IHashObject payResult = business.PaySuccess(orderid);
+                            if (!NorvoDor.Utils.AppUtils.ReturnObject.CheckReturnObjectIsOk(payResult))
                             {
-                                LogUtils.LogToTxt("支付宝同步回调失败：" + n.GetValue<string>("returnmessage"));
-                                ViewBag.Msg = "支付失败，原因：" + n.GetValue<string>("returnmessage");
+                                LogUtils.LogToTxt("支付宝同步回调失败：" + payResult.GetValue<string>("returnmessage"));
+                                ViewBag.Msg = "支付失败，原因：" + payResult.GetValue<string>("returnmessage");
                                 return View();
                             }
 
