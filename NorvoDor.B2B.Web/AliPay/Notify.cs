@@ -40,11 +40,11 @@ namespace NorvoDor.B2B.Web.AliPay
         /// </summary>
         private string GetResponseTxt(string notify_id)
         {
-            string veryfy_url = Submit.GATEWAY_NEW + "service=notify_verify&partner=" + HttpUtility.UrlEncode(Config.partner)
+            string verify_url = Submit.GATEWAY_NEW + "service=notify_verify&partner=" + HttpUtility.UrlEncode(Config.partner)
                 + "&notify_id=" + HttpUtility.UrlEncode(notify_id);
             try
             {
-                return HttpService.Get(veryfy_url);
+                return HttpService.Get(verify_url);
             }
             catch (Exception ex)
             {
