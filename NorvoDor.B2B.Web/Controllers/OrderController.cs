@@ -95,10 +95,10 @@ namespace NorvoDor.B2B.Web.Controllers
 
             // The pager starts as one page with page one current; the real page data is loaded
             // later by a separate request.
-            IHashObject _params = new HashObject();
-            _params.Add("allpage", 1);
-            _params.Add("curpage", 1);
-            ViewBag.PageInfo = _params;
+            IHashObject pageInfo = new HashObject();
+            pageInfo.Add("allpage", 1);
+            pageInfo.Add("curpage", 1);
+            ViewBag.PageInfo = pageInfo;
 
             return View();
         }
@@ -324,10 +324,10 @@ namespace NorvoDor.B2B.Web.Controllers
             string orderStt = Request.Params["orderstt"];
             // Order status "1" is the default tab when no orderstt is given.
             if (string.IsNullOrEmpty(orderStt)) orderStt = "1";
-            IHashObject _params = new HashObject();
-            _params.Add("allpage", 1);
-            _params.Add("curpage", 1);
-            ViewBag.PageInfo = _params;
+            IHashObject pageInfo = new HashObject();
+            pageInfo.Add("allpage", 1);
+            pageInfo.Add("curpage", 1);
+            ViewBag.PageInfo = pageInfo;
             ViewData["orderstt"] = orderStt;
             // Today's date is passed as yyyy-MM-dd, for example 2000-01-31, for the view's date
             // fields.
