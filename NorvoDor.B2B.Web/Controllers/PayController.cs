@@ -33,7 +33,7 @@ namespace NorvoDor.B2B.Web.Controllers
         public ActionResult PayOrderList()
         {
             String orderstt = Request.Params["orderstt"];
-            EnumUtils.PayOrder_Stt orderStt = (EnumUtils.PayOrder_Stt)unchecked(-1);
+            EnumUtils.PayOrder_Stt orderStt = EnumUtils.PayOrder_Stt.全部;
             String p = Request.Params["p"];
             if (!String.IsNullOrEmpty(orderstt))
                 orderStt = (EnumUtils.PayOrder_Stt)Convert.ToInt32(orderstt);
