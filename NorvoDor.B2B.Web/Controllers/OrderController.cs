@@ -88,7 +88,6 @@ namespace NorvoDor.B2B.Web.Controllers
             ViewBag.lstaddr = lstaddr;
             #endregion
 
-            OrderBusiness business = OrderBusiness.GetInstance();
             // Type 4 marks the quick-order form, outside the 0 to 3 range that Index accepts from
             // posted data.
             ViewBag.TheType = 4;

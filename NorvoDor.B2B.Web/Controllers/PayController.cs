@@ -82,7 +82,6 @@ namespace NorvoDor.B2B.Web.Controllers
             if (IsLostSessionForJsonResult(ref returnObject))
                 return Json(returnObject);
             IHashObject p = HashPageParams();
-            IHashObject j = new HashObject();
             PayBusiness business = PayBusiness.GetInstance();
             returnObject = business.PayOrder_Del(p.GetValue<String>("orderid"));
             return Json(returnObject, "text/html", JsonRequestBehavior.AllowGet);
@@ -318,7 +317,6 @@ namespace NorvoDor.B2B.Web.Controllers
         {
             IHashObject returnObject = NorvoDor.Utils.AppUtils.ReturnObject.GetReturnObject();
             IHashObject p = HashPageParams();
-            IHashObject j = new HashObject();
             PayBusiness business = PayBusiness.GetInstance();
             returnObject = business.QueryOrderIsSuccess(p);
             return Json(returnObject, "text/html", JsonRequestBehavior.AllowGet);
