@@ -33,8 +33,7 @@ namespace NorvoDor.B2B.Web.Controllers
                 this.ViewBag.mtrue = 1;
             }
 
-            IHashObject item = new HashObject();
-            item = UserCenterBusiness.GetInstance().News_GetContent(newsid);
+            IHashObject item = UserCenterBusiness.GetInstance().News_GetContent(newsid);
             item["author"] = author;
             item["newsid"] = newsid;
             this.ViewBag.info = item;

@@ -80,10 +80,8 @@ namespace NorvoDor.B2B.Web.Controllers
 
         public ActionResult UserLoginOut()
         {
-            IHashObject objreturn = AppUtils.ReturnObject.GetReturnObject("");
-
             // The logout result is not checked; the user is always sent back to the login page.
-            objreturn = LoginBusiness.GetInstance().DoLoginOut();
+            LoginBusiness.GetInstance().DoLoginOut();
 
             return RedirectToAction("Index", "Login");
         }

@@ -26,11 +26,9 @@ namespace NorvoDor.B2B.Web.Controllers
         public ActionResult Index()
         {
             #region 地区联动数据
-            IHashObjectList lstprov = null;
-            IHashObjectList lstaddr = null;
             IHashObject objUserAddrRel = UserCenterBusiness.GetInstance().GetUserAddrInfo();
-            lstprov = objUserAddrRel.GetValue<IHashObjectList>("lstprov", null);
-            lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
+            IHashObjectList lstprov = objUserAddrRel.GetValue<IHashObjectList>("lstprov", null);
+            IHashObjectList lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
             ViewBag.lstprov = lstprov;
             ViewBag.lstaddr = lstaddr;
             #endregion
@@ -79,11 +77,9 @@ namespace NorvoDor.B2B.Web.Controllers
         public ActionResult FastOrder()
         {
             #region 地区联动数据
-            IHashObjectList lstprov = null;
-            IHashObjectList lstaddr = null;
             IHashObject objUserAddrRel = UserCenterBusiness.GetInstance().GetUserAddrInfo();
-            lstprov = objUserAddrRel.GetValue<IHashObjectList>("lstprov", null);
-            lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
+            IHashObjectList lstprov = objUserAddrRel.GetValue<IHashObjectList>("lstprov", null);
+            IHashObjectList lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
             ViewBag.lstprov = lstprov;
             ViewBag.lstaddr = lstaddr;
             #endregion
@@ -202,9 +198,8 @@ namespace NorvoDor.B2B.Web.Controllers
             ViewData.Model = hashOrder;
 
             #region 地区联动数据
-            IHashObjectList lstaddr = null;
             IHashObject objUserAddrRel = UserCenterBusiness.GetInstance().GetUserAddrInfo();
-            lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
+            IHashObjectList lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
             ViewBag.lstaddr = lstaddr;
             #endregion
 
@@ -425,12 +420,10 @@ namespace NorvoDor.B2B.Web.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public JsonResult GetOrderGoodsDetail()
         {
-            IHashObject _hashReturn = NorvoDor.Utils.AppUtils.ReturnObject.GetReturnObject("", null);
             IHashObject _params = HashPageParams();
 
-            // The initial return object is overwritten by the business result, and no session
-            // check is made, unlike the other order-list actions.
-            _hashReturn = OrderDetailBusiness.GetInstance().GetOrderGoodsDetail(_params);
+            // No session check is made, unlike the other order-list actions.
+            IHashObject _hashReturn = OrderDetailBusiness.GetInstance().GetOrderGoodsDetail(_params);
             return Json(_hashReturn, "text/html", JsonRequestBehavior.AllowGet);
         }
     }

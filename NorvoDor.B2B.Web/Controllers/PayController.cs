@@ -135,7 +135,7 @@ namespace NorvoDor.B2B.Web.Controllers
             IHashObject p = HashPageParams();
             IHashObject tmpPage = new HashObject();
             PayBusiness business = PayBusiness.GetInstance();
-            int psize = 0;
+            int psize;
             string psize_str = p.GetValue<string>("psize", "");
             if (string.IsNullOrEmpty(psize_str))
                 psize = OrderListPagerSize;
@@ -315,10 +315,9 @@ namespace NorvoDor.B2B.Web.Controllers
         [ValidateAntiForgeryToken]
         public JsonResult QueryOrderIsSuccess()
         {
-            IHashObject returnObject = NorvoDor.Utils.AppUtils.ReturnObject.GetReturnObject();
             IHashObject p = HashPageParams();
             PayBusiness business = PayBusiness.GetInstance();
-            returnObject = business.QueryOrderIsSuccess(p);
+            IHashObject returnObject = business.QueryOrderIsSuccess(p);
             return Json(returnObject, "text/html", JsonRequestBehavior.AllowGet);
         }
 

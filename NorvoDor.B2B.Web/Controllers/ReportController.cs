@@ -84,12 +84,11 @@ namespace NorvoDor.B2B.Web.Controllers
         public JsonResult GetOrderYearReport()
         {
 
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             var hash = this.HashPageParams();
             // Year, month and day reports share GetOrderReport; only this datetype value changes
             // the grouping.
             hash.Add("datetype", EnumUtils.OrderYearReport_Type.Year);
-            ret = ReportBusiness.GetInstance().GetOrderReport(hash);
+            IHashObject ret = ReportBusiness.GetInstance().GetOrderReport(hash);
             // The JSON is sent as text/html, so the caller must read the body as text. DenyGet
             // also refuses JSON for GET, matching HttpPost.
             return base.Json(ret, "text/html", JsonRequestBehavior.DenyGet);
@@ -102,11 +101,10 @@ namespace NorvoDor.B2B.Web.Controllers
         public JsonResult GetOrderMonthReport()
         {
 
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             var hash = this.HashPageParams();
             // Same query as the yearly report, grouped by month.
             hash.Add("datetype", EnumUtils.OrderYearReport_Type.Month);
-            ret = ReportBusiness.GetInstance().GetOrderReport(hash);
+            IHashObject ret = ReportBusiness.GetInstance().GetOrderReport(hash);
             return base.Json(ret, "text/html", JsonRequestBehavior.DenyGet);
         }
         #endregion
@@ -117,11 +115,10 @@ namespace NorvoDor.B2B.Web.Controllers
         public JsonResult GetOrderDayReport()
         {
 
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             var hash = this.HashPageParams();
             // Same query as the yearly report, grouped by day.
             hash.Add("datetype", EnumUtils.OrderYearReport_Type.Day);
-            ret = ReportBusiness.GetInstance().GetOrderReport(hash);
+            IHashObject ret = ReportBusiness.GetInstance().GetOrderReport(hash);
             return base.Json(ret, "text/html", JsonRequestBehavior.DenyGet);
         }
 
@@ -132,9 +129,8 @@ namespace NorvoDor.B2B.Web.Controllers
         public JsonResult GetPayOrderReport()
         {
 
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             var hash = this.HashPageParams();
-            ret = ReportBusiness.GetInstance().GetPayOrderReport(hash);
+            IHashObject ret = ReportBusiness.GetInstance().GetPayOrderReport(hash);
             return base.Json(ret, "text/html", JsonRequestBehavior.DenyGet);
         }
 
@@ -145,9 +141,8 @@ namespace NorvoDor.B2B.Web.Controllers
         public JsonResult GetReturnOrderReport()
         {
 
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             var hash = this.HashPageParams();
-            ret = ReportBusiness.GetInstance().GetReturnOrderReport(hash);
+            IHashObject ret = ReportBusiness.GetInstance().GetReturnOrderReport(hash);
             return base.Json(ret, "text/html", JsonRequestBehavior.DenyGet);
         }
         [HttpPost, ValidateAntiForgeryToken]
@@ -173,9 +168,8 @@ namespace NorvoDor.B2B.Web.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public JsonResult GetOrderGoodsReport()
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             var hash = this.HashPageParams();
-            ret = ReportBusiness.GetInstance().GetOrderGoodsReport(hash);
+            IHashObject ret = ReportBusiness.GetInstance().GetOrderGoodsReport(hash);
             return base.Json(ret, "text/html", JsonRequestBehavior.DenyGet);
 
         }
@@ -185,9 +179,8 @@ namespace NorvoDor.B2B.Web.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public JsonResult GetPayMentReport()
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             var hash = this.HashPageParams();
-            ret = ReportBusiness.GetInstance().GetPayMentReport(hash);
+            IHashObject ret = ReportBusiness.GetInstance().GetPayMentReport(hash);
             return base.Json(ret, "text/html", JsonRequestBehavior.DenyGet);
         }
         #endregion

@@ -96,12 +96,10 @@ namespace NorvoDor.B2B.Web.Controllers
         [ChildActionOnly]
         public ActionResult UserHead()
         {
-            IHashObject userInfo = null;
-            IHashObject userInfoCount = null;
             var hash = Business.UserCenterBusiness.GetInstance().GetUserInfo();
             // Either value is null when its key is missing, and the view must allow for that.
-            userInfo = hash.GetValue<IHashObject>("objdata", null);
-            userInfoCount = hash.GetValue<IHashObject>("objdatacount", null);
+            IHashObject userInfo = hash.GetValue<IHashObject>("objdata", null);
+            IHashObject userInfoCount = hash.GetValue<IHashObject>("objdatacount", null);
             ViewBag.UserInfo = userInfo;
             ViewBag.UserInfoCount = userInfoCount;
             return View();

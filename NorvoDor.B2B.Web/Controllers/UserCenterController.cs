@@ -20,13 +20,10 @@ namespace NorvoDor.B2B.Web.Controllers
         /// <returns></returns>
         public ActionResult Index()
         {
-            IHashObject returnObj = null;
-            returnObj = UserCenterBusiness.GetInstance().GetUserAddrInfo();
+            IHashObject returnObj = UserCenterBusiness.GetInstance().GetUserAddrInfo();
 
-            IHashObjectList lstprov = null;
-            IHashObjectList lstaddr = null;
-            lstprov = returnObj.GetValue<IHashObjectList>("lstprov",null);
-            lstaddr = returnObj.GetValue<IHashObjectList>("lstaddr", null);
+            IHashObjectList lstprov = returnObj.GetValue<IHashObjectList>("lstprov",null);
+            IHashObjectList lstaddr = returnObj.GetValue<IHashObjectList>("lstaddr", null);
 
 
 
