@@ -31,7 +31,7 @@ namespace NorvoDor.B2B.Web.Controllers
         protected string Redirect_Url = "";
 
         /// <summary>
-        /// 获取get页面参数，返回StringColletion
+        /// 获取get页面参数，返回字典
         /// </summary>
         /// <returns></returns>
         public virtual IDictionary<string, string> PageParams()

@@ -43,9 +43,8 @@ namespace NorvoDor.B2B.Web.Controllers
             if (!NorvoDor.Utils.ReturnObject.GetInstance().CheckReturnObjectIsOk(hashOrder)) throw new Exception(hashOrder.GetValue<string>("returnmessage"));
             ViewBag.TheType = _params.GetValue<int>("Type");
 
-            // Only types 0 to 3 are accepted; any other value, including a missing Type read as 0
-            // only if the default applies, decides whether the page renders or throws. Type 1
-            // additionally carries goodsid for a direct purchase.
+            // Only types 0 to 3 are accepted; any other value throws. Type 1 additionally carries
+            // goodsid for a direct purchase.
             if (ViewBag.TheType == 0)
             {
                 ViewBag.IDSTR = _params.GetValue<string>("datastr");

@@ -15,7 +15,7 @@ namespace NorvoDor.B2B.Web.Controllers
     [UserAuthorize]
     public class ReturnGoodsController : BaseController
     {
-        #region "orderController Version"
+        #region 退货单
         /// <summary>
         /// Page size for the return-order list. The can-return goods list uses 6 instead.
         /// </summary>
