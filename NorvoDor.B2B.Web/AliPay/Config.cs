@@ -75,7 +75,7 @@ namespace NorvoDor.B2B.Web.AliPay
         //签名方式 不需修改
         public static string sign_type = "MD5";
         //调试用，创建TXT日志文件夹路径
-        public static string log_path = System.Web.HttpRuntime.AppDomainAppPath.ToString() + "log\\";
+        public static string log_path = System.Web.HttpRuntime.AppDomainAppPath + "log\\";
 
         //字符编码格式 目前支持 gbk 或 utf-8
         public static string input_charset = "utf-8";
