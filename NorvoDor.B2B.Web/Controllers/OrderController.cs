@@ -66,8 +66,8 @@ namespace NorvoDor.B2B.Web.Controllers
             {
                 throw new Exception("数据错误");
             }
-            // The delivery type defaults to 1 when the form does not send it.
-            ViewBag.Delivery_Type = _params.GetValue<int>("delivery_type", 1);
+            // The delivery type defaults to 物流送货 when the form does not send it.
+            ViewBag.Delivery_Type = _params.GetValue<int>("delivery_type", (int)NorvoDor.Utils.EnumUtils.Delivery_Type.物流送货);
 
             ViewData.Model = hashOrder;
             return View();

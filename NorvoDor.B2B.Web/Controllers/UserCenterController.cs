@@ -274,7 +274,7 @@ namespace NorvoDor.B2B.Web.Controllers
             try
             {
                 IHashObject hashPars = new HashObject();
-                hashPars.Add("type", 1);
+                hashPars.Add("type", (int)SysUtils.ImageType.HeadImg);
                 returnObj = PayBusiness.GetInstance().FileUpload(hashPars, Request.Files);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(returnObj))
                     return Json(returnObj, "text/html");
