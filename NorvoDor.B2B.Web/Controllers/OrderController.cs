@@ -26,11 +26,9 @@ namespace NorvoDor.B2B.Web.Controllers
         public ActionResult Index()
         {
             #region 地区联动数据
-            IHashObjectList lstprov = null;
-            IHashObjectList lstaddr = null;
             IHashObject objUserAddrRel = UserCenterBusiness.GetInstance().GetUserAddrInfo();
-            lstprov = objUserAddrRel.GetValue<IHashObjectList>("lstprov", null);
-            lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
+            IHashObjectList lstprov = objUserAddrRel.GetValue<IHashObjectList>("lstprov", null);
+            IHashObjectList lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
             ViewBag.lstprov = lstprov;
             ViewBag.lstaddr = lstaddr;
             #endregion
@@ -45,9 +43,8 @@ namespace NorvoDor.B2B.Web.Controllers
             if (!NorvoDor.Utils.ReturnObject.GetInstance().CheckReturnObjectIsOk(hashOrder)) throw new Exception(hashOrder.GetValue<string>("returnmessage"));
             ViewBag.TheType = _params.GetValue<int>("Type");
 
-            // Only types 0 to 3 are accepted; any other value, including a missing Type read as 0
-            // only if the default applies, decides whether the page renders or throws. Type 1
-            // additionally carries goodsid for a direct purchase.
+            // Only types 0 to 3 are accepted; any other value throws. Type 1 additionally carries
+            // goodsid for a direct purchase.
             if (ViewBag.TheType == 0)
             {
                 ViewBag.IDSTR = _params.GetValue<string>("datastr");
@@ -69,8 +66,8 @@ namespace NorvoDor.B2B.Web.Controllers
             {
                 throw new Exception("数据错误");
             }
-            // The delivery type defaults to 1 when the form does not send it.
-            ViewBag.Delivery_Type = _params.GetValue<int>("delivery_type", 1);
+            // The delivery type defaults to 物流送货 when the form does not send it.
+            ViewBag.Delivery_Type = _params.GetValue<int>("delivery_type", (int)NorvoDor.Utils.EnumUtils.Delivery_Type.物流送货);
 
             ViewData.Model = hashOrder;
             return View();
@@ -79,26 +76,23 @@ namespace NorvoDor.B2B.Web.Controllers
         public ActionResult FastOrder()
         {
             #region 地区联动数据
-            IHashObjectList lstprov = null;
-            IHashObjectList lstaddr = null;
             IHashObject objUserAddrRel = UserCenterBusiness.GetInstance().GetUserAddrInfo();
-            lstprov = objUserAddrRel.GetValue<IHashObjectList>("lstprov", null);
-            lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
+            IHashObjectList lstprov = objUserAddrRel.GetValue<IHashObjectList>("lstprov", null);
+            IHashObjectList lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
             ViewBag.lstprov = lstprov;
             ViewBag.lstaddr = lstaddr;
             #endregion
 
-            OrderBusiness business = OrderBusiness.GetInstance();
             // Type 4 marks the quick-order form, outside the 0 to 3 range that Index accepts from
             // posted data.
             ViewBag.TheType = 4;
 
             // The pager starts as one page with page one current; the real page data is loaded
             // later by a separate request.
-            IHashObject _params = new HashObject();
-            _params.Add("allpage", 1);
-            _params.Add("curpage", 1);
-            ViewBag.PageInfo = _params;
+            IHashObject pageInfo = new HashObject();
+            pageInfo.Add("allpage", 1);
+            pageInfo.Add("curpage", 1);
+            ViewBag.PageInfo = pageInfo;
 
             return View();
         }
@@ -116,8 +110,8 @@ namespace NorvoDor.B2B.Web.Controllers
 
             // The submit-order list pages 6 SKUs at a time, while the change-goods popup below
             // uses 50 per page from the same query.
-            IHashObjectList lstProduceCertificate = OrderBusiness.GetInstance().GetGoodsSKUPagerData(_params, 6, ref _hashPage);
-            _hashReturn.Add("list", lstProduceCertificate);
+            IHashObjectList lstGoodsSKU = OrderBusiness.GetInstance().GetGoodsSKUPagerData(_params, 6, ref _hashPage);
+            _hashReturn.Add("list", lstGoodsSKU);
             _hashReturn.Add("page", _hashPage);
 
             // Sent as text/html so that form-based callers can read the JSON body. GET is allowed
@@ -139,10 +133,10 @@ namespace NorvoDor.B2B.Web.Controllers
             IHashObject _hashPage = new HashObject();
 
             //查询商品的列表信息
-            IHashObjectList lstProduceCertificate = OrderBusiness.GetInstance().GetGoodsSKUPagerData(_params, 50, ref _hashPage);
+            IHashObjectList lstGoodsSKU = OrderBusiness.GetInstance().GetGoodsSKUPagerData(_params, 50, ref _hashPage);
 
             //返回的数据信息
-            _hashReturn.Add("list", lstProduceCertificate);
+            _hashReturn.Add("list", lstGoodsSKU);
             _hashReturn.Add("page", _hashPage);
 
             return Json(_hashReturn, "text/html", JsonRequestBehavior.AllowGet);
@@ -203,9 +197,8 @@ namespace NorvoDor.B2B.Web.Controllers
             ViewData.Model = hashOrder;
 
             #region 地区联动数据
-            IHashObjectList lstaddr = null;
             IHashObject objUserAddrRel = UserCenterBusiness.GetInstance().GetUserAddrInfo();
-            lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
+            IHashObjectList lstaddr = objUserAddrRel.GetValue<IHashObjectList>("lstaddr", null);
             ViewBag.lstaddr = lstaddr;
             #endregion
 
@@ -324,10 +317,10 @@ namespace NorvoDor.B2B.Web.Controllers
             string orderStt = Request.Params["orderstt"];
             // Order status "1" is the default tab when no orderstt is given.
             if (string.IsNullOrEmpty(orderStt)) orderStt = "1";
-            IHashObject _params = new HashObject();
-            _params.Add("allpage", 1);
-            _params.Add("curpage", 1);
-            ViewBag.PageInfo = _params;
+            IHashObject pageInfo = new HashObject();
+            pageInfo.Add("allpage", 1);
+            pageInfo.Add("curpage", 1);
+            ViewBag.PageInfo = pageInfo;
             ViewData["orderstt"] = orderStt;
             // Today's date is passed as yyyy-MM-dd, for example 2000-01-31, for the view's date
             // fields.
@@ -426,12 +419,10 @@ namespace NorvoDor.B2B.Web.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public JsonResult GetOrderGoodsDetail()
         {
-            IHashObject _hashReturn = NorvoDor.Utils.AppUtils.ReturnObject.GetReturnObject("", null);
             IHashObject _params = HashPageParams();
 
-            // The initial return object is overwritten by the business result, and no session
-            // check is made, unlike the other order-list actions.
-            _hashReturn = OrderDetailBusiness.GetInstance().GetOrderGoodsDetail(_params);
+            // No session check is made, unlike the other order-list actions.
+            IHashObject _hashReturn = OrderDetailBusiness.GetInstance().GetOrderGoodsDetail(_params);
             return Json(_hashReturn, "text/html", JsonRequestBehavior.AllowGet);
         }
     }

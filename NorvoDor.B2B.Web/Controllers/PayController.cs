@@ -33,7 +33,7 @@ namespace NorvoDor.B2B.Web.Controllers
         public ActionResult PayOrderList()
         {
             String orderstt = Request.Params["orderstt"];
-            EnumUtils.PayOrder_Stt orderStt = (EnumUtils.PayOrder_Stt)unchecked(-1);
+            EnumUtils.PayOrder_Stt orderStt = EnumUtils.PayOrder_Stt.全部;
             String p = Request.Params["p"];
             if (!String.IsNullOrEmpty(orderstt))
                 orderStt = (EnumUtils.PayOrder_Stt)Convert.ToInt32(orderstt);
@@ -82,7 +82,6 @@ namespace NorvoDor.B2B.Web.Controllers
             if (IsLostSessionForJsonResult(ref returnObject))
                 return Json(returnObject);
             IHashObject p = HashPageParams();
-            IHashObject j = new HashObject();
             PayBusiness business = PayBusiness.GetInstance();
             returnObject = business.PayOrder_Del(p.GetValue<String>("orderid"));
             return Json(returnObject, "text/html", JsonRequestBehavior.AllowGet);
@@ -136,7 +135,7 @@ namespace NorvoDor.B2B.Web.Controllers
             IHashObject p = HashPageParams();
             IHashObject tmpPage = new HashObject();
             PayBusiness business = PayBusiness.GetInstance();
-            int psize = 0;
+            int psize;
             string psize_str = p.GetValue<string>("psize", "");
             if (string.IsNullOrEmpty(psize_str))
                 psize = OrderListPagerSize;
@@ -316,11 +315,9 @@ namespace NorvoDor.B2B.Web.Controllers
         [ValidateAntiForgeryToken]
         public JsonResult QueryOrderIsSuccess()
         {
-            IHashObject returnObject = NorvoDor.Utils.AppUtils.ReturnObject.GetReturnObject();
             IHashObject p = HashPageParams();
-            IHashObject j = new HashObject();
             PayBusiness business = PayBusiness.GetInstance();
-            returnObject = business.QueryOrderIsSuccess(p);
+            IHashObject returnObject = business.QueryOrderIsSuccess(p);
             return Json(returnObject, "text/html", JsonRequestBehavior.AllowGet);
         }
 
@@ -427,11 +424,11 @@ namespace NorvoDor.B2B.Web.Controllers
                         if (total_fee == orderpaytotal)
                         {
                             LogUtils.LogToTxt("支付宝同步回调匹配成功");
-                            IHashObject n = business.PaySuccess(orderid);
-                            if (!NorvoDor.Utils.AppUtils.ReturnObject.CheckReturnObjectIsOk(n))
+                            IHashObject payResult = business.PaySuccess(orderid);
+                            if (!NorvoDor.Utils.AppUtils.ReturnObject.CheckReturnObjectIsOk(payResult))
                             {
-                                LogUtils.LogToTxt("支付宝同步回调失败：" + n.GetValue<string>("returnmessage"));
-                                ViewBag.Msg = "支付失败，原因：" + n.GetValue<string>("returnmessage");
+                                LogUtils.LogToTxt("支付宝同步回调失败：" + payResult.GetValue<string>("returnmessage"));
+                                ViewBag.Msg = "支付失败，原因：" + payResult.GetValue<string>("returnmessage");
                                 return View();
                             }
 

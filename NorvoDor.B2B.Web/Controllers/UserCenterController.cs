@@ -20,18 +20,15 @@ namespace NorvoDor.B2B.Web.Controllers
         /// <returns></returns>
         public ActionResult Index()
         {
-            IHashObject returnObj = null;
-            returnObj = UserCenterBusiness.GetInstance().GetUserAddrInfo();
+            IHashObject returnObj = UserCenterBusiness.GetInstance().GetUserAddrInfo();
 
-            IHashObjectList lstc = null;
-            IHashObjectList latster = null;
-            lstc = returnObj.GetValue<IHashObjectList>("lstprov",null);
-            latster = returnObj.GetValue<IHashObjectList>("lstaddr", null);
+            IHashObjectList lstprov = returnObj.GetValue<IHashObjectList>("lstprov",null);
+            IHashObjectList lstaddr = returnObj.GetValue<IHashObjectList>("lstaddr", null);
 
 
 
-            ViewBag.lstprov = lstc;
-            ViewBag.lstaddr = latster; 
+            ViewBag.lstprov = lstprov;
+            ViewBag.lstaddr = lstaddr; 
 
             return View();
         }
@@ -277,7 +274,7 @@ namespace NorvoDor.B2B.Web.Controllers
             try
             {
                 IHashObject hashPars = new HashObject();
-                hashPars.Add("type", 1);
+                hashPars.Add("type", (int)SysUtils.ImageType.HeadImg);
                 returnObj = PayBusiness.GetInstance().FileUpload(hashPars, Request.Files);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(returnObj))
                     return Json(returnObj, "text/html");
