@@ -6,7 +6,7 @@ using NorvoDor.B2B.DAL.VipBase;
 namespace NorvoDor.B2B.Web.Business
 {
     /// <summary>
-    /// Service for vehicle records. Each method opens its own DbHelper unless one is passed in.
+    /// Service for the shopping cart. Each method opens its own DbHelper unless one is passed in.
     /// </summary>
     public class CarBusiness
     {
@@ -24,7 +24,7 @@ namespace NorvoDor.B2B.Web.Business
         }
 
         /// <summary>
-        /// 获取车辆信息
+        /// 获取购物车信息
         /// </summary>
         /// <returns></returns>
 	    public IHashObject GetCarList()
@@ -53,7 +53,7 @@ namespace NorvoDor.B2B.Web.Business
         }
 
         /// <summary>
-        /// 增加车辆信息
+        /// 增加购物车信息
         /// </summary>
         /// <returns></returns>
 	    public IHashObject AddCarData(IHashObject Params)
@@ -69,7 +69,7 @@ namespace NorvoDor.B2B.Web.Business
         }
 
         /// <summary>
-        /// 删除车辆信息
+        /// 删除购物车信息
         /// </summary>
         /// <returns></returns>
         public IHashObject DelCarData(IHashObject Params)
@@ -85,7 +85,7 @@ namespace NorvoDor.B2B.Web.Business
         }
 
         /// <summary>
-        /// 清空车辆信息
+        /// 清空购物车信息
         /// </summary>
         /// <returns></returns>
         public IHashObject ClearCarData(DbHelper _db = null)

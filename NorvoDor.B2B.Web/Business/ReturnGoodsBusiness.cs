@@ -34,8 +34,7 @@ namespace NorvoDor.B2B.Web.Business
             {
                 p = PageParmas.GetValue<string>("p");
             }
-            // A non-numeric "p" throws FormatException, and zero or a negative value falls back to
-            // page 1.
+            // A non-numeric, zero or negative "p" falls back to page 1.
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
             data = GetOrderListPagerData(PageParmas, pageindex, pagesize);

@@ -67,7 +67,7 @@ namespace NorvoDor.B2B.Web.SysUtils
                 backs["returnmessage"] = "上传文件过大。";
                 return backs;
             }
-            //limite types
+            //limit types
             string ext = Path.GetExtension(FileInfo.FileName).ToUpper();
             // Upper-casing makes the check case-insensitive, so ".jpg" and ".Png" pass, but
             // ".jpeg" is rejected.

@@ -45,7 +45,7 @@ namespace NorvoDor.B2B.Web.SysUtils
                 backs["returnmessage"] = "上传文件过大。";
                 return backs;
             }
-            //limite types
+            //limit types
             string ext = System.IO.Path.GetExtension(FileInfo.FileName).ToUpper();
             // Compared upper-cased, so letter case of the extension does not matter.
             if (ext != ".PNG" && ext != ".JPG")
