@@ -45,7 +45,7 @@ namespace NorvoDor.B2B.Web.Business
                     
                     // Total pages derive from the "sumindex" row count, which counts as 0 when
                     // absent.
-                    rel["allpage"] = PagerUtils.CalcutePage(rel.GetValue<int>("sumindex", 0), pagesize);
+                    rel["allpage"] = PagerUtils.CalculatePage(rel.GetValue<int>("sumindex", 0), pagesize);
                     rel["curpage"] = pageindex;
 
                     return rel;
@@ -77,7 +77,7 @@ namespace NorvoDor.B2B.Web.Business
                 {
                     IHashObject rel = GetGoodsListAndAttr(db, Params, pageindex, pagesize, isAttr);
 
-                    rel["allpage"] = PagerUtils.CalcutePage(rel.GetValue<int>("sumindex", 0), pagesize);
+                    rel["allpage"] = PagerUtils.CalculatePage(rel.GetValue<int>("sumindex", 0), pagesize);
                     rel["curpage"] = pageindex;
                     IHashObjectList objdata = rel.GetValue<IHashObjectList>("listdata", new HashObjectList());
                     string ptypes = "";

@@ -43,7 +43,7 @@ namespace NorvoDor.B2B.Web.Business
 
             // Total page count is derived from the "sumindex" row total, which defaults to 0 when
             // the data layer omits it.
-            PageData["allpage"] = PagerUtils.CalcutePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = PagerUtils.CalculatePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
             lstData = retInfo.GetValue<IHashObjectList>("lstdata", null);
             if (lstData != null && lstData.Count > 0)

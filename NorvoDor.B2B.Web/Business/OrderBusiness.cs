@@ -411,7 +411,7 @@ namespace NorvoDor.B2B.Web.Business
             #endregion
 
             IHashObject tempData = GetGoodsSKUPagerData(PageParmas, curPage, pagesize);
-            PageData["allpage"] = PagerUtils.CalcutePage(tempData.GetValue<int>("sumindex", 0), pagesize);//总页数
+            PageData["allpage"] = PagerUtils.CalculatePage(tempData.GetValue<int>("sumindex", 0), pagesize);//总页数
             PageData["curpage"] = curPage;//当前页数
             result = tempData.GetValue<IHashObjectList>("lstdata", null);
             return result;

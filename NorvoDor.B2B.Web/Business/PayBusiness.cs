@@ -272,7 +272,7 @@ namespace NorvoDor.B2B.Web.Business
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
             IHashObject returnObject = this.GetOrderListPagerData(PageParmas, pageindex, pagesize);
 
-            PageData["allpage"] = SysUtils.PagerUtils.CalcutePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = SysUtils.PagerUtils.CalculatePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
            
             PageData["curpage"] = pageindex;
             lstData = returnObject.GetValue<IHashObjectList>("lstdata", null);
@@ -318,7 +318,7 @@ namespace NorvoDor.B2B.Web.Business
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
             IHashObject returnObject = PayOrder_OgOrderList_GetPageData(PageParmas, pageindex, pagesize);
 
-            PageData["allpage"] = SysUtils.PagerUtils.CalcutePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = SysUtils.PagerUtils.CalculatePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
 
             PageData["curpage"] = pageindex;
             lstData = returnObject.GetValue<IHashObjectList>("lstdata", null);

@@ -65,7 +65,7 @@ namespace NorvoDor.B2B.Web.Business
             {
                 retInfo = ReportData.GetInstance().GetDayReturnOrder(WithUser(Params), db);
             }
-            PageData["allpage"] = PagerUtils.CalcutePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = PagerUtils.CalculatePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
             PageData["sumtotal"] = retInfo.GetValue<decimal>("sumtotal", 0);
             PageData["sumqty"] = retInfo.GetValue<decimal>("sumqty", 0);

@@ -39,7 +39,7 @@ namespace NorvoDor.B2B.Web.Business
 
             data = GetOrderListPagerData(PageParmas, pageindex, pagesize);
             // "sumindex" is the total row count, and it defaults to 0 when absent.
-            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalcutePage(data.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalculatePage(data.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
 
             // This is null when the data layer returns no "lstdata".
@@ -95,7 +95,7 @@ namespace NorvoDor.B2B.Web.Business
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
             data = GetCanReturnListPagerData(PageParmas, pageindex, pagesize);
-            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalcutePage(data.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalculatePage(data.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
 
             lstData = data.GetValue<IHashObjectList>("lstdata", null);

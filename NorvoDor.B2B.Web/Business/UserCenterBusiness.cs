@@ -64,7 +64,7 @@ namespace NorvoDor.B2B.Web.Business
             {
                 retInfo = UserCenterData.GetInstance().GetNewsList(dipParams, db);
             }
-            PageData["allpage"] = PagerUtils.CalcutePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = PagerUtils.CalculatePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
             return retInfo.GetValue<IHashObjectList>("lstdata", new HashObjectList());
         }

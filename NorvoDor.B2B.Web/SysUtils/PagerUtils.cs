@@ -12,7 +12,7 @@ namespace NorvoDor.B2B.Web.SysUtils
         /// <param name="rowCount">总记录条数</param>
         /// <param name="pagesize">一页的最大条数</param>
         /// <returns></returns>
-        public static int CalcutePage(int rowCount, int pagesize)
+        public static int CalculatePage(int rowCount, int pagesize)
         {
             int res = 0;
             if (rowCount == 0 || pagesize == 0)
