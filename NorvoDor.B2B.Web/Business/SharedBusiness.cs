@@ -16,7 +16,7 @@ namespace NorvoDor.B2B.Web.Business
             return business;
         }
 
-        public Carpa.Web.Script.IHashObject GetHeaer_NavData()
+        public Carpa.Web.Script.IHashObject GetHeader_NavData()
         {
             string UserID = AppUtils.UserInfo.UserID;
             IHashObject returnObject = new Carpa.Web.Script.HashObject();

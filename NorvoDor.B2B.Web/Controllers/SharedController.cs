@@ -24,7 +24,7 @@ namespace NorvoDor.B2B.Web.Controllers
             // Child action only: rendered from another view, never by a direct URL.
             Business.SharedBusiness sb = Business.SharedBusiness.GetInstance();
            
-            var hash = sb.GetHeaer_NavData();
+            var hash = sb.GetHeader_NavData();
             //topnav
             ViewData.Model = hash;
             //导航条
