@@ -100,16 +100,16 @@ namespace NorvoDor.B2B.Web.Business
 
 
                 GoodsListData listDal = GoodsListData.GetInstance();
-                IHashObject pagerResult = new HashObject();
+                IHashObject pagerParams = new HashObject();
                 // Related products come from the paged list query with type filter 6 and this
                 // goods id, rows 1 to 1000; a product with more related items is cut off at 1000.
-                pagerResult["typestt"] = 6;//根据商品类型
-                pagerResult["typeid"] = id;
-                pagerResult["startindex"] = 1;
-                pagerResult["endindex"] = 1000;
-                pagerResult["sort"] = 2;
-                pagerResult["sorttype"] = 2;
-                IHashObject linkGoods = listDal.GetGoodsListPagerData(dbhelper, pagerResult, false);
+                pagerParams["typestt"] = 6;//根据商品类型
+                pagerParams["typeid"] = id;
+                pagerParams["startindex"] = 1;
+                pagerParams["endindex"] = 1000;
+                pagerParams["sort"] = 2;
+                pagerParams["sorttype"] = 2;
+                IHashObject linkGoods = listDal.GetGoodsListPagerData(dbhelper, pagerParams, false);
                 IHashObjectList list = null;
                 // A null query result or a missing "listdata" leaves "linkgoods" out entirely
                 // rather than set to null, so callers must test for the key.

@@ -34,11 +34,11 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObjectList slidelst = hd.GetSlideList(db);   
                 result.Add("silde", slidelst);
                 UserCenterData uc = new UserCenterData();
-                IHashObject pageprams = new HashObject();
+                IHashObject pageParams = new HashObject();
                 // Requests the news rows ranked 1 to 5 for the home page block.
-                pageprams.Add("startindex",1);
-                pageprams.Add("endindex",5);
-                IHashObjectList newslst = uc.GetNewsList(pageprams, db).GetValue<IHashObjectList>("lstdata",new HashObjectList());
+                pageParams.Add("startindex",1);
+                pageParams.Add("endindex",5);
+                IHashObjectList newslst = uc.GetNewsList(pageParams, db).GetValue<IHashObjectList>("lstdata",new HashObjectList());
                 result.Add("news", newslst);
 
                 // typename is overwritten through ref by every GetHomeGoodsList call. Only the

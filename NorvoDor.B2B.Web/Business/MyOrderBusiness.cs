@@ -23,23 +23,23 @@ namespace NorvoDor.B2B.Web.Business
             return business;
         }
 
-        public IHashObjectList GetOrderListPagerData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList GetOrderListPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
             IHashObjectList lstData = null;
             IHashObject dicPageInfo = new HashObject();
             // A null parameter set yields an empty list, and PageData is then left untouched.
-            if (PageParmas == null)
+            if (PageParams == null)
                 return new HashObjectList();
             string strPage = "1";
 
             // Page number comes from key "p"; a missing or empty value means page 1.
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                strPage = PageParmas.GetValue<string>("p");
+                strPage = PageParams.GetValue<string>("p");
             }
             // Non-numeric, zero or negative pages are clamped to 1.
             int pageindex = int.TryParse(strPage, out int parsed) && parsed >= 1 ? parsed : 1;
-            IHashObject retInfo = GetOrderListPagerData(PageParmas, pageindex, pagesize);
+            IHashObject retInfo = GetOrderListPagerData(PageParams, pageindex, pagesize);
 
             // Total page count is derived from the "sumindex" row total, which defaults to 0 when
             // the data layer omits it.
@@ -67,17 +67,17 @@ namespace NorvoDor.B2B.Web.Business
             startindex = (pageindex - 1) * pagesize + 1;
             endindex = pageindex * pagesize;
 
-            IHashObject dipParams = new HashObject();
+            IHashObject queryParams = new HashObject();
             // Missing filters default to status 1 and to empty strings for search text and dates.
-            dipParams["orderstt"] = Params.GetValue<int>("orderstt", 1);
-            dipParams["searchtext"] = Params.GetValue<string>("searchtext", "");
-            dipParams["startdate"] = Params.GetValue<string>("startdate", "");
-            dipParams["enddate"] = Params.GetValue<string>("enddate", "");
-            dipParams["startindex"] = startindex;
-            dipParams["endindex"] = endindex;
+            queryParams["orderstt"] = Params.GetValue<int>("orderstt", 1);
+            queryParams["searchtext"] = Params.GetValue<string>("searchtext", "");
+            queryParams["startdate"] = Params.GetValue<string>("startdate", "");
+            queryParams["enddate"] = Params.GetValue<string>("enddate", "");
+            queryParams["startindex"] = startindex;
+            queryParams["endindex"] = endindex;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
-                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(dipParams, db);
+                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(queryParams, db);
             }
             return retInfo;
         }
@@ -94,22 +94,22 @@ namespace NorvoDor.B2B.Web.Business
         {
             IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
             IHashObjectList retList = null;
-            IHashObject dipParams = new HashObject();
-            dipParams["orderstt"] = orderstt;
-            dipParams["searchtext"] = "";
-            dipParams["startindex"] = startindex;
-            dipParams["endindex"] = endindex;
+            IHashObject queryParams = new HashObject();
+            queryParams["orderstt"] = orderstt;
+            queryParams["searchtext"] = "";
+            queryParams["startindex"] = startindex;
+            queryParams["endindex"] = endindex;
             // When the caller supplies a connection it is used as is and not disposed here.
             if (db == null)
             {
                 using (db = AppUtils.CreateDbHelper())
                 {
-                    retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(dipParams, db);
+                    retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(queryParams, db);
                 }
             }
             else
             {
-                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(dipParams, db);
+                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(queryParams, db);
             }
             // Returns null when the data layer gives no "lstdata" entry.
             retList = retInfo.GetValue<IHashObjectList>("lstdata", null);

@@ -32,13 +32,13 @@ namespace NorvoDor.B2B.Web.Business
             using (DbHelper db = AppUtils.CreateDbHelper(""))
             {
                 UserCenterData udal = UserCenterData.GetInstance();
-                IHashObject uresulteObject = udal.GetUserInfo(db);
-                if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(uresulteObject)) {
-                    return uresulteObject;
+                IHashObject userResultObject = udal.GetUserInfo(db);
+                if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(userResultObject)) {
+                    return userResultObject;
                 }
-                uresulteObject = uresulteObject.GetValue<IHashObject>("objdata");
+                userResultObject = userResultObject.GetValue<IHashObject>("objdata");
 
-                jsonObj.Add("userinfo", uresulteObject);
+                jsonObj.Add("userinfo", userResultObject);
 
                 OrderData orderDal = OrderData.GetInstance();
                 if (type == 0 || type == 3)
@@ -136,8 +136,8 @@ namespace NorvoDor.B2B.Web.Business
             IHashObjectList goodslist = new HashObjectList();
             foreach (IHashObject item in datalist)
             {
-                List<IHashObject> exitsArr = goodslist.Where(c => c.GetValue<string>("ptypeid", "").Equals(item.GetValue<string>("ptypeid"))).ToList();
-                if (exitsArr != null && exitsArr.Count > 0)
+                List<IHashObject> existsArr = goodslist.Where(c => c.GetValue<string>("ptypeid", "").Equals(item.GetValue<string>("ptypeid"))).ToList();
+                if (existsArr != null && existsArr.Count > 0)
                 {
                     continue;
                 }
@@ -153,15 +153,15 @@ namespace NorvoDor.B2B.Web.Business
             {
                 decimal qty = 0;
                 decimal total = 0;
-                List<IHashObject> exitsArr = datalist.Where(c => c.GetValue<string>("ptypeid", "").Equals(item.GetValue<string>("ptypeid"))).ToList();
-                if (exitsArr == null || exitsArr.Count == 0)
+                List<IHashObject> existsArr = datalist.Where(c => c.GetValue<string>("ptypeid", "").Equals(item.GetValue<string>("ptypeid"))).ToList();
+                if (existsArr == null || existsArr.Count == 0)
                 {
                     continue;
                 }
                 IHashObject skuSelect = new HashObject();
-                for (int i = 0; i < exitsArr.Count; i++)
+                for (int i = 0; i < existsArr.Count; i++)
                 {
-                    IHashObject temp = exitsArr[i] as IHashObject;
+                    IHashObject temp = existsArr[i] as IHashObject;
                     string colorID = temp.GetValue<string>("colorid").Trim();
                     string sizeID = temp.GetValue<string>("sizeid").Trim();
                     decimal ctqty = temp.GetValue<decimal>("qty", 0);
@@ -220,15 +220,15 @@ namespace NorvoDor.B2B.Web.Business
             goodsobj["picname"] = goodsResult["picname"];
             goodsobj["minqty"] = goodsResult["minqty"];
 
-            decimal qty1 = 0;
+            decimal totalqty = 0;
             IHashObject skuSelect = new HashObject();
-            foreach (string card in objcolor)
+            foreach (string colsizItem in objcolor)
             {
                
-                string[] cardsplit = card.Split(',');
-                string colorID = cardsplit[0].Trim(); //购物车数据中colorID
-                string sizeID = cardsplit[1].Trim(); //购物车数据中SizeID
-                decimal sqty = Convert.ToDecimal(cardsplit[2]); //购物车数据中Qty
+                string[] colsizArr = colsizItem.Split(',');
+                string colorID = colsizArr[0].Trim(); //购物车数据中colorID
+                string sizeID = colsizArr[1].Trim(); //购物车数据中SizeID
+                decimal sqty = Convert.ToDecimal(colsizArr[2]); //购物车数据中Qty
 
                 foreach (IHashObject sitem in goodsSKU)            //将购物车商品与取得的SKU进行比对，直到找出匹配项为止
                 {
@@ -257,13 +257,13 @@ namespace NorvoDor.B2B.Web.Business
                             cobj.Add("sizeobj", sizeobj);
                             skuSelect.Add(colorItemID, cobj);
                         }
-                        qty1 += sqty;
+                        totalqty += sqty;
                         break;
                     }
                 }
             }
-            goodsobj["qty"] = qty1;
-            goodsobj["total"] = qty1 * goodsResult.GetValue<decimal>("nowprice");
+            goodsobj["qty"] = totalqty;
+            goodsobj["total"] = totalqty * goodsResult.GetValue<decimal>("nowprice");
             goodsobj["sku"] = skuSelect;
             return goodsobj;
         }
@@ -394,23 +394,23 @@ namespace NorvoDor.B2B.Web.Business
             }
         }
 
-        public IHashObjectList GetGoodsSKUPagerData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList GetGoodsSKUPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
             IHashObjectList result = null;
             IHashObject paginfo = new HashObject();
 
-            if (PageParmas == null) { return new HashObjectList(); }
+            if (PageParams == null) { return new HashObjectList(); }
 
             #region 参数处理
             string nowPage = "1";
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))//分页判定
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))//分页判定
             {
-                nowPage = PageParmas.GetValue<string>("p");
+                nowPage = PageParams.GetValue<string>("p");
             }
             int curPage = int.TryParse(nowPage, out int parsed) && parsed >= 1 ? parsed : 1;
             #endregion
 
-            IHashObject tempData = GetGoodsSKUPagerData(PageParmas, curPage, pagesize);
+            IHashObject tempData = GetGoodsSKUPagerData(PageParams, curPage, pagesize);
             PageData["allpage"] = PagerUtils.CalculatePage(tempData.GetValue<int>("sumindex", 0), pagesize);//总页数
             PageData["curpage"] = curPage;//当前页数
             result = tempData.GetValue<IHashObjectList>("lstdata", null);
@@ -424,17 +424,17 @@ namespace NorvoDor.B2B.Web.Business
             startIndex = ((pageindex - 1) * pagesize) + 1;//确定起始索引
             endIndex = pageindex * pagesize;//确定结束索引
             #region 参数处理
-            IHashObject Parms = new HashObject();
-            Parms["searchtext"] = Params.GetValue<string>("searchtext", "");
-            Parms["startdate"] = Params.GetValue<string>("startdate", "");
-            Parms["enddate"] = Params.GetValue<string>("enddate", "");
-            Parms["startindex"] = startIndex;
-            Parms["endindex"] = endIndex;
+            IHashObject queryParams = new HashObject();
+            queryParams["searchtext"] = Params.GetValue<string>("searchtext", "");
+            queryParams["startdate"] = Params.GetValue<string>("startdate", "");
+            queryParams["enddate"] = Params.GetValue<string>("enddate", "");
+            queryParams["startindex"] = startIndex;
+            queryParams["endindex"] = endIndex;
             #endregion
             using (DbHelper db = AppUtils.CreateDbHelper(""))
             {
                 OrderData dal = OrderData.GetInstance();
-                result = dal.GetGoodsSKUPagerData(Parms, db);
+                result = dal.GetGoodsSKUPagerData(queryParams, db);
             }
             return result;
         }

@@ -63,10 +63,10 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         /// <param name="Files"></param>
         /// <returns></returns>
-        public IHashObject FileUpload(IHashObject pagepParams, System.Web.HttpFileCollectionBase Files)
+        public IHashObject FileUpload(IHashObject pageParams, System.Web.HttpFileCollectionBase Files)
         {
             IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
-            ImageType type = (ImageType)pagepParams.GetValue<int>("type", 2);
+            ImageType type = (ImageType)pageParams.GetValue<int>("type", 2);
             try
             {
                 string cuid = AppUtils.GetCuid();
@@ -152,8 +152,8 @@ namespace NorvoDor.B2B.Web.Business
             decimal total = 0;
             foreach (var singleogorderid in ogorderidarray)
             {
-                string[] singleogoder = singleogorderid.Split(new char[]{','});
-                total += Convert.ToDecimal(singleogoder[3]);
+                string[] singleogorder = singleogorderid.Split(new char[]{','});
+                total += Convert.ToDecimal(singleogorder[3]);
             }
             payorderinfo.Add("total", total);
             
@@ -260,17 +260,17 @@ namespace NorvoDor.B2B.Web.Business
             
         }
          //获取确认付款页面数据(带分页)
-        public IHashObjectList GetOrderListPagerData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList GetOrderListPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
             IHashObjectList lstData = null;
-            if (PageParmas == null) return new HashObjectList();
+            if (PageParams == null) return new HashObjectList();
             string p = "1";
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                p = PageParmas.GetValue<string>("p");
+                p = PageParams.GetValue<string>("p");
             }
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
-            IHashObject returnObject = this.GetOrderListPagerData(PageParmas, pageindex, pagesize);
+            IHashObject returnObject = this.GetOrderListPagerData(PageParams, pageindex, pagesize);
 
             PageData["allpage"] = SysUtils.PagerUtils.CalculatePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
            
@@ -296,8 +296,8 @@ namespace NorvoDor.B2B.Web.Business
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
 
-                NorvoDor.B2B.DAL.PayBase.PayData OrderData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
-                returnObject = OrderData.GetOrderListPagerData(obj, db);
+                NorvoDor.B2B.DAL.PayBase.PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
+                returnObject = payData.GetOrderListPagerData(obj, db);
                 
             }
             return returnObject;
@@ -306,17 +306,17 @@ namespace NorvoDor.B2B.Web.Business
 
 
         //非标准付款 获取确认付款页面数据(带分页)
-        public IHashObjectList PayOrder_OgOrderList_GetPageData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList PayOrder_OgOrderList_GetPageData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
             IHashObjectList lstData = null;
-            if (PageParmas == null) return new HashObjectList();
+            if (PageParams == null) return new HashObjectList();
             string p = "1";
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                p = PageParmas.GetValue<string>("p");
+                p = PageParams.GetValue<string>("p");
             }
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
-            IHashObject returnObject = PayOrder_OgOrderList_GetPageData(PageParmas, pageindex, pagesize);
+            IHashObject returnObject = PayOrder_OgOrderList_GetPageData(PageParams, pageindex, pagesize);
 
             PageData["allpage"] = SysUtils.PagerUtils.CalculatePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
 
@@ -341,8 +341,8 @@ namespace NorvoDor.B2B.Web.Business
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
 
-                NorvoDor.B2B.DAL.PayBase.PayData PayData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
-                returnObject = PayData.GetCanPayOgOrderListPagerData(obj, db);
+                NorvoDor.B2B.DAL.PayBase.PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
+                returnObject = payData.GetCanPayOgOrderListPagerData(obj, db);
                 
             }
             return returnObject;
@@ -478,12 +478,12 @@ namespace NorvoDor.B2B.Web.Business
         /// <summary>
         /// 微信轮循检测是否付款
         /// </summary>
-        /// <param name="pageParmas"></param>
+        /// <param name="pageParams"></param>
         /// <returns></returns>
-        public IHashObject QueryOrderIsSuccess(IHashObject pageParmas)
+        public IHashObject QueryOrderIsSuccess(IHashObject pageParams)
         {
             IHashObject result = AppUtils.ReturnObject.GetReturnObject();
-            string out_trade_no = pageParmas.GetValue<string>("out_trade_no");
+            string out_trade_no = pageParams.GetValue<string>("out_trade_no");
             string orderid = out_trade_no.Split(new char[] { '_' })[0];
 
             if (QueryOrder(out_trade_no))//返回true为已经付款OK

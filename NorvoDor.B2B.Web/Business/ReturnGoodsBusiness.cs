@@ -21,23 +21,23 @@ namespace NorvoDor.B2B.Web.Business
         /// Returns one page of the customer's orders and writes "allpage" and "curpage" into
         /// PageData, so PageData must be non-null.
         /// </summary>
-        public IHashObjectList GetOrderListPagerData(IHashObject PageParmas,int pagesize,ref IHashObject PageData)
+        public IHashObjectList GetOrderListPagerData(IHashObject PageParams,int pagesize,ref IHashObject PageData)
         {
             IHashObjectList lstData = null;
             IHashObject data = new HashObject();
             // With no parameters the result is an empty list and PageData is left unchanged.
-            if (PageParmas == null)
+            if (PageParams == null)
                 return new HashObjectList();
 
             string p = "1";
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                p = PageParmas.GetValue<string>("p");
+                p = PageParams.GetValue<string>("p");
             }
             // A non-numeric, zero or negative "p" falls back to page 1.
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
-            data = GetOrderListPagerData(PageParmas, pageindex, pagesize);
+            data = GetOrderListPagerData(PageParams, pageindex, pagesize);
             // "sumindex" is the total row count, and it defaults to 0 when absent.
             PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalculatePage(data.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
@@ -80,21 +80,21 @@ namespace NorvoDor.B2B.Web.Business
         /// Same paging rules as GetOrderListPagerData, but for returnable items, optionally
         /// narrowed by "orderid".
         /// </summary>
-        public IHashObjectList GetCanReturnListPagerData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList GetCanReturnListPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
             IHashObjectList lstData = null;
             IHashObject data = new HashObject();
-            if (PageParmas == null)
+            if (PageParams == null)
                 return new HashObjectList();
 
             string p = "1";
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                p = PageParmas.GetValue<string>("p");
+                p = PageParams.GetValue<string>("p");
             }
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
-            data = GetCanReturnListPagerData(PageParmas, pageindex, pagesize);
+            data = GetCanReturnListPagerData(PageParams, pageindex, pagesize);
             PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalculatePage(data.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
 
@@ -148,10 +148,10 @@ namespace NorvoDor.B2B.Web.Business
         public IHashObject GetReturnOrderInfo(string id)
         {
             IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
-            string userno = AppUtils.UserInfo.UserID;
+            string userid = AppUtils.UserInfo.UserID;
             IHashObject parms = new HashObject();
             // Every lookup carries the session user id along with the order id.
-            parms.Add("userid", userno);
+            parms.Add("userid", userid);
             parms.Add("orderid", id);
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -188,9 +188,9 @@ namespace NorvoDor.B2B.Web.Business
         public IHashObject GetUserReturnInfo()
         {
             IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
-            string userno = AppUtils.UserInfo.UserID;
+            string userid = AppUtils.UserInfo.UserID;
             IHashObject parms = new HashObject();
-            parms.Add("userid", userno);
+            parms.Add("userid", userid);
 
             using (DbHelper db = AppUtils.CreateDbHelper())
             {

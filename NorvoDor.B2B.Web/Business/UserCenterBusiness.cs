@@ -53,16 +53,16 @@ namespace NorvoDor.B2B.Web.Business
         /// <summary>
         /// 公告列表，页码取自 p
         /// </summary>
-        public IHashObjectList GetNewsList(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList GetNewsList(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            int pageindex = PageParmas.GetValue<int>("p", 1) >= 1 ? PageParmas.GetValue<int>("p", 1) : 1;
-            IHashObject dipParams = new HashObject();
-            dipParams["startindex"] = (pageindex - 1) * pagesize + 1;
-            dipParams["endindex"] = pageindex * pagesize;
+            int pageindex = PageParams.GetValue<int>("p", 1) >= 1 ? PageParams.GetValue<int>("p", 1) : 1;
+            IHashObject queryParams = new HashObject();
+            queryParams["startindex"] = (pageindex - 1) * pagesize + 1;
+            queryParams["endindex"] = pageindex * pagesize;
             IHashObject retInfo;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
-                retInfo = UserCenterData.GetInstance().GetNewsList(dipParams, db);
+                retInfo = UserCenterData.GetInstance().GetNewsList(queryParams, db);
             }
             PageData["allpage"] = PagerUtils.CalculatePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;

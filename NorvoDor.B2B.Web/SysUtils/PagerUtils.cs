@@ -19,12 +19,12 @@ namespace NorvoDor.B2B.Web.SysUtils
                 res = 1;
             else
             {
-                var a = rowCount / pagesize; //整页数
-                if (a < 1)
+                var fullPages = rowCount / pagesize; //整页数
+                if (fullPages < 1)
                     res = 1;
-                if (a * pagesize == rowCount)
-                    res = a;
-                else res = a + 1;
+                if (fullPages * pagesize == rowCount)
+                    res = fullPages;
+                else res = fullPages + 1;
             }
 
             return res;
