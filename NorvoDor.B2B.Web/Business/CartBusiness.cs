@@ -100,7 +100,7 @@ namespace NorvoDor.B2B.Web.Business
                 decimal qty=0;
                 for(int i=0;i<lstTempSKU.Count;i++)
                 {
-                    sku = lstTempSKU[i] as IHashObject;
+                    sku = lstTempSKU[i];
 
                     // Ids are trimmed so that padded values group under one key. The same trimmed
                     // ids also go into datastr.

@@ -189,7 +189,7 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObject sku = new HashObject();
                 for (int i = 0; i < dt.Count; i++)
                 {
-                    IHashObject item = dt[i] as IHashObject;
+                    IHashObject item = dt[i];
                     // Colour and size ids are trimmed before use as keys, so ids differing only by
                     // padding fall into the same colour or size.
                     string colorid = item.GetValue<string>("colorid").Trim();

@@ -161,7 +161,7 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObject skuSelect = new HashObject();
                 for (int i = 0; i < existsArr.Count; i++)
                 {
-                    IHashObject temp = existsArr[i] as IHashObject;
+                    IHashObject temp = existsArr[i];
                     string colorID = temp.GetValue<string>("colorid").Trim();
                     string sizeID = temp.GetValue<string>("sizeid").Trim();
                     decimal ctqty = temp.GetValue<decimal>("qty", 0);
