@@ -29,8 +29,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
 	    public IHashObject GetCarList()
 	    {
-            // This default result is replaced by the data-layer result inside the using block.
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
+            IHashObject returndata;
 
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -45,11 +44,7 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         public IHashObject GetCarList(DbHelper db)
         {
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
-
-            returndata = CarData.GetInstance().GetCarList(db);
-           
-            return returndata;
+            return CarData.GetInstance().GetCarList(db);
         }
 
         /// <summary>
@@ -58,7 +53,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
 	    public IHashObject AddCarData(IHashObject Params)
 	    {
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
+            IHashObject returndata;
 
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -74,7 +69,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject DelCarData(IHashObject Params)
         {
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
+            IHashObject returndata;
 
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -90,7 +85,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject ClearCarData(DbHelper _db = null)
         {
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
+            IHashObject returndata;
             if (_db == null)
             {
                 using (DbHelper db = AppUtils.CreateDbHelper())

@@ -32,7 +32,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObjectList GetCartList()
         {
-            IHashObjectList lstdata = new HashObjectList();
+            IHashObjectList lstdata;
             string userid = AppUtils.UserInfo.UserID;
 
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
@@ -182,7 +182,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject AddAllSKU(IHashObject Params)
         {
-            IHashObject returndata = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject returndata;
 
             //获取当前用户
             string userid = AppUtils.UserInfo.UserID;
@@ -278,7 +278,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject DelCartByGoodsID(IHashObject Params)
         {
-            IHashObject returndata = ReturnObject.GetInstance().GetReturnObject();
+            IHashObject returndata;
 
             string userid = AppUtils.UserInfo.UserID;
 

@@ -31,7 +31,7 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         public IHashObject GetGoodsType(DbHelper _db=null)
         {
-            IHashObject rel = AppUtils.ReturnObject.GetReturnObject("", null);
+            IHashObject rel;
 
             if (_db == null)
             {
@@ -54,7 +54,7 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObject GetGoodsSku(IHashObject Params)
         {
-            IHashObject rel = AppUtils.ReturnObject.GetReturnObject("", null);
+            IHashObject rel;
 
             using (DbHelper db = AppUtils.CreateDbHelper(""))
             {
@@ -66,7 +66,7 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObject AddAllSKU(IHashObject Params)
         {
-            IHashObject rel = AppUtils.ReturnObject.GetReturnObject("", null);
+            IHashObject rel;
 
             using (DbHelper db = AppUtils.CreateDbHelper(""))
             {
@@ -183,7 +183,7 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObject GetGoodsSkuName()
         {
-            IHashObject rel = AppUtils.ReturnObject.GetReturnObject("", null);
+            IHashObject rel;
 
             using (DbHelper db = AppUtils.CreateDbHelper(""))
             {

@@ -133,7 +133,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject BatchAddCart(IHashObject Params)
         {
-            IHashObject result = ReturnObject.GetInstance().GetReturnObject("", null);
+            IHashObject result;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {
@@ -150,7 +150,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObjectList GetCartInfo()
         {
-            IHashObjectList cardata = new HashObjectList();
+            IHashObjectList cardata;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {
@@ -237,7 +237,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject DelCartByID(IHashObject Params)
         {
-            IHashObject result = ReturnObject.GetInstance().GetReturnObject("", null);
+            IHashObject result;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {
@@ -255,7 +255,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject BatchUpdateCartByGoods(IHashObject Params)
         {
-            IHashObject result = ReturnObject.GetInstance().GetReturnObject("", null);
+            IHashObject result;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {
@@ -274,7 +274,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject BatchUpdateCart(IHashObject Params)
         {
-            IHashObject result = ReturnObject.GetInstance().GetReturnObject("", null);
+            IHashObject result;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {

@@ -110,20 +110,15 @@ namespace NorvoDor.B2B.Web.Business
 
         private IHashObject GetGoodsList(DbHelper db, IHashObject Params, int pageindex, int pagesize, bool isAttr)
         {
-            IHashObject rel = AppUtils.ReturnObject.GetReturnObject("", null);
-
             int column = Params.GetValue<int>("sortname", 1);
             string order = Params.GetValue<string>("sortorder", EnumUtils.GoodsList_SortType.Desc.ToString());
-            int sort = 0;
-            int sorttype = 0;
-
-            int startindex = 1;
-            int endindex = 20;
+            int sort;
+            int sorttype;
 
             // Turns the page into an inclusive row range. For example, page 3 with pagesize 20
             // gives rows 41 to 60.
-            startindex = (pageindex - 1) * pagesize + 1;
-            endindex = pageindex * pagesize;
+            int startindex = (pageindex - 1) * pagesize + 1;
+            int endindex = pageindex * pagesize;
 
             // Only ptypegroup and unitprice are honoured; any other sortname value falls back to
             // createtime.
@@ -155,9 +150,7 @@ namespace NorvoDor.B2B.Web.Business
 
             GoodsListData inst = GoodsListData.GetInstance();
 
-            rel = inst.GetGoodsListPagerData(db, qryobj, isAttr);
-
-            return rel;
+            return inst.GetGoodsListPagerData(db, qryobj, isAttr);
         }
 
         private IHashObject GetGoodsListAndAttr(DbHelper db, IHashObject Params, int pageindex, int pagesize, bool isAttr)
@@ -181,8 +174,7 @@ namespace NorvoDor.B2B.Web.Business
         public IHashObject BatchAddCart(IHashObject Params)
         {            
 
-            IHashObject rel = new HashObject(new string[] { "returndata", "returnmessage" },
-                                                                new object[] { 0, "" });
+            IHashObject rel;
             // The result is whatever the data layer reports for the batch add; the helper is
             // disposed once that call returns.
             using(DbHelper db = AppUtils.CreateDbHelper(""))

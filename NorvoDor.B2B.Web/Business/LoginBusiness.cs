@@ -59,13 +59,8 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject DoLoginOut()
         {
-            IHashObject objreturn = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
-
             // No database connection is opened for logout; LoginData handles it alone.
-            objreturn = LoginData.GetInstance().DoLoginOut();
-            
-
-            return objreturn;
+            return LoginData.GetInstance().DoLoginOut();
         }
     }
 }

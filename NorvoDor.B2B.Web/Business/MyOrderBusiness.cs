@@ -25,8 +25,6 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObjectList GetOrderListPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
-            IHashObject dicPageInfo = new HashObject();
             // A null parameter set yields an empty list, and PageData is then left untouched.
             if (PageParams == null)
                 return new HashObjectList();
@@ -45,7 +43,7 @@ namespace NorvoDor.B2B.Web.Business
             // the data layer omits it.
             PageData["allpage"] = PagerUtils.CalculatePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
-            lstData = retInfo.GetValue<IHashObjectList>("lstdata", null);
+            IHashObjectList lstData = retInfo.GetValue<IHashObjectList>("lstdata", null);
             if (lstData != null && lstData.Count > 0)
             {
                 foreach (var item in lstData)
@@ -61,11 +59,10 @@ namespace NorvoDor.B2B.Web.Business
 
         private IHashObject GetOrderListPagerData(IHashObject Params, int pageindex, int pagesize)
         {
-            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
-            int startindex = 0, endindex = 20;
+            IHashObject retInfo;
             // Row bounds are 1-based and inclusive: page 3 with pagesize 20 gives rows 41 to 60.
-            startindex = (pageindex - 1) * pagesize + 1;
-            endindex = pageindex * pagesize;
+            int startindex = (pageindex - 1) * pagesize + 1;
+            int endindex = pageindex * pagesize;
 
             IHashObject queryParams = new HashObject();
             // Missing filters default to status 1 and to empty strings for search text and dates.
@@ -92,8 +89,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObjectList GetOrderList(int orderstt, int startindex, int endindex, DbHelper db = null)
         {
-            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
-            IHashObjectList retList = null;
+            IHashObject retInfo;
             IHashObject queryParams = new HashObject();
             queryParams["orderstt"] = orderstt;
             queryParams["searchtext"] = "";
@@ -112,8 +108,7 @@ namespace NorvoDor.B2B.Web.Business
                 retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(queryParams, db);
             }
             // Returns null when the data layer gives no "lstdata" entry.
-            retList = retInfo.GetValue<IHashObjectList>("lstdata", null);
-            return retList;
+            return retInfo.GetValue<IHashObjectList>("lstdata", null);
         }
 
         /// <summary>
@@ -123,7 +118,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject SureReceipt(IHashObject Params)
         {
-            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject retInfo;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 retInfo = DAL.OrderBase.MyOrderData.GetInstance().SureReceipt(Params, db);
@@ -138,7 +133,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject DelOrder(IHashObject Params)
         {
-            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject retInfo;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 retInfo = DAL.OrderBase.MyOrderData.GetInstance().DelOrder(Params, db);

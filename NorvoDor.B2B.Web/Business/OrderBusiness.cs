@@ -68,9 +68,8 @@ namespace NorvoDor.B2B.Web.Business
                             goodsIDobj[goodsid.Trim()] = colsizStr + (!string.IsNullOrEmpty(colsizStr) ? ";" : "") + temparr[1] + "," + temparr[2] + "," + goodsqty;
                         }
                     }//for
-                    foreach (string key in goodsIDobj.Keys)
+                    foreach (string goodsID in goodsIDobj.Keys)
                     {
-                        string goodsID = key;
                         IHashObject resultObj = GetBuyGoodsObj(db, goodsID, goodsIDobj.GetValue<string>(goodsID), userID);
                         goodsList.Add(resultObj);
                     }
@@ -389,16 +388,12 @@ namespace NorvoDor.B2B.Web.Business
             using (DbHelper db = AppUtils.CreateDbHelper(""))
             {
                 OrderData dal = OrderData.GetInstance();
-                IHashObject orderInfo = dal.GetOrderPayInfo(id, userID, db);
-                return orderInfo;
+                return dal.GetOrderPayInfo(id, userID, db);
             }
         }
 
         public IHashObjectList GetGoodsSKUPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            IHashObjectList result = null;
-            IHashObject paginfo = new HashObject();
-
             if (PageParams == null) { return new HashObjectList(); }
 
             #region 参数处理
@@ -413,16 +408,13 @@ namespace NorvoDor.B2B.Web.Business
             IHashObject tempData = GetGoodsSKUPagerData(PageParams, curPage, pagesize);
             PageData["allpage"] = PagerUtils.CalculatePage(tempData.GetValue<int>("sumindex", 0), pagesize);//总页数
             PageData["curpage"] = curPage;//当前页数
-            result = tempData.GetValue<IHashObjectList>("lstdata", null);
-            return result;
+            return tempData.GetValue<IHashObjectList>("lstdata", null);
         }
         private IHashObject GetGoodsSKUPagerData(IHashObject Params, int pageindex, int pagesize)
         {
-            IHashObject result = AppUtils.ReturnObject.GetReturnObject("", null);
-            int startIndex = 0;
-            int endIndex = 20;
-            startIndex = ((pageindex - 1) * pagesize) + 1;//确定起始索引
-            endIndex = pageindex * pagesize;//确定结束索引
+            IHashObject result;
+            int startIndex = ((pageindex - 1) * pagesize) + 1;//确定起始索引
+            int endIndex = pageindex * pagesize;//确定结束索引
             #region 参数处理
             IHashObject queryParams = new HashObject();
             queryParams["searchtext"] = Params.GetValue<string>("searchtext", "");

@@ -37,7 +37,7 @@ namespace NorvoDor.B2B.Web.Business
         public IHashObject GetOrderInfo(IHashObject Params)
         {
             //用于存放返回结果集
-            IHashObject objreturn = AppUtils.ReturnObject.GetReturnObject("");
+            IHashObject objreturn;
             
             using (DbHelper dbhelper = AppUtils.CreateDbHelper())
             {
@@ -57,7 +57,7 @@ namespace NorvoDor.B2B.Web.Business
         public IHashObject GetOrderInfo_Export(IHashObject Params)
         {
             //用于存放返回结果集
-            IHashObject objreturn = AppUtils.ReturnObject.GetReturnObject("");
+            IHashObject objreturn;
 
             using (DbHelper dbhelper = AppUtils.CreateDbHelper())
             {
@@ -222,7 +222,7 @@ namespace NorvoDor.B2B.Web.Business
         public IHashObject GetOrderGoodsDetail(IHashObject Params)
         {
             //用于存放返回结果集
-            IHashObject objreturn = AppUtils.ReturnObject.GetReturnObject("");
+            IHashObject objreturn;
             
             // The DB helper is disposed as soon as the query returns.
             using (DbHelper dbhelper = AppUtils.CreateDbHelper())

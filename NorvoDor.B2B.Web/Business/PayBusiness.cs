@@ -157,7 +157,7 @@ namespace NorvoDor.B2B.Web.Business
             }
             payorderinfo.Add("total", total);
             
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject(); 
+            IHashObject returnObject;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
@@ -172,20 +172,17 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject GetPayOrderByID(string orderid)
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
                 IHashObject searchObject = new HashObject();
                 searchObject.Add("orderid", orderid);
                 searchObject.Add("userid", "0");
-                returnObject = payData.GetPayOrderByID(db, searchObject);
-                return returnObject;
+                return payData.GetPayOrderByID(db, searchObject);
             }
         }
         public IHashObject GetPayOrderDetailByID(string orderid)
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             string UserID = AppUtils.UserInfo.UserID;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -193,14 +190,11 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObject searchObject = new  HashObject();
                 searchObject.Add("orderid", orderid);
                 searchObject.Add("userid", UserID);
-                returnObject = payData.GetPayOrderDetailByID(db, searchObject);
-                return returnObject;
+                return payData.GetPayOrderDetailByID(db, searchObject);
             }
         }
         public IHashObject PaySuccess(string orderid)
         {
-           
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             string UserID = AppUtils.UserInfo.UserID;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -208,14 +202,13 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObject searchObject = new  HashObject();
                 searchObject.Add("orderid", orderid);
                 searchObject.Add("userid", "0");
-                returnObject = payData.PaySuccess(db, searchObject);
-                return returnObject;
+                return payData.PaySuccess(db, searchObject);
             }
         }
         public IHashObject BtnAlipay_Click(string orderid, string out_trade_no)
         {
             string UserID = AppUtils.UserInfo.UserID;
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject returnObject;
             string total_fee = "0";//付款金额必填。该笔订单的资金总额，单位为RMB-Yuan。取值范围为[0.01，100000000.00]，精确到小数点后两位。
 
             //商品数据
@@ -262,7 +255,6 @@ namespace NorvoDor.B2B.Web.Business
          //获取确认付款页面数据(带分页)
         public IHashObjectList GetOrderListPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
             if (PageParams == null) return new HashObjectList();
             string p = "1";
             if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
@@ -275,17 +267,14 @@ namespace NorvoDor.B2B.Web.Business
             PageData["allpage"] = SysUtils.PagerUtils.CalculatePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
            
             PageData["curpage"] = pageindex;
-            lstData = returnObject.GetValue<IHashObjectList>("lstdata", null);
-            return lstData;
+            return returnObject.GetValue<IHashObjectList>("lstdata", null);
         }
         private IHashObject GetOrderListPagerData(IHashObject Params, int pageindex, int pagesize)
         {
             
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
-            int startindex = 0;
-            int endindex = 20;
-            startindex = (pageindex - 1) * pagesize + 1;
-            endindex = pageindex * pagesize;
+            IHashObject returnObject;
+            int startindex = (pageindex - 1) * pagesize + 1;
+            int endindex = pageindex * pagesize;
             IHashObject obj = new HashObject();
             obj["orderstt"] = Params.GetValue<int>("orderstt",-1);
             obj["searchtext"] = Params.GetValue<string>("searchtext","");
@@ -308,7 +297,6 @@ namespace NorvoDor.B2B.Web.Business
         //非标准付款 获取确认付款页面数据(带分页)
         public IHashObjectList PayOrder_OgOrderList_GetPageData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
             if (PageParams == null) return new HashObjectList();
             string p = "1";
             if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
@@ -321,17 +309,14 @@ namespace NorvoDor.B2B.Web.Business
             PageData["allpage"] = SysUtils.PagerUtils.CalculatePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
 
             PageData["curpage"] = pageindex;
-            lstData = returnObject.GetValue<IHashObjectList>("lstdata", null);
-            return lstData;
+            return returnObject.GetValue<IHashObjectList>("lstdata", null);
         }
          private IHashObject PayOrder_OgOrderList_GetPageData(IHashObject Params, int pageindex, int pagesize)
         {
             
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
-            int startindex = 0;
-            int endindex = 20;
-            startindex = (pageindex - 1) * pagesize + 1;
-            endindex = pageindex * pagesize;
+            IHashObject returnObject;
+            int startindex = (pageindex - 1) * pagesize + 1;
+            int endindex = pageindex * pagesize;
             IHashObject obj = new HashObject();
             obj["searchtext"] = Params.GetValue<string>("searchtext","");
             obj["startdate"] = Params.GetValue<string>("startdate", "");
@@ -351,7 +336,6 @@ namespace NorvoDor.B2B.Web.Business
         //收付款单列表 删除操作 
         public IHashObject PayOrder_Del(string orderid)
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             string UserID = AppUtils.UserInfo.UserID;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -359,8 +343,7 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObject searchObject = new HashObject();
                 searchObject.Add("orderid", orderid);
                 searchObject.Add("userid", UserID);
-                returnObject = payData.PayOrder_Del(db, searchObject);
-                return returnObject;
+                return payData.PayOrder_Del(db, searchObject);
             }
         }
         
@@ -418,7 +401,7 @@ namespace NorvoDor.B2B.Web.Business
             payorderinfo.Add("imgsrc", pzimg);
             payorderinfo.Add("img", img);
             payorderinfo.Add("explain", explain);
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject(); 
+            IHashObject returnObject;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
@@ -430,14 +413,11 @@ namespace NorvoDor.B2B.Web.Business
          //获取配置 配置
         public IHashObject Get_AliConfig()
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
-           
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
                
-                returnObject = payData.Get_AliConfig(db);
-                return returnObject;
+                return payData.Get_AliConfig(db);
             }
         }
         
@@ -448,13 +428,11 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject Get_WxConfig()
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
 
-                returnObject = payData.Get_WxConfig(db);
-                return returnObject;
+                return payData.Get_WxConfig(db);
             }
         }
 
@@ -463,7 +441,7 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         /// <returns></returns>
         public IHashObject GetUserPayInfo(){
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject returnObject;
             string userid = AppUtils.UserInfo.UserID;
             IHashObject parObj = new HashObject();
             parObj.Add("userid",userid);

@@ -23,8 +23,6 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         public IHashObjectList GetOrderListPagerData(IHashObject PageParams,int pagesize,ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
-            IHashObject data = new HashObject();
             // With no parameters the result is an empty list and PageData is left unchanged.
             if (PageParams == null)
                 return new HashObjectList();
@@ -37,25 +35,22 @@ namespace NorvoDor.B2B.Web.Business
             // A non-numeric, zero or negative "p" falls back to page 1.
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
-            data = GetOrderListPagerData(PageParams, pageindex, pagesize);
+            IHashObject data = GetOrderListPagerData(PageParams, pageindex, pagesize);
             // "sumindex" is the total row count, and it defaults to 0 when absent.
             PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalculatePage(data.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
 
             // This is null when the data layer returns no "lstdata".
-            lstData = data.GetValue<IHashObjectList>("lstdata", null);
-            return lstData;
+            return data.GetValue<IHashObjectList>("lstdata", null);
         }
 
         private IHashObject GetOrderListPagerData(IHashObject Params, int pageindex, int pagesize)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
-            int startIndex = 0;
-            int endIndex = 20;
+            IHashObject ret;
             // The row range is 1-based and inclusive, so page 3 with pagesize 20 asks for rows 41
             // to 60.
-            startIndex = (pageindex - 1) * pagesize + 1;
-            endIndex = pageindex * pagesize;
+            int startIndex = (pageindex - 1) * pagesize + 1;
+            int endIndex = pageindex * pagesize;
 
             IHashObject parm = new HashObject();
             parm["orderstt"] = Params.GetValue<int>("orderstt", 0);
@@ -82,8 +77,6 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         public IHashObjectList GetCanReturnListPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
-            IHashObject data = new HashObject();
             if (PageParams == null)
                 return new HashObjectList();
 
@@ -94,23 +87,20 @@ namespace NorvoDor.B2B.Web.Business
             }
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
-            data = GetCanReturnListPagerData(PageParams, pageindex, pagesize);
+            IHashObject data = GetCanReturnListPagerData(PageParams, pageindex, pagesize);
             PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalculatePage(data.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
 
-            lstData = data.GetValue<IHashObjectList>("lstdata", null);
-            return lstData;
+            return data.GetValue<IHashObjectList>("lstdata", null);
         }
 
         private IHashObject GetCanReturnListPagerData(IHashObject Params, int pageindex, int pagesize)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
-            int startIndex = 0;
-            int endIndex = 20;
+            IHashObject ret;
             // This uses the same 1-based inclusive range, so page 2 with pagesize 10 gives rows 11
             // to 20.
-            startIndex = (pageindex - 1) * pagesize + 1;
-            endIndex = pageindex * pagesize;
+            int startIndex = (pageindex - 1) * pagesize + 1;
+            int endIndex = pageindex * pagesize;
 
             IHashObject parm = new HashObject();
             parm["searchtext"] = Params.GetValue<string>("searchtext", "");
@@ -132,7 +122,7 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObject SaveReturnOrder(IHashObject Params)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            IHashObject ret;
             string userid = AppUtils.UserInfo.UserID;
             // The user id comes from the logged-in session, and adding it changes the caller's
             // Params object.
@@ -147,7 +137,7 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObject GetReturnOrderInfo(string id)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            IHashObject ret;
             string userid = AppUtils.UserInfo.UserID;
             IHashObject parms = new HashObject();
             // Every lookup carries the session user id along with the order id.
@@ -164,7 +154,6 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObject ReturnGoods_Del(string orderid)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             string userId = AppUtils.UserInfo.UserID;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -176,9 +165,7 @@ namespace NorvoDor.B2B.Web.Business
                 returnorderparm.Add("userid", userId);
                 // The result is returned inside the using block, so the connection is disposed
                 // after the call finishes.
-                ret = dal.ReturnGoodsOrder_Del(db,returnorderparm);
-
-                return ret;
+                return dal.ReturnGoodsOrder_Del(db,returnorderparm);
             }
         }
 
@@ -187,7 +174,7 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         public IHashObject GetUserReturnInfo()
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            IHashObject ret;
             string userid = AppUtils.UserInfo.UserID;
             IHashObject parms = new HashObject();
             parms.Add("userid", userid);

@@ -33,7 +33,7 @@ namespace NorvoDor.B2B.Web.Business
 
         public Carpa.Web.Script.IHashObject GetConfigSysImg()
         {
-            Carpa.Web.Script.IHashObject returnObject = new Carpa.Web.Script.HashObject();
+            Carpa.Web.Script.IHashObject returnObject;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 ShareData shareData = ShareData.GetInstance();
@@ -50,7 +50,7 @@ namespace NorvoDor.B2B.Web.Business
 
         public Carpa.Web.Script.IHashObject GetConfigData()
         {
-            Carpa.Web.Script.IHashObject returnObject = new Carpa.Web.Script.HashObject();
+            Carpa.Web.Script.IHashObject returnObject;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 ShareData shareData = ShareData.GetInstance();

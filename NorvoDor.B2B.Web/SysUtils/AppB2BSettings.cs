@@ -10,10 +10,6 @@ namespace NorvoDor.B2B.Web.SysUtils
     /// </summary>
     public class AppB2BSettings
     {
-        private static string _visitMapPath = string.Empty;
-
-        private static string _visitPhysicalPath = string.Empty;
-
         /// <summary>
         /// 本地访问网站主路径
         /// </summary>
@@ -24,8 +20,7 @@ namespace NorvoDor.B2B.Web.SysUtils
                 // At the site root ApplicationPath is "/", which is dropped so callers can append
                 // "/..." without producing "//".
                 var temppath = HttpContext.Current.Request.ApplicationPath == "/" ? "" : HttpContext.Current.Request.ApplicationPath;
-                _visitMapPath = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + temppath;
-                return _visitMapPath;
+                return HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + temppath;
             }
         }
 
@@ -52,8 +47,7 @@ namespace NorvoDor.B2B.Web.SysUtils
             {
                 try
                 {
-                    var version = ConfigurationManager.AppSettings["AppVersion"];
-                    return version;
+                    return ConfigurationManager.AppSettings["AppVersion"];
                 }
                 catch
                 {
