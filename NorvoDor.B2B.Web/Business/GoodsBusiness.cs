@@ -107,8 +107,8 @@ namespace NorvoDor.B2B.Web.Business
                 pagerParams["typeid"] = id;
                 pagerParams["startindex"] = 1;
                 pagerParams["endindex"] = 1000;
-                pagerParams["sort"] = 2;
-                pagerParams["sorttype"] = 2;
+                pagerParams["sort"] = (int)EnumUtils.GoodsList_SortColumns.unitprice;
+                pagerParams["sorttype"] = (int)EnumUtils.GoodsList_SortType.降序;
                 IHashObject linkGoods = listDal.GetGoodsListPagerData(dbhelper, pagerParams, false);
                 IHashObjectList list = null;
                 // A null query result or a missing "listdata" leaves "linkgoods" out entirely

@@ -66,7 +66,7 @@ namespace NorvoDor.B2B.Web.Business
         public IHashObject FileUpload(IHashObject pageParams, System.Web.HttpFileCollectionBase Files)
         {
             IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
-            ImageType type = (ImageType)pageParams.GetValue<int>("type", 2);
+            ImageType type = (ImageType)pageParams.GetValue<int>("type", (int)ImageType.OtherImg);
             try
             {
                 string cuid = AppUtils.GetCuid();
@@ -121,7 +121,7 @@ namespace NorvoDor.B2B.Web.Business
         {
             string UserID = AppUtils.UserInfo.UserID;
             NorvoDor.Utils.EnumUtils.PayOrder_PayType paymode = (NorvoDor.Utils.EnumUtils.PayOrder_PayType)par.GetValue<int>("paymode");
-            NorvoDor.Utils.EnumUtils.PayOrder_PayForm payform = (NorvoDor.Utils.EnumUtils.PayOrder_PayForm)par.GetValue<int>("payform",1);
+            NorvoDor.Utils.EnumUtils.PayOrder_PayForm payform = (NorvoDor.Utils.EnumUtils.PayOrder_PayForm)par.GetValue<int>("payform", (int)EnumUtils.PayOrder_PayForm.Alipay);
             string ogorderid = par.GetValue<string>("ogorderid");
             string accountid = par.GetValue<string>("accountid");
             string pzimg = par.GetValue<string>("pzimg");
@@ -378,7 +378,7 @@ namespace NorvoDor.B2B.Web.Business
             string pzimg = par.GetValue<string>("pzimg");
             string img = par.GetValue<string>("img");
             string explain = par.GetValue<string>("explain");
-            NorvoDor.Utils.EnumUtils.PayOrder_PayForm payform = (NorvoDor.Utils.EnumUtils.PayOrder_PayForm)par.GetValue<int>("payform",1);
+            NorvoDor.Utils.EnumUtils.PayOrder_PayForm payform = (NorvoDor.Utils.EnumUtils.PayOrder_PayForm)par.GetValue<int>("payform", (int)EnumUtils.PayOrder_PayForm.Alipay);
             if (paymode == NorvoDor.Utils.EnumUtils.PayOrder_PayType.Payment)
             {
                 if (total <= 0 || string.IsNullOrEmpty(accountid) || string.IsNullOrEmpty(pzimg))
