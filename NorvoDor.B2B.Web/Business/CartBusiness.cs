@@ -120,8 +120,8 @@ namespace NorvoDor.B2B.Web.Business
                         SkuObj.Add("sizename", sku.GetValue<string>("sizename").Trim());
                         SkuObj.Add("qty", qty);
 
-                        // Add throws if the same colour and size appear twice for one style, so
-                        // the rows must be unique per style, colour and size.
+                        // Add replaces a size already under this colour, so a repeated colour and
+                        // size keeps the later row here.
                         SizeObj.Add(sizeid, SkuObj);
                         datastr += ";" + ptypeid + "," + colorid + "," + sizeid + "," + qty;
                         skucount++;
@@ -186,7 +186,7 @@ namespace NorvoDor.B2B.Web.Business
 
             //获取当前用户
             string userid = AppUtils.UserInfo.UserID;
-            // Add throws if Params already carries "userid".
+            // Add replaces a "userid" that Params already carries.
             Params.Add("userid", userid);//加入用户信息进去
 
             string goodsid = Params.GetValue<string>("goodsid");//取出款号ID

@@ -202,8 +202,8 @@ namespace NorvoDor.B2B.Web.Business
                         IHashObject sizeobj = new HashObject();
                         sizeobj.Add("sizename", item.GetValue<string>("sizename").Trim());
                         sizeobj.Add("qty", qty);
-                        // Adding a size id that is already present for this colour is assumed to
-                        // fail, so two cart rows with the same colour and size must not occur.
+                        // Add replaces a size id already present for this colour, so of two cart
+                        // rows with the same colour and size the later one is kept here.
                         sizelist.Add(sizeid, sizeobj);
                     }
                     else

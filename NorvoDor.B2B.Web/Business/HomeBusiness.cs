@@ -60,7 +60,7 @@ namespace NorvoDor.B2B.Web.Business
                 listobj.Add("typename",typename);
                 result.Add("typeonegoods", listobj);
                 // A new object is needed here, because adding "list" and "typename" to the first
-                // one again would collide with its existing keys.
+                // one again would overwrite what is stored under "typeonegoods".
                 listobj = new HashObject();
                 IHashObjectList typetwogoods = hd.GetHomeGoodsList(db, EnumUtils.GoodsList_TypeStt.typetwo, ref typename);
                 listobj.Add("list", typetwogoods);
