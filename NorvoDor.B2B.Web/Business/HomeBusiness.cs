@@ -83,8 +83,8 @@ namespace NorvoDor.B2B.Web.Business
             IHashObject result = new HashObject();
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
-                ShareData hd = ShareData.GetInstance();
-                IHashObjectList ctglist = hd.GetCtgByUser(db, uid, 1);
+                ShareData shareData = ShareData.GetInstance();
+                IHashObjectList ctglist = shareData.GetCtgByUser(db, uid, 1);
                 result.Add("ctglist", ctglist); 
             }
             return result;
@@ -96,8 +96,8 @@ namespace NorvoDor.B2B.Web.Business
             IHashObject result = new HashObject();
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
-                ShareData hd = ShareData.GetInstance();
-                IHashObjectList brandlist = hd.GetBrandByUser(db, uid, 1);
+                ShareData shareData = ShareData.GetInstance();
+                IHashObjectList brandlist = shareData.GetBrandByUser(db, uid, 1);
                 result.Add("brandlist", brandlist); 
             }
             return result;
