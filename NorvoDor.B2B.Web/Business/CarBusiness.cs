@@ -6,7 +6,7 @@ using NorvoDor.B2B.DAL.VipBase;
 namespace NorvoDor.B2B.Web.Business
 {
     /// <summary>
-    /// Service for vehicle records. Each method opens its own DbHelper unless one is passed in.
+    /// Service for the shopping cart. Each method opens its own DbHelper unless one is passed in.
     /// </summary>
     public class CarBusiness
     {
@@ -24,13 +24,12 @@ namespace NorvoDor.B2B.Web.Business
         }
 
         /// <summary>
-        /// 获取车辆信息
+        /// 获取购物车信息
         /// </summary>
         /// <returns></returns>
 	    public IHashObject GetCarList()
 	    {
-            // This default result is replaced by the data-layer result inside the using block.
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
+            IHashObject returndata;
 
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -45,20 +44,16 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         public IHashObject GetCarList(DbHelper db)
         {
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
-
-            returndata = CarData.GetInstance().GetCarList(db);
-           
-            return returndata;
+            return CarData.GetInstance().GetCarList(db);
         }
 
         /// <summary>
-        /// 增加车辆信息
+        /// 增加购物车信息
         /// </summary>
         /// <returns></returns>
 	    public IHashObject AddCarData(IHashObject Params)
 	    {
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
+            IHashObject returndata;
 
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -69,12 +64,12 @@ namespace NorvoDor.B2B.Web.Business
         }
 
         /// <summary>
-        /// 删除车辆信息
+        /// 删除购物车信息
         /// </summary>
         /// <returns></returns>
         public IHashObject DelCarData(IHashObject Params)
         {
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
+            IHashObject returndata;
 
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -85,12 +80,12 @@ namespace NorvoDor.B2B.Web.Business
         }
 
         /// <summary>
-        /// 清空车辆信息
+        /// 清空购物车信息
         /// </summary>
         /// <returns></returns>
         public IHashObject ClearCarData(DbHelper _db = null)
         {
-            IHashObject returndata = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
+            IHashObject returndata;
             if (_db == null)
             {
                 using (DbHelper db = AppUtils.CreateDbHelper())

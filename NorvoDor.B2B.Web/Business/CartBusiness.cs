@@ -32,7 +32,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObjectList GetCartList()
         {
-            IHashObjectList lstdata = new HashObjectList();
+            IHashObjectList lstdata;
             string userid = AppUtils.UserInfo.UserID;
 
             using (DbHelper dbHelper = AppUtils.CreateDbHelper())
@@ -100,7 +100,7 @@ namespace NorvoDor.B2B.Web.Business
                 decimal qty=0;
                 for(int i=0;i<lstTempSKU.Count;i++)
                 {
-                    sku = lstTempSKU[i] as IHashObject;
+                    sku = lstTempSKU[i];
 
                     // Ids are trimmed so that padded values group under one key. The same trimmed
                     // ids also go into datastr.
@@ -120,8 +120,8 @@ namespace NorvoDor.B2B.Web.Business
                         SkuObj.Add("sizename", sku.GetValue<string>("sizename").Trim());
                         SkuObj.Add("qty", qty);
 
-                        // Add throws if the same colour and size appear twice for one style, so
-                        // the rows must be unique per style, colour and size.
+                        // Add replaces a size already under this colour, so a repeated colour and
+                        // size keeps the later row here.
                         SizeObj.Add(sizeid, SkuObj);
                         datastr += ";" + ptypeid + "," + colorid + "," + sizeid + "," + qty;
                         skucount++;
@@ -182,11 +182,11 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject AddAllSKU(IHashObject Params)
         {
-            IHashObject returndata = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject returndata;
 
             //获取当前用户
             string userid = AppUtils.UserInfo.UserID;
-            // Add throws if Params already carries "userid".
+            // Add replaces a "userid" that Params already carries.
             Params.Add("userid", userid);//加入用户信息进去
 
             string goodsid = Params.GetValue<string>("goodsid");//取出款号ID
@@ -278,7 +278,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject DelCartByGoodsID(IHashObject Params)
         {
-            IHashObject returndata = ReturnObject.GetInstance().GetReturnObject();
+            IHashObject returndata;
 
             string userid = AppUtils.UserInfo.UserID;
 

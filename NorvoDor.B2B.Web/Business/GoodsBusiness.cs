@@ -100,16 +100,16 @@ namespace NorvoDor.B2B.Web.Business
 
 
                 GoodsListData listDal = GoodsListData.GetInstance();
-                IHashObject pagerResult = new HashObject();
+                IHashObject pagerParams = new HashObject();
                 // Related products come from the paged list query with type filter 6 and this
                 // goods id, rows 1 to 1000; a product with more related items is cut off at 1000.
-                pagerResult["typestt"] = 6;//根据商品类型
-                pagerResult["typeid"] = id;
-                pagerResult["startindex"] = 1;
-                pagerResult["endindex"] = 1000;
-                pagerResult["sort"] = 2;
-                pagerResult["sorttype"] = 2;
-                IHashObject linkGoods = listDal.GetGoodsListPagerData(dbhelper, pagerResult, false);
+                pagerParams["typestt"] = 6;//根据商品类型
+                pagerParams["typeid"] = id;
+                pagerParams["startindex"] = 1;
+                pagerParams["endindex"] = 1000;
+                pagerParams["sort"] = (int)EnumUtils.GoodsList_SortColumns.unitprice;
+                pagerParams["sorttype"] = (int)EnumUtils.GoodsList_SortType.降序;
+                IHashObject linkGoods = listDal.GetGoodsListPagerData(dbhelper, pagerParams, false);
                 IHashObjectList list = null;
                 // A null query result or a missing "listdata" leaves "linkgoods" out entirely
                 // rather than set to null, so callers must test for the key.
@@ -133,7 +133,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject BatchAddCart(IHashObject Params)
         {
-            IHashObject result = ReturnObject.GetInstance().GetReturnObject("", null);
+            IHashObject result;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {
@@ -150,7 +150,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObjectList GetCartInfo()
         {
-            IHashObjectList cardata = new HashObjectList();
+            IHashObjectList cardata;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {
@@ -189,7 +189,7 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObject sku = new HashObject();
                 for (int i = 0; i < dt.Count; i++)
                 {
-                    IHashObject item = dt[i] as IHashObject;
+                    IHashObject item = dt[i];
                     // Colour and size ids are trimmed before use as keys, so ids differing only by
                     // padding fall into the same colour or size.
                     string colorid = item.GetValue<string>("colorid").Trim();
@@ -202,8 +202,8 @@ namespace NorvoDor.B2B.Web.Business
                         IHashObject sizeobj = new HashObject();
                         sizeobj.Add("sizename", item.GetValue<string>("sizename").Trim());
                         sizeobj.Add("qty", qty);
-                        // Adding a size id that is already present for this colour is assumed to
-                        // fail, so two cart rows with the same colour and size must not occur.
+                        // Add replaces a size id already present for this colour, so of two cart
+                        // rows with the same colour and size the later one is kept here.
                         sizelist.Add(sizeid, sizeobj);
                     }
                     else
@@ -237,7 +237,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject DelCartByID(IHashObject Params)
         {
-            IHashObject result = ReturnObject.GetInstance().GetReturnObject("", null);
+            IHashObject result;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {
@@ -255,7 +255,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject BatchUpdateCartByGoods(IHashObject Params)
         {
-            IHashObject result = ReturnObject.GetInstance().GetReturnObject("", null);
+            IHashObject result;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {
@@ -274,7 +274,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject BatchUpdateCart(IHashObject Params)
         {
-            IHashObject result = ReturnObject.GetInstance().GetReturnObject("", null);
+            IHashObject result;
             string userid = AppUtils.UserInfo.UserID;
             using (DbHelper dbhelper = AppUtils.CreateDbHelper(""))
             {

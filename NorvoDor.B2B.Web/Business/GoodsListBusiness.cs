@@ -45,7 +45,7 @@ namespace NorvoDor.B2B.Web.Business
                     
                     // Total pages derive from the "sumindex" row count, which counts as 0 when
                     // absent.
-                    rel["allpage"] = PagerUtils.CalcutePage(rel.GetValue<int>("sumindex", 0), pagesize);
+                    rel["allpage"] = PagerUtils.CalculatePage(rel.GetValue<int>("sumindex", 0), pagesize);
                     rel["curpage"] = pageindex;
 
                     return rel;
@@ -77,7 +77,7 @@ namespace NorvoDor.B2B.Web.Business
                 {
                     IHashObject rel = GetGoodsListAndAttr(db, Params, pageindex, pagesize, isAttr);
 
-                    rel["allpage"] = PagerUtils.CalcutePage(rel.GetValue<int>("sumindex", 0), pagesize);
+                    rel["allpage"] = PagerUtils.CalculatePage(rel.GetValue<int>("sumindex", 0), pagesize);
                     rel["curpage"] = pageindex;
                     IHashObjectList objdata = rel.GetValue<IHashObjectList>("listdata", new HashObjectList());
                     string ptypes = "";
@@ -110,20 +110,15 @@ namespace NorvoDor.B2B.Web.Business
 
         private IHashObject GetGoodsList(DbHelper db, IHashObject Params, int pageindex, int pagesize, bool isAttr)
         {
-            IHashObject rel = AppUtils.ReturnObject.GetReturnObject("", null);
-
             int column = Params.GetValue<int>("sortname", 1);
             string order = Params.GetValue<string>("sortorder", EnumUtils.GoodsList_SortType.Desc.ToString());
-            int sort = 0;
-            int sorttype = 0;
-
-            int startindex = 1;
-            int endindex = 20;
+            int sort;
+            int sorttype;
 
             // Turns the page into an inclusive row range. For example, page 3 with pagesize 20
             // gives rows 41 to 60.
-            startindex = (pageindex - 1) * pagesize + 1;
-            endindex = pageindex * pagesize;
+            int startindex = (pageindex - 1) * pagesize + 1;
+            int endindex = pageindex * pagesize;
 
             // Only ptypegroup and unitprice are honoured; any other sortname value falls back to
             // createtime.
@@ -155,9 +150,7 @@ namespace NorvoDor.B2B.Web.Business
 
             GoodsListData inst = GoodsListData.GetInstance();
 
-            rel = inst.GetGoodsListPagerData(db, qryobj, isAttr);
-
-            return rel;
+            return inst.GetGoodsListPagerData(db, qryobj, isAttr);
         }
 
         private IHashObject GetGoodsListAndAttr(DbHelper db, IHashObject Params, int pageindex, int pagesize, bool isAttr)
@@ -181,8 +174,7 @@ namespace NorvoDor.B2B.Web.Business
         public IHashObject BatchAddCart(IHashObject Params)
         {            
 
-            IHashObject rel = new HashObject(new string[] { "returndata", "returnmessage" },
-                                                                new object[] { 0, "" });
+            IHashObject rel;
             // The result is whatever the data layer reports for the batch add; the helper is
             // disposed once that call returns.
             using(DbHelper db = AppUtils.CreateDbHelper(""))

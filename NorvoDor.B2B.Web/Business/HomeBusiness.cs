@@ -34,11 +34,11 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObjectList slidelst = hd.GetSlideList(db);   
                 result.Add("silde", slidelst);
                 UserCenterData uc = new UserCenterData();
-                IHashObject pageprams = new HashObject();
+                IHashObject pageParams = new HashObject();
                 // Requests the news rows ranked 1 to 5 for the home page block.
-                pageprams.Add("startindex",1);
-                pageprams.Add("endindex",5);
-                IHashObjectList newslst = uc.GetNewsList(pageprams, db).GetValue<IHashObjectList>("lstdata",new HashObjectList());
+                pageParams.Add("startindex",1);
+                pageParams.Add("endindex",5);
+                IHashObjectList newslst = uc.GetNewsList(pageParams, db).GetValue<IHashObjectList>("lstdata",new HashObjectList());
                 result.Add("news", newslst);
 
                 // typename is overwritten through ref by every GetHomeGoodsList call. Only the
@@ -60,7 +60,7 @@ namespace NorvoDor.B2B.Web.Business
                 listobj.Add("typename",typename);
                 result.Add("typeonegoods", listobj);
                 // A new object is needed here, because adding "list" and "typename" to the first
-                // one again would collide with its existing keys.
+                // one again would overwrite what is stored under "typeonegoods".
                 listobj = new HashObject();
                 IHashObjectList typetwogoods = hd.GetHomeGoodsList(db, EnumUtils.GoodsList_TypeStt.typetwo, ref typename);
                 listobj.Add("list", typetwogoods);
@@ -83,8 +83,8 @@ namespace NorvoDor.B2B.Web.Business
             IHashObject result = new HashObject();
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
-                ShareData hd = ShareData.GetInstance();
-                IHashObjectList ctglist = hd.GetCtgByUser(db, uid, 1);
+                ShareData shareData = ShareData.GetInstance();
+                IHashObjectList ctglist = shareData.GetCtgByUser(db, uid, 1);
                 result.Add("ctglist", ctglist); 
             }
             return result;
@@ -96,8 +96,8 @@ namespace NorvoDor.B2B.Web.Business
             IHashObject result = new HashObject();
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
-                ShareData hd = ShareData.GetInstance();
-                IHashObjectList brandlist = hd.GetBrandByUser(db, uid, 1);
+                ShareData shareData = ShareData.GetInstance();
+                IHashObjectList brandlist = shareData.GetBrandByUser(db, uid, 1);
                 result.Add("brandlist", brandlist); 
             }
             return result;

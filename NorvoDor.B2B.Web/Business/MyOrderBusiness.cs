@@ -23,29 +23,27 @@ namespace NorvoDor.B2B.Web.Business
             return business;
         }
 
-        public IHashObjectList GetOrderListPagerData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList GetOrderListPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
-            IHashObject dicPageInfo = new HashObject();
             // A null parameter set yields an empty list, and PageData is then left untouched.
-            if (PageParmas == null)
+            if (PageParams == null)
                 return new HashObjectList();
             string strPage = "1";
 
             // Page number comes from key "p"; a missing or empty value means page 1.
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                strPage = PageParmas.GetValue<string>("p");
+                strPage = PageParams.GetValue<string>("p");
             }
             // Non-numeric, zero or negative pages are clamped to 1.
             int pageindex = int.TryParse(strPage, out int parsed) && parsed >= 1 ? parsed : 1;
-            IHashObject retInfo = GetOrderListPagerData(PageParmas, pageindex, pagesize);
+            IHashObject retInfo = GetOrderListPagerData(PageParams, pageindex, pagesize);
 
             // Total page count is derived from the "sumindex" row total, which defaults to 0 when
             // the data layer omits it.
-            PageData["allpage"] = PagerUtils.CalcutePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = PagerUtils.CalculatePage(retInfo.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
-            lstData = retInfo.GetValue<IHashObjectList>("lstdata", null);
+            IHashObjectList lstData = retInfo.GetValue<IHashObjectList>("lstdata", null);
             if (lstData != null && lstData.Count > 0)
             {
                 foreach (var item in lstData)
@@ -61,23 +59,22 @@ namespace NorvoDor.B2B.Web.Business
 
         private IHashObject GetOrderListPagerData(IHashObject Params, int pageindex, int pagesize)
         {
-            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
-            int startindex = 0, endindex = 20;
+            IHashObject retInfo;
             // Row bounds are 1-based and inclusive: page 3 with pagesize 20 gives rows 41 to 60.
-            startindex = (pageindex - 1) * pagesize + 1;
-            endindex = pageindex * pagesize;
+            int startindex = (pageindex - 1) * pagesize + 1;
+            int endindex = pageindex * pagesize;
 
-            IHashObject dipParams = new HashObject();
+            IHashObject queryParams = new HashObject();
             // Missing filters default to status 1 and to empty strings for search text and dates.
-            dipParams["orderstt"] = Params.GetValue<int>("orderstt", 1);
-            dipParams["searchtext"] = Params.GetValue<string>("searchtext", "");
-            dipParams["startdate"] = Params.GetValue<string>("startdate", "");
-            dipParams["enddate"] = Params.GetValue<string>("enddate", "");
-            dipParams["startindex"] = startindex;
-            dipParams["endindex"] = endindex;
+            queryParams["orderstt"] = Params.GetValue<int>("orderstt", 1);
+            queryParams["searchtext"] = Params.GetValue<string>("searchtext", "");
+            queryParams["startdate"] = Params.GetValue<string>("startdate", "");
+            queryParams["enddate"] = Params.GetValue<string>("enddate", "");
+            queryParams["startindex"] = startindex;
+            queryParams["endindex"] = endindex;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
-                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(dipParams, db);
+                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(queryParams, db);
             }
             return retInfo;
         }
@@ -92,28 +89,26 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObjectList GetOrderList(int orderstt, int startindex, int endindex, DbHelper db = null)
         {
-            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
-            IHashObjectList retList = null;
-            IHashObject dipParams = new HashObject();
-            dipParams["orderstt"] = orderstt;
-            dipParams["searchtext"] = "";
-            dipParams["startindex"] = startindex;
-            dipParams["endindex"] = endindex;
+            IHashObject retInfo;
+            IHashObject queryParams = new HashObject();
+            queryParams["orderstt"] = orderstt;
+            queryParams["searchtext"] = "";
+            queryParams["startindex"] = startindex;
+            queryParams["endindex"] = endindex;
             // When the caller supplies a connection it is used as is and not disposed here.
             if (db == null)
             {
                 using (db = AppUtils.CreateDbHelper())
                 {
-                    retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(dipParams, db);
+                    retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(queryParams, db);
                 }
             }
             else
             {
-                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(dipParams, db);
+                retInfo = DAL.OrderBase.MyOrderData.GetInstance().GetOrderListPagerData(queryParams, db);
             }
             // Returns null when the data layer gives no "lstdata" entry.
-            retList = retInfo.GetValue<IHashObjectList>("lstdata", null);
-            return retList;
+            return retInfo.GetValue<IHashObjectList>("lstdata", null);
         }
 
         /// <summary>
@@ -123,7 +118,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject SureReceipt(IHashObject Params)
         {
-            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject retInfo;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 retInfo = DAL.OrderBase.MyOrderData.GetInstance().SureReceipt(Params, db);
@@ -138,7 +133,7 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject DelOrder(IHashObject Params)
         {
-            IHashObject retInfo = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject retInfo;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 retInfo = DAL.OrderBase.MyOrderData.GetInstance().DelOrder(Params, db);

@@ -63,10 +63,10 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         /// <param name="Files"></param>
         /// <returns></returns>
-        public IHashObject FileUpload(IHashObject pagepParams, System.Web.HttpFileCollectionBase Files)
+        public IHashObject FileUpload(IHashObject pageParams, System.Web.HttpFileCollectionBase Files)
         {
             IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
-            ImageType type = (ImageType)pagepParams.GetValue<int>("type", 2);
+            ImageType type = (ImageType)pageParams.GetValue<int>("type", (int)ImageType.OtherImg);
             try
             {
                 string cuid = AppUtils.GetCuid();
@@ -121,7 +121,7 @@ namespace NorvoDor.B2B.Web.Business
         {
             string UserID = AppUtils.UserInfo.UserID;
             NorvoDor.Utils.EnumUtils.PayOrder_PayType paymode = (NorvoDor.Utils.EnumUtils.PayOrder_PayType)par.GetValue<int>("paymode");
-            NorvoDor.Utils.EnumUtils.PayOrder_PayForm payform = (NorvoDor.Utils.EnumUtils.PayOrder_PayForm)par.GetValue<int>("payform",1);
+            NorvoDor.Utils.EnumUtils.PayOrder_PayForm payform = (NorvoDor.Utils.EnumUtils.PayOrder_PayForm)par.GetValue<int>("payform", (int)EnumUtils.PayOrder_PayForm.Alipay);
             string ogorderid = par.GetValue<string>("ogorderid");
             string accountid = par.GetValue<string>("accountid");
             string pzimg = par.GetValue<string>("pzimg");
@@ -152,12 +152,12 @@ namespace NorvoDor.B2B.Web.Business
             decimal total = 0;
             foreach (var singleogorderid in ogorderidarray)
             {
-                string[] singleogoder = singleogorderid.Split(new char[]{','});
-                total += Convert.ToDecimal(singleogoder[3]);
+                string[] singleogorder = singleogorderid.Split(new char[]{','});
+                total += Convert.ToDecimal(singleogorder[3]);
             }
             payorderinfo.Add("total", total);
             
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject(); 
+            IHashObject returnObject;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
@@ -172,20 +172,17 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject GetPayOrderByID(string orderid)
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
                 IHashObject searchObject = new HashObject();
                 searchObject.Add("orderid", orderid);
                 searchObject.Add("userid", "0");
-                returnObject = payData.GetPayOrderByID(db, searchObject);
-                return returnObject;
+                return payData.GetPayOrderByID(db, searchObject);
             }
         }
         public IHashObject GetPayOrderDetailByID(string orderid)
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             string UserID = AppUtils.UserInfo.UserID;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -193,14 +190,11 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObject searchObject = new  HashObject();
                 searchObject.Add("orderid", orderid);
                 searchObject.Add("userid", UserID);
-                returnObject = payData.GetPayOrderDetailByID(db, searchObject);
-                return returnObject;
+                return payData.GetPayOrderDetailByID(db, searchObject);
             }
         }
         public IHashObject PaySuccess(string orderid)
         {
-           
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             string UserID = AppUtils.UserInfo.UserID;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -208,14 +202,13 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObject searchObject = new  HashObject();
                 searchObject.Add("orderid", orderid);
                 searchObject.Add("userid", "0");
-                returnObject = payData.PaySuccess(db, searchObject);
-                return returnObject;
+                return payData.PaySuccess(db, searchObject);
             }
         }
         public IHashObject BtnAlipay_Click(string orderid, string out_trade_no)
         {
             string UserID = AppUtils.UserInfo.UserID;
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject returnObject;
             string total_fee = "0";//付款金额必填。该笔订单的资金总额，单位为RMB-Yuan。取值范围为[0.01，100000000.00]，精确到小数点后两位。
 
             //商品数据
@@ -260,32 +253,28 @@ namespace NorvoDor.B2B.Web.Business
             
         }
          //获取确认付款页面数据(带分页)
-        public IHashObjectList GetOrderListPagerData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList GetOrderListPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
-            if (PageParmas == null) return new HashObjectList();
+            if (PageParams == null) return new HashObjectList();
             string p = "1";
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                p = PageParmas.GetValue<string>("p");
+                p = PageParams.GetValue<string>("p");
             }
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
-            IHashObject returnObject = this.GetOrderListPagerData(PageParmas, pageindex, pagesize);
+            IHashObject returnObject = this.GetOrderListPagerData(PageParams, pageindex, pagesize);
 
-            PageData["allpage"] = SysUtils.PagerUtils.CalcutePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = SysUtils.PagerUtils.CalculatePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
            
             PageData["curpage"] = pageindex;
-            lstData = returnObject.GetValue<IHashObjectList>("lstdata", null);
-            return lstData;
+            return returnObject.GetValue<IHashObjectList>("lstdata", null);
         }
         private IHashObject GetOrderListPagerData(IHashObject Params, int pageindex, int pagesize)
         {
             
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
-            int startindex = 0;
-            int endindex = 20;
-            startindex = (pageindex - 1) * pagesize + 1;
-            endindex = pageindex * pagesize;
+            IHashObject returnObject;
+            int startindex = (pageindex - 1) * pagesize + 1;
+            int endindex = pageindex * pagesize;
             IHashObject obj = new HashObject();
             obj["orderstt"] = Params.GetValue<int>("orderstt",-1);
             obj["searchtext"] = Params.GetValue<string>("searchtext","");
@@ -296,8 +285,8 @@ namespace NorvoDor.B2B.Web.Business
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
 
-                NorvoDor.B2B.DAL.PayBase.PayData OrderData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
-                returnObject = OrderData.GetOrderListPagerData(obj, db);
+                NorvoDor.B2B.DAL.PayBase.PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
+                returnObject = payData.GetOrderListPagerData(obj, db);
                 
             }
             return returnObject;
@@ -306,32 +295,28 @@ namespace NorvoDor.B2B.Web.Business
 
 
         //非标准付款 获取确认付款页面数据(带分页)
-        public IHashObjectList PayOrder_OgOrderList_GetPageData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList PayOrder_OgOrderList_GetPageData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
-            if (PageParmas == null) return new HashObjectList();
+            if (PageParams == null) return new HashObjectList();
             string p = "1";
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                p = PageParmas.GetValue<string>("p");
+                p = PageParams.GetValue<string>("p");
             }
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
-            IHashObject returnObject = PayOrder_OgOrderList_GetPageData(PageParmas, pageindex, pagesize);
+            IHashObject returnObject = PayOrder_OgOrderList_GetPageData(PageParams, pageindex, pagesize);
 
-            PageData["allpage"] = SysUtils.PagerUtils.CalcutePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = SysUtils.PagerUtils.CalculatePage(returnObject.GetValue<int>("sumindex", 0), pagesize);
 
             PageData["curpage"] = pageindex;
-            lstData = returnObject.GetValue<IHashObjectList>("lstdata", null);
-            return lstData;
+            return returnObject.GetValue<IHashObjectList>("lstdata", null);
         }
          private IHashObject PayOrder_OgOrderList_GetPageData(IHashObject Params, int pageindex, int pagesize)
         {
             
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
-            int startindex = 0;
-            int endindex = 20;
-            startindex = (pageindex - 1) * pagesize + 1;
-            endindex = pageindex * pagesize;
+            IHashObject returnObject;
+            int startindex = (pageindex - 1) * pagesize + 1;
+            int endindex = pageindex * pagesize;
             IHashObject obj = new HashObject();
             obj["searchtext"] = Params.GetValue<string>("searchtext","");
             obj["startdate"] = Params.GetValue<string>("startdate", "");
@@ -341,8 +326,8 @@ namespace NorvoDor.B2B.Web.Business
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
 
-                NorvoDor.B2B.DAL.PayBase.PayData PayData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
-                returnObject = PayData.GetCanPayOgOrderListPagerData(obj, db);
+                NorvoDor.B2B.DAL.PayBase.PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
+                returnObject = payData.GetCanPayOgOrderListPagerData(obj, db);
                 
             }
             return returnObject;
@@ -351,7 +336,6 @@ namespace NorvoDor.B2B.Web.Business
         //收付款单列表 删除操作 
         public IHashObject PayOrder_Del(string orderid)
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             string UserID = AppUtils.UserInfo.UserID;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -359,8 +343,7 @@ namespace NorvoDor.B2B.Web.Business
                 IHashObject searchObject = new HashObject();
                 searchObject.Add("orderid", orderid);
                 searchObject.Add("userid", UserID);
-                returnObject = payData.PayOrder_Del(db, searchObject);
-                return returnObject;
+                return payData.PayOrder_Del(db, searchObject);
             }
         }
         
@@ -395,7 +378,7 @@ namespace NorvoDor.B2B.Web.Business
             string pzimg = par.GetValue<string>("pzimg");
             string img = par.GetValue<string>("img");
             string explain = par.GetValue<string>("explain");
-            NorvoDor.Utils.EnumUtils.PayOrder_PayForm payform = (NorvoDor.Utils.EnumUtils.PayOrder_PayForm)par.GetValue<int>("payform",1);
+            NorvoDor.Utils.EnumUtils.PayOrder_PayForm payform = (NorvoDor.Utils.EnumUtils.PayOrder_PayForm)par.GetValue<int>("payform", (int)EnumUtils.PayOrder_PayForm.Alipay);
             if (paymode == NorvoDor.Utils.EnumUtils.PayOrder_PayType.Payment)
             {
                 if (total <= 0 || string.IsNullOrEmpty(accountid) || string.IsNullOrEmpty(pzimg))
@@ -418,7 +401,7 @@ namespace NorvoDor.B2B.Web.Business
             payorderinfo.Add("imgsrc", pzimg);
             payorderinfo.Add("img", img);
             payorderinfo.Add("explain", explain);
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject(); 
+            IHashObject returnObject;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
@@ -430,14 +413,11 @@ namespace NorvoDor.B2B.Web.Business
          //获取配置 配置
         public IHashObject Get_AliConfig()
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
-           
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
                
-                returnObject = payData.Get_AliConfig(db);
-                return returnObject;
+                return payData.Get_AliConfig(db);
             }
         }
         
@@ -448,13 +428,11 @@ namespace NorvoDor.B2B.Web.Business
         /// <returns></returns>
         public IHashObject Get_WxConfig()
         {
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
                 PayData payData = NorvoDor.B2B.DAL.PayBase.PayData.GetInstance();
 
-                returnObject = payData.Get_WxConfig(db);
-                return returnObject;
+                return payData.Get_WxConfig(db);
             }
         }
 
@@ -463,7 +441,7 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         /// <returns></returns>
         public IHashObject GetUserPayInfo(){
-            IHashObject returnObject = AppUtils.ReturnObject.GetReturnObject();
+            IHashObject returnObject;
             string userid = AppUtils.UserInfo.UserID;
             IHashObject parObj = new HashObject();
             parObj.Add("userid",userid);
@@ -478,12 +456,12 @@ namespace NorvoDor.B2B.Web.Business
         /// <summary>
         /// 微信轮循检测是否付款
         /// </summary>
-        /// <param name="pageParmas"></param>
+        /// <param name="pageParams"></param>
         /// <returns></returns>
-        public IHashObject QueryOrderIsSuccess(IHashObject pageParmas)
+        public IHashObject QueryOrderIsSuccess(IHashObject pageParams)
         {
             IHashObject result = AppUtils.ReturnObject.GetReturnObject();
-            string out_trade_no = pageParmas.GetValue<string>("out_trade_no");
+            string out_trade_no = pageParams.GetValue<string>("out_trade_no");
             string orderid = out_trade_no.Split(new char[] { '_' })[0];
 
             if (QueryOrder(out_trade_no))//返回true为已经付款OK

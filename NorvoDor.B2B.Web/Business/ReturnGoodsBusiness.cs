@@ -21,42 +21,36 @@ namespace NorvoDor.B2B.Web.Business
         /// Returns one page of the customer's orders and writes "allpage" and "curpage" into
         /// PageData, so PageData must be non-null.
         /// </summary>
-        public IHashObjectList GetOrderListPagerData(IHashObject PageParmas,int pagesize,ref IHashObject PageData)
+        public IHashObjectList GetOrderListPagerData(IHashObject PageParams,int pagesize,ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
-            IHashObject data = new HashObject();
             // With no parameters the result is an empty list and PageData is left unchanged.
-            if (PageParmas == null)
+            if (PageParams == null)
                 return new HashObjectList();
 
             string p = "1";
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                p = PageParmas.GetValue<string>("p");
+                p = PageParams.GetValue<string>("p");
             }
-            // A non-numeric "p" throws FormatException, and zero or a negative value falls back to
-            // page 1.
+            // A non-numeric, zero or negative "p" falls back to page 1.
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
-            data = GetOrderListPagerData(PageParmas, pageindex, pagesize);
+            IHashObject data = GetOrderListPagerData(PageParams, pageindex, pagesize);
             // "sumindex" is the total row count, and it defaults to 0 when absent.
-            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalcutePage(data.GetValue<int>("sumindex", 0), pagesize);
+            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalculatePage(data.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
 
             // This is null when the data layer returns no "lstdata".
-            lstData = data.GetValue<IHashObjectList>("lstdata", null);
-            return lstData;
+            return data.GetValue<IHashObjectList>("lstdata", null);
         }
 
         private IHashObject GetOrderListPagerData(IHashObject Params, int pageindex, int pagesize)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
-            int startIndex = 0;
-            int endIndex = 20;
+            IHashObject ret;
             // The row range is 1-based and inclusive, so page 3 with pagesize 20 asks for rows 41
             // to 60.
-            startIndex = (pageindex - 1) * pagesize + 1;
-            endIndex = pageindex * pagesize;
+            int startIndex = (pageindex - 1) * pagesize + 1;
+            int endIndex = pageindex * pagesize;
 
             IHashObject parm = new HashObject();
             parm["orderstt"] = Params.GetValue<int>("orderstt", 0);
@@ -81,37 +75,32 @@ namespace NorvoDor.B2B.Web.Business
         /// Same paging rules as GetOrderListPagerData, but for returnable items, optionally
         /// narrowed by "orderid".
         /// </summary>
-        public IHashObjectList GetCanReturnListPagerData(IHashObject PageParmas, int pagesize, ref IHashObject PageData)
+        public IHashObjectList GetCanReturnListPagerData(IHashObject PageParams, int pagesize, ref IHashObject PageData)
         {
-            IHashObjectList lstData = null;
-            IHashObject data = new HashObject();
-            if (PageParmas == null)
+            if (PageParams == null)
                 return new HashObjectList();
 
             string p = "1";
-            if (PageParmas.ContainsKey("p") && !string.IsNullOrEmpty(PageParmas.GetValue<string>("p", "")))
+            if (PageParams.ContainsKey("p") && !string.IsNullOrEmpty(PageParams.GetValue<string>("p", "")))
             {
-                p = PageParmas.GetValue<string>("p");
+                p = PageParams.GetValue<string>("p");
             }
             int pageindex = int.TryParse(p, out int parsed) && parsed >= 1 ? parsed : 1;
 
-            data = GetCanReturnListPagerData(PageParmas, pageindex, pagesize);
-            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalcutePage(data.GetValue<int>("sumindex", 0), pagesize);
+            IHashObject data = GetCanReturnListPagerData(PageParams, pageindex, pagesize);
+            PageData["allpage"] = NorvoDor.B2B.Web.SysUtils.PagerUtils.CalculatePage(data.GetValue<int>("sumindex", 0), pagesize);
             PageData["curpage"] = pageindex;
 
-            lstData = data.GetValue<IHashObjectList>("lstdata", null);
-            return lstData;
+            return data.GetValue<IHashObjectList>("lstdata", null);
         }
 
         private IHashObject GetCanReturnListPagerData(IHashObject Params, int pageindex, int pagesize)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
-            int startIndex = 0;
-            int endIndex = 20;
+            IHashObject ret;
             // This uses the same 1-based inclusive range, so page 2 with pagesize 10 gives rows 11
             // to 20.
-            startIndex = (pageindex - 1) * pagesize + 1;
-            endIndex = pageindex * pagesize;
+            int startIndex = (pageindex - 1) * pagesize + 1;
+            int endIndex = pageindex * pagesize;
 
             IHashObject parm = new HashObject();
             parm["searchtext"] = Params.GetValue<string>("searchtext", "");
@@ -133,7 +122,7 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObject SaveReturnOrder(IHashObject Params)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
+            IHashObject ret;
             string userid = AppUtils.UserInfo.UserID;
             // The user id comes from the logged-in session, and adding it changes the caller's
             // Params object.
@@ -148,11 +137,11 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObject GetReturnOrderInfo(string id)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
-            string userno = AppUtils.UserInfo.UserID;
+            IHashObject ret;
+            string userid = AppUtils.UserInfo.UserID;
             IHashObject parms = new HashObject();
             // Every lookup carries the session user id along with the order id.
-            parms.Add("userid", userno);
+            parms.Add("userid", userid);
             parms.Add("orderid", id);
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -165,7 +154,6 @@ namespace NorvoDor.B2B.Web.Business
 
         public IHashObject ReturnGoods_Del(string orderid)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
             string userId = AppUtils.UserInfo.UserID;
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
@@ -177,9 +165,7 @@ namespace NorvoDor.B2B.Web.Business
                 returnorderparm.Add("userid", userId);
                 // The result is returned inside the using block, so the connection is disposed
                 // after the call finishes.
-                ret = dal.ReturnGoodsOrder_Del(db,returnorderparm);
-
-                return ret;
+                return dal.ReturnGoodsOrder_Del(db,returnorderparm);
             }
         }
 
@@ -188,10 +174,10 @@ namespace NorvoDor.B2B.Web.Business
         /// </summary>
         public IHashObject GetUserReturnInfo()
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("");
-            string userno = AppUtils.UserInfo.UserID;
+            IHashObject ret;
+            string userid = AppUtils.UserInfo.UserID;
             IHashObject parms = new HashObject();
-            parms.Add("userid", userno);
+            parms.Add("userid", userid);
 
             using (DbHelper db = AppUtils.CreateDbHelper())
             {

@@ -24,7 +24,7 @@ namespace NorvoDor.B2B.Web.Controllers
             // Child action only: rendered from another view, never by a direct URL.
             Business.SharedBusiness sharedBusiness = Business.SharedBusiness.GetInstance();
            
-            var hash = sharedBusiness.GetHeaer_NavData();
+            var hash = sharedBusiness.GetHeader_NavData();
             //topnav
             ViewData.Model = hash;
             //导航条

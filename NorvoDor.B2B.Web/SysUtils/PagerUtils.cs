@@ -12,19 +12,19 @@ namespace NorvoDor.B2B.Web.SysUtils
         /// <param name="rowCount">总记录条数</param>
         /// <param name="pagesize">一页的最大条数</param>
         /// <returns></returns>
-        public static int CalcutePage(int rowCount, int pagesize)
+        public static int CalculatePage(int rowCount, int pagesize)
         {
             int res = 0;
             if (rowCount == 0 || pagesize == 0)
                 res = 1;
             else
             {
-                var a = rowCount / pagesize; //整页数
-                if (a < 1)
+                var fullPages = rowCount / pagesize; //整页数
+                if (fullPages < 1)
                     res = 1;
-                if (a * pagesize == rowCount)
-                    res = a;
-                else res = a + 1;
+                if (fullPages * pagesize == rowCount)
+                    res = fullPages;
+                else res = fullPages + 1;
             }
 
             return res;
