@@ -29,16 +29,16 @@ namespace NorvoDor.Utils
             }
 
         }
-        private T1 GetSession<T1>(string SessionName, string SessionShowName, T1 DefautlValue, bool IsNotNull = false)
+        private T1 GetSession<T1>(string SessionName, string SessionShowName, T1 DefaultValue, bool IsNotNull = false)
         {
             CheckSessionState();
-            T1 tempValue = HttpContext.Current.Session[SessionName] == null ? DefautlValue : (T1)HttpContext.Current.Session[SessionName];
+            T1 tempValue = HttpContext.Current.Session[SessionName] == null ? DefaultValue : (T1)HttpContext.Current.Session[SessionName];
             if (IsNotNull)
             {
 
                 if (tempValue is string && string.IsNullOrEmpty(tempValue.ToString()))
                 {
-                    Dictionary<string, object> User = GetUserBsae();
+                    Dictionary<string, object> User = GetUserBase();
                     if (User.ContainsKey(SessionName))
                         tempValue = (T1)User[SessionName];
                     else
@@ -92,7 +92,7 @@ namespace NorvoDor.Utils
             }
         }
 
-        private Dictionary<string, object> GetUserBsae()
+        private Dictionary<string, object> GetUserBase()
         {
             HttpCookie CookieKey = FileClientLog.ReadClientKey("tWnsBs");
             string url;
