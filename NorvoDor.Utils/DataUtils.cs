@@ -393,18 +393,18 @@ namespace NorvoDor.Utils
         /// <param name="lstData">数据来源集合</param>
         /// <param name="Key">指定的Key值</param>
         /// <param name="Value">指定的value值</param>
-        /// <param name="nStarIndex">搜索的开始下标</param>
+        /// <param name="nStartIndex">搜索的开始下标</param>
         /// <returns>返回下标序号，不存在返回-1</returns>
-        public static int GetListIndex(IList lstData, string Key, object Value, int nStarIndex)
+        public static int GetListIndex(IList lstData, string Key, object Value, int nStartIndex)
         {
             if (lstData == null || lstData.Count == 0) return -1;
             // A start index equal to Count still enters the loop but matches nothing.
-            if (lstData.Count < nStarIndex) return -1;
+            if (lstData.Count < nStartIndex) return -1;
             foreach (IHashObject data in lstData)
             {
                 // IndexOf returns the first equal element. If the list holds the same record
                 // twice, the later copy reports the earlier index.
-                if (lstData.IndexOf(data) < nStarIndex) continue;
+                if (lstData.IndexOf(data) < nStartIndex) continue;
                 if (!data.ContainsKey(Key)) continue;
                 if (data[Key] == null && Value == null)
                     return lstData.IndexOf(data);
@@ -675,8 +675,8 @@ namespace NorvoDor.Utils
                     // Depth is the code length divided by the top-level length, minus one. For
                     // example, with minlen 2 the code "0102" gets 4/2-1 = 1 space. An empty code
                     // gives -1, and Substring throws.
-                    int tmplen = catno.Length / minlen - 1;
-                    name = preSpace.Substring(0, tmplen) + name;
+                    int depth = catno.Length / minlen - 1;
+                    name = preSpace.Substring(0, depth) + name;
                     // Rows are changed in place, and the same table is returned.
                     row.SetField<String>(NameField, name);
                 }
@@ -694,8 +694,8 @@ namespace NorvoDor.Utils
                 {
                     string name = row.GetValue<string>(NameField, "");
                     string catno = row.GetValue<string>(NoField, "");
-                    int tmplen = catno.Length / minlen - 1;
-                    name = preSpace.Substring(0, tmplen) + name;
+                    int depth = catno.Length / minlen - 1;
+                    name = preSpace.Substring(0, depth) + name;
                     // Records are changed in place, and the same list is returned.
                     row[NameField] = name;
                 }
