@@ -376,7 +376,7 @@ namespace NorvoDor.Utils
             // existing strNewKey value is overwritten.
             foreach (IHashObject obj in lstData)
             {
-                IHashObject newObj = (IHashObject)obj.Clone();
+                IHashObject newObj = obj.Clone();
                 if (newObj.ContainsKey(strOldKey) && strOldKey != strNewKey)
                 {
                     newObj[strNewKey] = newObj[strOldKey];

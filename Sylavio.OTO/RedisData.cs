@@ -43,7 +43,7 @@ namespace Sylavio.OTO
             bool addFlag = false;
             using (var redisClient = prcm.GetClient())
             {
-                addFlag = redisClient.Add<string>(Key, (String)Value);
+                addFlag = redisClient.Add<string>(Key, Value);
             }
 
             return addFlag;
@@ -54,7 +54,7 @@ namespace Sylavio.OTO
             bool addFlag = false;
             using (var redisClient = prcm.GetClient())
             {
-                addFlag = redisClient.Add<HashSet<string>>(Key, (HashSet<string>)Value);
+                addFlag = redisClient.Add<HashSet<string>>(Key, Value);
             }
             return addFlag;
         }
@@ -64,7 +64,7 @@ namespace Sylavio.OTO
             bool addFlag = false;
             using (var redisClient = prcm.GetClient())
             {
-                addFlag = redisClient.Add<List<string>>(Key, (List<string>)Value);
+                addFlag = redisClient.Add<List<string>>(Key, Value);
             }
             return addFlag;
         }
