@@ -26,9 +26,7 @@ namespace NorvoDor.Utils
             
             try
             {
-                DbHelper dbhelper = new DbHelper(connStr, true);
-                return dbhelper;
-
+                return new DbHelper(connStr, true);
             }
             catch (Exception)
             {
@@ -146,8 +144,7 @@ namespace NorvoDor.Utils
         public static string ApplicationUrl()
         {
             string appPath = (System.Web.HttpContext.Current.Request.ApplicationPath == "/") ? "" : System.Web.HttpContext.Current.Request.ApplicationPath;
-            string url = System.Web.HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + appPath;
-            return url;
+            return System.Web.HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + appPath;
         }
 
         #endregion

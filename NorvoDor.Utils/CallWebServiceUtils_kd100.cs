@@ -9,7 +9,6 @@ namespace NorvoDor.Utils
     {
         public static IHashObject CallService_O2OService_HashObject(IHashObject Params, out IHashObject CallRet)
         {
-            IHashObject objReturn = null;
             string strParams = Carpa.Web.Ajax.JavaScriptSerializer.CreateInstance().Serialize(Params);
             strParams = CharCrypt.Encrypt(strParams);
             string strData = CallService_O2OService(new string[] { strParams });
@@ -20,7 +19,7 @@ namespace NorvoDor.Utils
             }
 
             strData = CharCrypt.Decrypt(strData); //解密
-            objReturn = NorvoDor.Utils.JsonConvertUtils.ConvertJsonStrToHashObjectList(strData); //序列化
+            IHashObject objReturn = NorvoDor.Utils.JsonConvertUtils.ConvertJsonStrToHashObjectList(strData); //序列化
 
             if ( objReturn.GetValue<int>("returndata", -1) < 0)
             {

@@ -31,8 +31,7 @@ namespace NorvoDor.Utils
         private static byte[] MD5hash(byte[] data)
         {
             System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-            byte[] result = md5.ComputeHash(data);
-            return result;
+            return md5.ComputeHash(data);
         }
         /// <summary>
         /// DES加密字符串
@@ -118,8 +117,7 @@ namespace NorvoDor.Utils
         /// <returns></returns> 
         public static bool BoolDecrypt(ref string Text, string sKey)
         {
-            string tmpStr = "";
-            tmpStr = Decrypt(Text, sKey);
+            string tmpStr = Decrypt(Text, sKey);
             if (("不符合解密条件").Equals(tmpStr))
             {
                 return false;

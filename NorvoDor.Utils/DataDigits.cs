@@ -235,22 +235,19 @@ namespace NorvoDor.Utils
                 // Half rounds away from zero. For example, 2.345 at 2 places gives 234.5, which
                 // becomes 235, so the result is 2.35. -2.345 gives -2.35.
                 if (Math.Abs(vd * Convert.ToDecimal(s)) - (decimal)intval >= 0.5M) intval++;
-                vd = (decimal)intval / Convert.ToDecimal(s) * (vd < 0 ? -1 : 1);
-                return vd;
+                return (decimal)intval / Convert.ToDecimal(s) * (vd < 0 ? -1 : 1);
             }
             else if (RoundMode == 1)
             {
                 // Any leftover fraction rounds up in magnitude, away from zero. For example, 1.201
                 // at 2 places gives 1.21, and -1.201 gives -1.21.
                 if (Math.Abs(vd * Convert.ToDecimal(s)) - (decimal)intval > 0) intval++;
-                vd = (decimal)intval / Convert.ToDecimal(s) * (vd < 0 ? -1 : 1);
-                return vd;
+                return (decimal)intval / Convert.ToDecimal(s) * (vd < 0 ? -1 : 1);
             }
             else if (RoundMode == 2)
             {
                 // Truncates toward zero. For example, 1.209 at 2 places gives 1.20.
-                vd = (decimal)intval / Convert.ToDecimal(s) * (vd < 0 ? -1 : 1);
-                return vd;
+                return (decimal)intval / Convert.ToDecimal(s) * (vd < 0 ? -1 : 1);
             }
             else
                 return vd;

@@ -38,8 +38,7 @@ namespace NorvoDor.Utils
             //需要处理空的字段。
             Values = Values.Select(d => (d is System.DBNull) ? null : d).ToArray();
 
-            IHashObject Result = new HashObject(columnsKeys, Values);
-            return Result;
+            return new HashObject(columnsKeys, Values);
         }
 
         /// <summary>
@@ -92,10 +91,8 @@ namespace NorvoDor.Utils
             if (list == null || list.Count==0 || !(list[0] is IHashObject)) return Table;
             string[] Cols = new string[(list[0] as IHashObject).Keys.Count];
             (list[0] as IHashObject).Keys.CopyTo(Cols, 0);
-            String ColsCol;
-            foreach (String ColsCol_Loop in Cols)
+            foreach (String ColsCol in Cols)
             {
-                ColsCol = ColsCol_Loop;
                 Table.Columns.Add(ColsCol);
             }
             // Every element must be an IHashObject, or the cast in the foreach throws. Missing
@@ -103,9 +100,8 @@ namespace NorvoDor.Utils
             foreach (IHashObject obj in list)
             {
                 DataRow dr = Table.NewRow();
-                foreach (String ColsCol_Loop in Cols)
+                foreach (String ColsCol in Cols)
                 {
-                    ColsCol = ColsCol_Loop;
                     dr[ColsCol] = obj.GetValue<object>(ColsCol, null);
                 }
                 Table.Rows.Add(dr);
@@ -263,8 +259,7 @@ namespace NorvoDor.Utils
             // the root counts as a child and also returns null.
             if (xmlDoc.ChildNodes.Count != 1) return null;
             //判断是否有父节点。目前必须是只有一个父节点的
-            IHashObject xmlObj = XmlNodesToHashObject(xmlDoc.ChildNodes);
-            return xmlObj;
+            return XmlNodesToHashObject(xmlDoc.ChildNodes);
         }
 
         /// <summary>
@@ -325,8 +320,7 @@ namespace NorvoDor.Utils
             IList Result = new List<IHashObject>();
             foreach (IHashObject obj in lstData)
             {
-                IHashObject newObj = HashObjectPartKeys(obj, obj.Keys.ToArray());
-                Result.Add(newObj);
+                Result.Add(HashObjectPartKeys(obj, obj.Keys.ToArray()));
             }
             return Result;
         }

@@ -18,7 +18,6 @@ namespace NorvoDor.Utils
         public static IHashObject ConvertJsonStrToHashObjectList(string jsonStr)
         {
             IHashObject objRet = new HashObject(new string[] { "returndata", "returnmessage", "wherelst" }, new object[] { 0, "成功", null });
-            IHashObjectList wherelst = new HashObjectList();
             if (string.IsNullOrEmpty(jsonStr))
             {
                 objRet["returndata"] = -1;
@@ -26,8 +25,8 @@ namespace NorvoDor.Utils
                 return objRet;
             }
 
-            IHashObject objParse = null;
-            wherelst = ConvertJsonStrToHashObjectList(jsonStr, out objParse);
+            IHashObject objParse;
+            IHashObjectList wherelst = ConvertJsonStrToHashObjectList(jsonStr, out objParse);
             if (objParse.GetValue<int>("returndata", -1) < 0)
             {
                 objRet["returndata"] = -1;

@@ -206,9 +206,7 @@ namespace NorvoDor.Utils
 
              public object CreateControl_Condition(double dParentWidth)
             {
-                object objReturn = null;
-
-                return objReturn;
+                return null;
             }
 
         }

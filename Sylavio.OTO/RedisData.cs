@@ -21,7 +21,6 @@ namespace Sylavio.OTO
         /// </summary>
         static RedisData()
         {
-            prcm = null;
             RedisClientManagerConfig config = new RedisClientManagerConfig();
             config.AutoStart = true;
             config.MaxReadPoolSize = 60;
@@ -92,8 +91,7 @@ namespace Sylavio.OTO
             {
                 // A missing key gives default(T): null for reference types and zero for value
                 // types.
-                T user = redisClient.Get<T>(Key);
-                return user;
+                return redisClient.Get<T>(Key);
             }
         }
 

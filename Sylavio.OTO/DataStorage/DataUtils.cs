@@ -272,8 +272,7 @@ namespace Sylavio.OTO.DataStorage
         /// </summary>
         public static string GetDBConnectString(string pathname)
         {
-            string _filepath = pathname;
-            string _path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _filepath);
+            string _path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, pathname);
 
             if (!File.Exists(_path))
             {

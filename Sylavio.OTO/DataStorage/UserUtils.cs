@@ -97,13 +97,12 @@ namespace Sylavio.OTO.DataStorage
         private static UserLogin GetUserToDBServer(string key)
         {
             string tmpdbcon = ConnectionStrings.GetDBConnectString();
-            string cmdstr = string.Empty;
 
             try
             {
                 using (DbHelper db = new DbHelper(tmpdbcon))
                 {
-                    cmdstr = "Select * from Sylavio_UserLogin";
+                    string cmdstr = "Select * from Sylavio_UserLogin";
                     var ud = db.SelectFirstRow(cmdstr);
                     if (ud == null) return null;
 
