@@ -84,7 +84,7 @@ namespace NorvoDor.Utils
         {
             get
             {
-                return HttpContext.Current.Session["LoginUser"] as IHashObject; ;
+                return HttpContext.Current.Session["LoginUser"] as IHashObject;
             }
             set
             {
