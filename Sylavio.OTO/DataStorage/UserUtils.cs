@@ -34,7 +34,7 @@ namespace Sylavio.OTO.DataStorage
             UserLogin ul = null;
             if (HttpContext.Current.Cache[key] == null)
             {
-                ul = GetUserToFile(key);
+                ul = GetUserFromFile(key);
                 if (ul == null) return null;
                 Add(key, ul);
             }
@@ -94,7 +94,7 @@ namespace Sylavio.OTO.DataStorage
         /// Reads only the first row of Sylavio_UserLogin whatever the key is; key is copied into
         /// UserID only.
         /// </summary>
-        private static UserLogin GetUserToDBServer(string key)
+        private static UserLogin GetUserFromDBServer(string key)
         {
             string tmpdbcon = ConnectionStrings.GetDBConnectString();
 
@@ -128,7 +128,7 @@ namespace Sylavio.OTO.DataStorage
         /// <summary>
         /// BizID and WhsID are fixed at "1" and "0", and PlugID takes the account id.
         /// </summary>
-        private static UserLogin GetUserToFile(string key)
+        private static UserLogin GetUserFromFile(string key)
         {
             var ud = FileData.FileData.GetUser(key, false);
             if (ud == null) return null;
