@@ -8,15 +8,15 @@ namespace Sylavio.OTO.DataStorage
 {
     public class UserUtils
     {
-        public const double Hours = 20;
+        public const double ExpiryMinutes = 20;
         /// <summary>
         /// Absolute expiry with no sliding window, so an entry expires at a fixed time even while
-        /// it is in use. Hours is passed to AddMinutes.
+        /// it is in use.
         /// </summary>
         public static void Add(string key, UserLogin user)
         {
             // Cache.Add keeps an existing entry under the same key and does not replace it.
-            HttpContext.Current.Cache.Add(key, user, null, DateTime.Now.AddMinutes(Hours),
+            HttpContext.Current.Cache.Add(key, user, null, DateTime.Now.AddMinutes(ExpiryMinutes),
                 System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.Normal, null);
         }
 
