@@ -147,13 +147,6 @@ namespace Sylavio.OTO.DataStorage
 
     public class UserLogin
     {
-        private string _userid;
-        private string _bizid;
-        private string _acntid;
-        private string _dbcon;
-        private string _plugid;
-        private string _whsid;
-
         public string UserID { get; set; }
 
         public string BizID { get; set; }
