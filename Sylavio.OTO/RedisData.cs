@@ -101,19 +101,19 @@ namespace Sylavio.OTO
         /// </summary>
         public T ReadRedisData<T>(string Key, T defaultValue)
         {
-            T user;
+            T value;
             using (IRedisClient redisClient = prcm.GetClient())
             {
                 // A missing key gives defaultValue, for value types too.
                 if (!redisClient.ContainsKey(Key))
                     return defaultValue;
-                user = redisClient.Get<T>(Key);
+                value = redisClient.Get<T>(Key);
             }
 
-            if (user == null)
+            if (value == null)
                 return defaultValue;
             else
-                return user;
+                return value;
         }
 
         /// <summary>
