@@ -120,7 +120,7 @@ namespace Sylavio.OTO
         /// Writes fixed test keys into the shared Redis database, and the values it reads are
         /// thrown away.
         /// </summary>
-        public void AAA()
+        public void WriteSampleData()
         {
             // 對連結 Object, 字串處理
             using (IRedisClient redisClient = prcm.GetClient())

@@ -55,9 +55,9 @@ namespace B2B.Tests.Sylavio
         }
 
         [Fact]
-        public void AAA_WritesSampleStructures()
+        public void WriteSampleData_WritesSampleStructures()
         {
-            new RedisData().AAA();
+            new RedisData().WriteSampleData();
             Assert.Equal("Hello world,", RedisData.ReadRedisData<string>("p2"));
             using (IRedisClient client = new PooledRedisClientManager(new List<string> { "127.0.0.1:6379" },
                 new List<string>(), new RedisClientManagerConfig()).GetClient())
