@@ -147,7 +147,7 @@ namespace Sylavio.OTO
                 otherSet.Add("jeb");
                 otherSet.Add("kermin");
 
-                var myHash = redisClient.GetAllKeys();
+                var allKeys = redisClient.GetAllKeys();
                 var myEnum = mySet.GetEnumerator();
                 myEnum.Reset();
                 string allname = string.Empty;
@@ -172,17 +172,17 @@ namespace Sylavio.OTO
 
 
                 // 對連結 Object, SortedSets (插入排序) 集合處理 
-                var myself = redisClient.SortedSets["mysortedset1"];
+                var mySortedSet = redisClient.SortedSets["mysortedset1"];
                 // 可以對 Value 去排序
-                myself.Add("hello");
-                myself.Add("mello");
-                myself.Add("aello");
-                myself.Add("aello12121");
-                redisClient.Add<IRedisSortedSet>("myself1", myself);
+                mySortedSet.Add("hello");
+                mySortedSet.Add("mello");
+                mySortedSet.Add("aello");
+                mySortedSet.Add("aello12121");
+                redisClient.Add<IRedisSortedSet>("myself1", mySortedSet);
                 // Removes the temporary myself1 key once the lookup is done; the other sample keys
                 // are kept.
-                dynamic myself2 = redisClient.GetValue("myself1");
-                var myself3 = myself2[0];
+                dynamic savedSortedSet = redisClient.GetValue("myself1");
+                var firstValue = savedSortedSet[0];
                 redisClient.Remove("myself1");
             }
         }
