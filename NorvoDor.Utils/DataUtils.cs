@@ -64,7 +64,7 @@ namespace NorvoDor.Utils
         /// </summary>
         /// <param name="Table"></param>
         /// <returns></returns>
-        public static IHashObjectList ConvertDataTableTHashObjectList(this DataTable Table)
+        public static IHashObjectList ConvertDataTableToHashObjectList(this DataTable Table)
         {
             // Same as ConvertDataTableToList, but typed as a record list. A null table gives an
             // empty list.

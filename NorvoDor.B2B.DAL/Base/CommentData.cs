@@ -47,7 +47,7 @@ namespace NorvoDor.B2B.DAL.Base
                 dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Goods_Ctg", ref para);
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    lstData = dt.ConvertDataTableTHashObjectList();
+                    lstData = dt.ConvertDataTableToHashObjectList();
                 }
             }
             catch
@@ -127,7 +127,7 @@ namespace NorvoDor.B2B.DAL.Base
                 // empty result set leaves them out even when there is no error.
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    returnobject["lstdata"] = dt.ConvertDataTableTHashObjectList();
+                    returnobject["lstdata"] = dt.ConvertDataTableToHashObjectList();
                     returnobject["carqty"] = para.GetValue<decimal>("carqty", 0);
                     returnobject["picname"] = para.GetValue<string>("picname", "");
                 }
@@ -175,7 +175,7 @@ namespace NorvoDor.B2B.DAL.Base
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     lstdata = new HashObjectList();
-                    var datalist = dt.ConvertDataTableTHashObjectList();
+                    var datalist = dt.ConvertDataTableToHashObjectList();
                     // Rows arrive flat, one per color and size. They are regrouped into one entry
                     // per color, in the order each color first appears.
                     IList list;

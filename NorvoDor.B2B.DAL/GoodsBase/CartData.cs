@@ -49,7 +49,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                 }
 
                 if (dt != null && dt.Rows.Count > 0)
-                    res["data"] = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    res["data"] = DataUtils.ConvertDataTableToHashObjectList(dt);
 
             }
             catch (Exception ex)
@@ -93,7 +93,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                 }
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    res["lstdata"] = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    res["lstdata"] = DataUtils.ConvertDataTableToHashObjectList(dt);
                     res["carqty"] = Params_In.GetValue<decimal>("carqty", 0);
                     res["picname"] = Params_In.GetValue<string>("picname", "");
                 }

@@ -50,7 +50,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                IHashObjectList list = dt.ConvertDataTableTHashObjectList();
+                IHashObjectList list = dt.ConvertDataTableToHashObjectList();
                 retobject.Add("data", list[0]);
             }
             else
@@ -84,7 +84,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             IHashObjectList list = new HashObjectList();
             if (dt != null && dt.Rows.Count > 0)
             {
-                list = dt.ConvertDataTableTHashObjectList();
+                list = dt.ConvertDataTableToHashObjectList();
             }
             retobject.Add("data", list);
             return retobject;
@@ -399,7 +399,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             // list rather than an error result.
             if (out_objects != null && out_objects.GetValue<int>("errorcode", 0) >= 0)
             {
-                list = dt.ConvertDataTableTHashObjectList();
+                list = dt.ConvertDataTableToHashObjectList();
             }
             return list;
         }
@@ -504,7 +504,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                 return retobject;
             }
             // dt is not checked for null here.
-            IHashObjectList list = dt.ConvertDataTableTHashObjectList();
+            IHashObjectList list = dt.ConvertDataTableToHashObjectList();
 
             retobject.Add("listdata", list);
             return retobject;

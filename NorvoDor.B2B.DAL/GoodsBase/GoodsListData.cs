@@ -96,7 +96,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                returnob["listdata"] = dt.ConvertDataTableTHashObjectList();//商品数据
+                returnob["listdata"] = dt.ConvertDataTableToHashObjectList();//商品数据
                 returnob["sumindex"] = outputvalue.GetValue<int>("sumindex", 0);//总记录数
 
             }
@@ -145,7 +145,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             returnob["ctgpath"] = outputvalue.GetValue<string>("ctgpath", "");
             if (dt != null && dt.Rows.Count > 0)
             {
-                returnob["listdata"] = dt.ConvertDataTableTHashObjectList();//商品数据
+                returnob["listdata"] = dt.ConvertDataTableToHashObjectList();//商品数据
                 returnob["sumindex"] = outputvalue.GetValue<int>("sumindex", 0);//总记录数
                 returnob["qryid"] = outputvalue.GetValue<string>("qryid", "");
             }
@@ -173,7 +173,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             /*子集分类数据*/
             DataTable dtDetail = _db.ExecuteProcedure("pB2B_Goods_GetAttrDetail");
 
-            return dtDetail.ConvertDataTableTHashObjectList();//子分类数据
+            return dtDetail.ConvertDataTableToHashObjectList();//子分类数据
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                 returnob["ctgpath"] = outputvalue.GetValue<string>("ctgpath", "");
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    returnob["listdata"] = dt.ConvertDataTableTHashObjectList();//商品数据
+                    returnob["listdata"] = dt.ConvertDataTableToHashObjectList();//商品数据
                     returnob["sumindex"] = outputvalue.GetValue<int>("sumindex", 0);//总记录数
                     returnob["qryid"] = outputvalue.GetValue<string>("qryid", "");
 
@@ -224,8 +224,8 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                     /*子集分类数据*/
                     DataTable dtDetail = _db.ExecuteProcedure("pB2B_Goods_GetAttrDetail");
 
-                    returnob["attr1"] = dtAttr.ConvertDataTableTHashObjectList();//分类数据
-                    returnob["attr2"] = dtDetail.ConvertDataTableTHashObjectList();//子分类数据
+                    returnob["attr1"] = dtAttr.ConvertDataTableToHashObjectList();//分类数据
+                    returnob["attr2"] = dtDetail.ConvertDataTableToHashObjectList();//子分类数据
 
                 }
 
@@ -310,7 +310,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                 return AppUtils.ReturnObject.GetReturnObject(output.GetValue<string>("errmessage", "错误"), null);
             }
 
-            IHashObjectList ret1 = dt.ConvertDataTableTHashObjectList();
+            IHashObjectList ret1 = dt.ConvertDataTableToHashObjectList();
             foreach (var item in ret1)
             {
                 returnob[item.GetValue<string>("goodsid")] = item.GetValue<string>("skucount");

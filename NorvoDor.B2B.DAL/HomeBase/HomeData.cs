@@ -37,7 +37,7 @@ namespace NorvoDor.B2B.DAL.HomeBase
         {
             // dt is converted without a null check.
             DataTable dt = _db.ExecuteProcedure("pB2B_Config_Slide");
-            IHashObjectList list = dt.ConvertDataTableTHashObjectList();
+            IHashObjectList list = dt.ConvertDataTableToHashObjectList();
             return list;
         }
         #endregion
@@ -71,7 +71,7 @@ namespace NorvoDor.B2B.DAL.HomeBase
             // SttName is passed back to the caller through ref and may be null when the procedure
             // sets no value. The error code is not checked in this method.
             SttName = out_objects.GetValue<string>("SttName");
-            IHashObjectList list = dt.ConvertDataTableTHashObjectList();
+            IHashObjectList list = dt.ConvertDataTableToHashObjectList();
             return list;
         }
         #endregion

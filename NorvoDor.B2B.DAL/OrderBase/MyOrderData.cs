@@ -56,7 +56,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
                 dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Order_GetList", ref out_objects);
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    lstData = dt.ConvertDataTableTHashObjectList();
+                    lstData = dt.ConvertDataTableToHashObjectList();
 
                 }
                 // lstdata stays null when there are no rows. sumindex is the total row count

@@ -59,7 +59,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
             // "data".
             if (dt != null && dt.Rows.Count > 0)
             {
-                IHashObjectList Data = DataUtils.ConvertDataTableTHashObjectList(dt);
+                IHashObjectList Data = DataUtils.ConvertDataTableToHashObjectList(dt);
                 ReturnObject.Add("data", Data);
             }
             else
@@ -100,7 +100,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
             if (dt != null && dt.Rows.Count > 0)
             {
                 // Only the first details row is used.
-                dataInfo = DataUtils.ConvertDataTableTHashObjectList(dt)[0];
+                dataInfo = DataUtils.ConvertDataTableToHashObjectList(dt)[0];
             }
             else
             {
@@ -126,7 +126,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
             // Only the first picture row's picname is kept.
             if (dt != null && dt.Rows.Count > 0)
             {
-                dataInfo["picname"] = DataUtils.ConvertDataTableTHashObjectList(dt)[0].GetValue<string>("picname");
+                dataInfo["picname"] = DataUtils.ConvertDataTableToHashObjectList(dt)[0].GetValue<string>("picname");
             }
             else
             {
@@ -155,7 +155,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                skuData = DataUtils.ConvertDataTableTHashObjectList(dt);
+                skuData = DataUtils.ConvertDataTableToHashObjectList(dt);
             }
             else
             {
@@ -224,7 +224,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
                 }
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    IHashObjectList dtList = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    IHashObjectList dtList = DataUtils.ConvertDataTableToHashObjectList(dt);
                     foreach (var item in dtList)
                     {
                         OgGoodsList.Add(item);
@@ -589,7 +589,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                IHashObjectList dtObj = DataUtils.ConvertDataTableTHashObjectList(dt);
+                IHashObjectList dtObj = DataUtils.ConvertDataTableToHashObjectList(dt);
                 ReturnObject.Add("data", dtObj[0]);
             }
             else
@@ -630,7 +630,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
                 dt = _db.ExecuteProcedureAndOutputParameter("pB2B_GoodsSKU_GetBySearch", ref param);
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    dataList = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    dataList = DataUtils.ConvertDataTableToHashObjectList(dt);
                 }
                 // lstdata is null when nothing matches. That is still a success, with sumindex
                 // usually 0.

@@ -66,7 +66,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
                     IHashObjectList odIList = new HashObjectList();
 
                     //明细列表
-                    IHashObjectList odList = dt.ConvertDataTableTHashObjectList();
+                    IHashObjectList odList = dt.ConvertDataTableToHashObjectList();
 
                     //先按款号生成表格
                     foreach (var obj in odList){
@@ -204,7 +204,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
                     }
 
                     //明细列表
-                    IHashObjectList odList = dt.ConvertDataTableTHashObjectList();
+                    IHashObjectList odList = dt.ConvertDataTableToHashObjectList();
 
                     foreach (IHashObject obj in odList)
                     {

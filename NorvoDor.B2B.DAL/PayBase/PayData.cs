@@ -38,7 +38,7 @@ namespace NorvoDor.B2B.DAL.PayBase
             {
                 return new HashObjectList();
             }
-            return dt.ConvertDataTableTHashObjectList();
+            return dt.ConvertDataTableToHashObjectList();
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace NorvoDor.B2B.DAL.PayBase
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                IHashObjectList result = dt.ConvertDataTableTHashObjectList();   //转化为HashList 
+                IHashObjectList result = dt.ConvertDataTableToHashObjectList();   //转化为HashList 
                 returnob.Add("data", result[0]);   //返回当前结果
                 return returnob;
             }
@@ -214,7 +214,7 @@ namespace NorvoDor.B2B.DAL.PayBase
             IHashObject temp = new HashObject();
             if (dt != null && dt.Rows.Count > 0)
             {
-                IHashObjectList result = dt.ConvertDataTableTHashObjectList();   //转化为HashList 
+                IHashObjectList result = dt.ConvertDataTableToHashObjectList();   //转化为HashList 
                 temp = result[0];                                                //获取付款单详情
             }
             else
@@ -236,7 +236,7 @@ namespace NorvoDor.B2B.DAL.PayBase
                 return returnob;
             }
 
-            IHashObjectList orderlist = dt.ConvertDataTableTHashObjectList();   //转化为HashList 
+            IHashObjectList orderlist = dt.ConvertDataTableToHashObjectList();   //转化为HashList 
             temp.Add("ogorderlist", orderlist);//获取付款单详细订单列表
             returnob.Add("data", temp);
             return returnob;
@@ -305,7 +305,7 @@ namespace NorvoDor.B2B.DAL.PayBase
 
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    lstdata = dt.ConvertDataTableTHashObjectList();
+                    lstdata = dt.ConvertDataTableToHashObjectList();
                 }
                 returnob["lstdata"] = lstdata;
                 returnob["sumindex"] = outputvalue.GetValue<int>("sumindex", 0);
@@ -349,7 +349,7 @@ namespace NorvoDor.B2B.DAL.PayBase
 
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    lstdata = dt.ConvertDataTableTHashObjectList();
+                    lstdata = dt.ConvertDataTableToHashObjectList();
                 }
                 returnob["lstdata"] = lstdata;
                 returnob["sumindex"] = outputvalue.GetValue<int>("sumindex", 0);
@@ -401,7 +401,7 @@ namespace NorvoDor.B2B.DAL.PayBase
             try
             {
                 DataTable dt = db.ExecuteProcedure("pB2B_Pay_GetAliPay");//获取配置
-                return dt.ConvertDataTableTHashObjectList()[0];
+                return dt.ConvertDataTableToHashObjectList()[0];
             }
             catch(Exception ex)
             {
@@ -420,7 +420,7 @@ namespace NorvoDor.B2B.DAL.PayBase
             try
             {
                 DataTable dt = db.ExecuteProcedure("pB2B_Pay_GetWxPay");
-                return dt.ConvertDataTableTHashObjectList()[0];
+                return dt.ConvertDataTableToHashObjectList()[0];
             }
             catch (Exception ex)
             {
@@ -448,7 +448,7 @@ namespace NorvoDor.B2B.DAL.PayBase
                 dt = _db.ExecuteProcedure("pB2B_Pay_PayInfo");
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    infodata = dt.ConvertDataTableTHashObjectList()[0];
+                    infodata = dt.ConvertDataTableToHashObjectList()[0];
                 }
                 returnob["infodata"] = infodata;
             }

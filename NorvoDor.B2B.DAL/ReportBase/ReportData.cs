@@ -57,7 +57,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                returnResult["listdata"] = DataUtils.ConvertDataTableTHashObjectList(dt);
+                returnResult["listdata"] = DataUtils.ConvertDataTableToHashObjectList(dt);
             }
             else
             {
@@ -102,7 +102,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                returnResult["listdata"] = DataUtils.ConvertDataTableTHashObjectList(dt);
+                returnResult["listdata"] = DataUtils.ConvertDataTableToHashObjectList(dt);
             }
             else
             {
@@ -152,7 +152,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                returnResult["listdata"] = DataUtils.ConvertDataTableTHashObjectList(dt);
+                returnResult["listdata"] = DataUtils.ConvertDataTableToHashObjectList(dt);
             }
             else
             {
@@ -195,7 +195,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
                 dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Report_ReturnedOrderDay", out outputParam);
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    listdata = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    listdata = DataUtils.ConvertDataTableToHashObjectList(dt);
                 }
                 // listdata stays null on an empty result, not an empty list as in the other
                 // reports; callers must handle null.
@@ -250,7 +250,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                returnResult["listdata"] = DataUtils.ConvertDataTableTHashObjectList(dt);
+                returnResult["listdata"] = DataUtils.ConvertDataTableToHashObjectList(dt);
             }
             else
             {
@@ -294,7 +294,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
             {
                 // This report yields a single summary row; only the first row is kept and any
                 // further rows are dropped.
-                returnResult["data"] = DataUtils.ConvertDataTableTHashObjectList(dt)[0];
+                returnResult["data"] = DataUtils.ConvertDataTableToHashObjectList(dt)[0];
             }
             else
             {

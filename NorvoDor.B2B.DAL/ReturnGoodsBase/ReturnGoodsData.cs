@@ -125,7 +125,7 @@ namespace NorvoDor.B2B.DAL.ReturnGoodsBase
 
             if (orderdatatable != null && orderdatatable.Rows.Count > 0)
             {
-                IHashObjectList lstorder = DataUtils.ConvertDataTableTHashObjectList(orderdatatable);
+                IHashObjectList lstorder = DataUtils.ConvertDataTableToHashObjectList(orderdatatable);
                 order = lstorder[0];
             }
             else
@@ -150,7 +150,7 @@ namespace NorvoDor.B2B.DAL.ReturnGoodsBase
 
             if (orderdatatable != null && orderdatatable.Rows.Count > 0)
             {
-                IHashObjectList detaillist = DataUtils.ConvertDataTableTHashObjectList(orderdatatable);
+                IHashObjectList detaillist = DataUtils.ConvertDataTableToHashObjectList(orderdatatable);
                 order.Add("ogorderlist", detaillist);
             }
             else
@@ -204,7 +204,7 @@ namespace NorvoDor.B2B.DAL.ReturnGoodsBase
                 dt = _db.ExecuteProcedureAndOutputParameter("pB2B_ReturnedOrder_GetList", ref  Params_in);
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    res = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    res = DataUtils.ConvertDataTableToHashObjectList(dt);
                 }
 
                 returnobject["lstdata"] = res;
@@ -289,7 +289,7 @@ namespace NorvoDor.B2B.DAL.ReturnGoodsBase
                 dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Goods_GetCanReturnedList", ref  Params_in);
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    res = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    res = DataUtils.ConvertDataTableToHashObjectList(dt);
                 }
 
                 returnobject["lstdata"] = res;
@@ -326,7 +326,7 @@ namespace NorvoDor.B2B.DAL.ReturnGoodsBase
 
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    res = DataUtils.ConvertDataTableTHashObjectList(dt)[0];
+                    res = DataUtils.ConvertDataTableToHashObjectList(dt)[0];
                 }
 
                 returnobject["infodata"] = res;

@@ -53,7 +53,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
 
             if (dt != null && dt.Rows.Count>0)
             {
-                IHashObjectList datalist = DataUtils.ConvertDataTableTHashObjectList(dt);
+                IHashObjectList datalist = DataUtils.ConvertDataTableToHashObjectList(dt);
                 result.Add("data", datalist[0]);
             }
             else
@@ -86,7 +86,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
             IHashObjectList datalist = new HashObjectList();
             if (dt != null && dt.Rows.Count > 0)
             {
-                datalist = DataUtils.ConvertDataTableTHashObjectList(dt);
+                datalist = DataUtils.ConvertDataTableToHashObjectList(dt);
             }
             result.Add("data", datalist);
             return result;
@@ -218,7 +218,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
             #region 判断返回结果
             if (output != null && output.GetValue<int>("errorcode", 0) >= 0)
             {
-                result = DataUtils.ConvertDataTableTHashObjectList(dt);
+                result = DataUtils.ConvertDataTableToHashObjectList(dt);
             }
             #endregion
             return result;
@@ -335,7 +335,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
                 DataTable dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Goods_Ctg", out output);
 
                 if (dt != null && dt.Rows.Count > 0)
-                    datalist = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    datalist = DataUtils.ConvertDataTableToHashObjectList(dt);
             }
             catch (Exception ex)
             {
@@ -383,7 +383,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
                 DataTable dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Goods_Brand", out output);
 
                 if (dt != null && dt.Rows.Count > 0)
-                    datalist = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    datalist = DataUtils.ConvertDataTableToHashObjectList(dt);
             }
             catch (Exception ex)
             {

@@ -51,7 +51,7 @@ namespace NorvoDor.B2B.DAL.VipBase
                 }
 
                 if (dt != null && dt.Rows.Count > 0)
-                    res["lstdata"] = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    res["lstdata"] = DataUtils.ConvertDataTableToHashObjectList(dt);
 
             }
             catch
@@ -173,7 +173,7 @@ namespace NorvoDor.B2B.DAL.VipBase
                     return res;
                 }
                 if (dt != null && dt.Rows.Count > 0)
-                    res["lstdata"] = DataUtils.ConvertDataTableTHashObjectList(dt);
+                    res["lstdata"] = DataUtils.ConvertDataTableToHashObjectList(dt);
 
             }
             catch

@@ -106,7 +106,7 @@ namespace NorvoDor.B2B.DAL.VipBase
                 
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                   retObj["lstdata"] = dt.ConvertDataTableTHashObjectList();
+                   retObj["lstdata"] = dt.ConvertDataTableToHashObjectList();
                 }
 
                 retObj["sumindex"] = outParams.GetValue<int>("NewsCount", 0);
@@ -161,7 +161,7 @@ namespace NorvoDor.B2B.DAL.VipBase
                 
                 DataTable Table = _db.ExecuteProcedure("pB2B_Recv_GetDataList");
 
-                hlist = Table.ConvertDataTableTHashObjectList();
+                hlist = Table.ConvertDataTableToHashObjectList();
                 returnHashObj["objdata"] = hlist;
             }
             catch
@@ -186,7 +186,7 @@ namespace NorvoDor.B2B.DAL.VipBase
 
                 DataTable Table = _db.ExecuteProcedure("pB2B_Area_GetData");
 
-                hlist = Table.ConvertDataTableTHashObjectList();
+                hlist = Table.ConvertDataTableToHashObjectList();
                 returnHashObj["objdata"] = hlist;
             }
             catch
