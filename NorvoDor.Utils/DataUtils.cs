@@ -38,8 +38,7 @@ namespace NorvoDor.Utils
             //需要处理空的字段。
             Values = Values.Select(d => (d is System.DBNull) ? null : d).ToArray();
 
-            IHashObject Result = new HashObject(columnsKeys, Values);
-            return Result;
+            return new HashObject(columnsKeys, Values);
         }
 
         /// <summary>
@@ -65,7 +64,7 @@ namespace NorvoDor.Utils
         /// </summary>
         /// <param name="Table"></param>
         /// <returns></returns>
-        public static IHashObjectList ConvertDataTableTHashObjectList(this DataTable Table)
+        public static IHashObjectList ConvertDataTableToHashObjectList(this DataTable Table)
         {
             // Same as ConvertDataTableToList, but typed as a record list. A null table gives an
             // empty list.
@@ -92,10 +91,8 @@ namespace NorvoDor.Utils
             if (list == null || list.Count==0 || !(list[0] is IHashObject)) return Table;
             string[] Cols = new string[(list[0] as IHashObject).Keys.Count];
             (list[0] as IHashObject).Keys.CopyTo(Cols, 0);
-            String ColsCol;
-            foreach (String ColsCol_Loop in Cols)
+            foreach (String ColsCol in Cols)
             {
-                ColsCol = ColsCol_Loop;
                 Table.Columns.Add(ColsCol);
             }
             // Every element must be an IHashObject, or the cast in the foreach throws. Missing
@@ -103,9 +100,8 @@ namespace NorvoDor.Utils
             foreach (IHashObject obj in list)
             {
                 DataRow dr = Table.NewRow();
-                foreach (String ColsCol_Loop in Cols)
+                foreach (String ColsCol in Cols)
                 {
-                    ColsCol = ColsCol_Loop;
                     dr[ColsCol] = obj.GetValue<object>(ColsCol, null);
                 }
                 Table.Rows.Add(dr);
@@ -263,8 +259,7 @@ namespace NorvoDor.Utils
             // the root counts as a child and also returns null.
             if (xmlDoc.ChildNodes.Count != 1) return null;
             //判断是否有父节点。目前必须是只有一个父节点的
-            IHashObject xmlObj = XmlNodesToHashObject(xmlDoc.ChildNodes);
-            return xmlObj;
+            return XmlNodesToHashObject(xmlDoc.ChildNodes);
         }
 
         /// <summary>
@@ -325,8 +320,7 @@ namespace NorvoDor.Utils
             IList Result = new List<IHashObject>();
             foreach (IHashObject obj in lstData)
             {
-                IHashObject newObj = HashObjectPartKeys(obj, obj.Keys.ToArray());
-                Result.Add(newObj);
+                Result.Add(HashObjectPartKeys(obj, obj.Keys.ToArray()));
             }
             return Result;
         }
@@ -376,7 +370,7 @@ namespace NorvoDor.Utils
             // existing strNewKey value is overwritten.
             foreach (IHashObject obj in lstData)
             {
-                IHashObject newObj = (IHashObject)obj.Clone();
+                IHashObject newObj = obj.Clone();
                 if (newObj.ContainsKey(strOldKey) && strOldKey != strNewKey)
                 {
                     newObj[strNewKey] = newObj[strOldKey];
@@ -393,18 +387,18 @@ namespace NorvoDor.Utils
         /// <param name="lstData">数据来源集合</param>
         /// <param name="Key">指定的Key值</param>
         /// <param name="Value">指定的value值</param>
-        /// <param name="nStarIndex">搜索的开始下标</param>
+        /// <param name="nStartIndex">搜索的开始下标</param>
         /// <returns>返回下标序号，不存在返回-1</returns>
-        public static int GetListIndex(IList lstData, string Key, object Value, int nStarIndex)
+        public static int GetListIndex(IList lstData, string Key, object Value, int nStartIndex)
         {
             if (lstData == null || lstData.Count == 0) return -1;
             // A start index equal to Count still enters the loop but matches nothing.
-            if (lstData.Count < nStarIndex) return -1;
+            if (lstData.Count < nStartIndex) return -1;
             foreach (IHashObject data in lstData)
             {
                 // IndexOf returns the first equal element. If the list holds the same record
                 // twice, the later copy reports the earlier index.
-                if (lstData.IndexOf(data) < nStarIndex) continue;
+                if (lstData.IndexOf(data) < nStartIndex) continue;
                 if (!data.ContainsKey(Key)) continue;
                 if (data[Key] == null && Value == null)
                     return lstData.IndexOf(data);
@@ -675,8 +669,8 @@ namespace NorvoDor.Utils
                     // Depth is the code length divided by the top-level length, minus one. For
                     // example, with minlen 2 the code "0102" gets 4/2-1 = 1 space. An empty code
                     // gives -1, and Substring throws.
-                    int tmplen = catno.Length / minlen - 1;
-                    name = preSpace.Substring(0, tmplen) + name;
+                    int depth = catno.Length / minlen - 1;
+                    name = preSpace.Substring(0, depth) + name;
                     // Rows are changed in place, and the same table is returned.
                     row.SetField<String>(NameField, name);
                 }
@@ -694,8 +688,8 @@ namespace NorvoDor.Utils
                 {
                     string name = row.GetValue<string>(NameField, "");
                     string catno = row.GetValue<string>(NoField, "");
-                    int tmplen = catno.Length / minlen - 1;
-                    name = preSpace.Substring(0, tmplen) + name;
+                    int depth = catno.Length / minlen - 1;
+                    name = preSpace.Substring(0, depth) + name;
                     // Records are changed in place, and the same list is returned.
                     row[NameField] = name;
                 }

@@ -21,7 +21,6 @@ namespace Sylavio.OTO
         /// </summary>
         static RedisData()
         {
-            prcm = null;
             RedisClientManagerConfig config = new RedisClientManagerConfig();
             config.AutoStart = true;
             config.MaxReadPoolSize = 60;
@@ -43,7 +42,7 @@ namespace Sylavio.OTO
             bool addFlag = false;
             using (var redisClient = prcm.GetClient())
             {
-                addFlag = redisClient.Add<string>(Key, (String)Value);
+                addFlag = redisClient.Add<string>(Key, Value);
             }
 
             return addFlag;
@@ -54,7 +53,7 @@ namespace Sylavio.OTO
             bool addFlag = false;
             using (var redisClient = prcm.GetClient())
             {
-                addFlag = redisClient.Add<HashSet<string>>(Key, (HashSet<string>)Value);
+                addFlag = redisClient.Add<HashSet<string>>(Key, Value);
             }
             return addFlag;
         }
@@ -64,7 +63,7 @@ namespace Sylavio.OTO
             bool addFlag = false;
             using (var redisClient = prcm.GetClient())
             {
-                addFlag = redisClient.Add<List<string>>(Key, (List<string>)Value);
+                addFlag = redisClient.Add<List<string>>(Key, Value);
             }
             return addFlag;
         }
@@ -92,8 +91,7 @@ namespace Sylavio.OTO
             {
                 // A missing key gives default(T): null for reference types and zero for value
                 // types.
-                T user = redisClient.Get<T>(Key);
-                return user;
+                return redisClient.Get<T>(Key);
             }
         }
 
@@ -103,26 +101,26 @@ namespace Sylavio.OTO
         /// </summary>
         public T ReadRedisData<T>(string Key, T defaultValue)
         {
-            T user;
+            T value;
             using (IRedisClient redisClient = prcm.GetClient())
             {
                 // A missing key gives defaultValue, for value types too.
                 if (!redisClient.ContainsKey(Key))
                     return defaultValue;
-                user = redisClient.Get<T>(Key);
+                value = redisClient.Get<T>(Key);
             }
 
-            if (user == null)
+            if (value == null)
                 return defaultValue;
             else
-                return user;
+                return value;
         }
 
         /// <summary>
         /// Writes fixed test keys into the shared Redis database, and the values it reads are
         /// thrown away.
         /// </summary>
-        public void AAA()
+        public void WriteSampleData()
         {
             // 對連結 Object, 字串處理
             using (IRedisClient redisClient = prcm.GetClient())
@@ -149,7 +147,7 @@ namespace Sylavio.OTO
                 otherSet.Add("jeb");
                 otherSet.Add("kermin");
 
-                var myHash = redisClient.GetAllKeys();
+                var allKeys = redisClient.GetAllKeys();
                 var myEnum = mySet.GetEnumerator();
                 myEnum.Reset();
                 string allname = string.Empty;
@@ -174,17 +172,17 @@ namespace Sylavio.OTO
 
 
                 // 對連結 Object, SortedSets (插入排序) 集合處理 
-                var myself = redisClient.SortedSets["mysortedset1"];
+                var mySortedSet = redisClient.SortedSets["mysortedset1"];
                 // 可以對 Value 去排序
-                myself.Add("hello");
-                myself.Add("mello");
-                myself.Add("aello");
-                myself.Add("aello12121");
-                redisClient.Add<IRedisSortedSet>("myself1", myself);
+                mySortedSet.Add("hello");
+                mySortedSet.Add("mello");
+                mySortedSet.Add("aello");
+                mySortedSet.Add("aello12121");
+                redisClient.Add<IRedisSortedSet>("myself1", mySortedSet);
                 // Removes the temporary myself1 key once the lookup is done; the other sample keys
                 // are kept.
-                dynamic myself2 = redisClient.GetValue("myself1");
-                var myself3 = myself2[0];
+                dynamic savedSortedSet = redisClient.GetValue("myself1");
+                var firstValue = savedSortedSet[0];
                 redisClient.Remove("myself1");
             }
         }

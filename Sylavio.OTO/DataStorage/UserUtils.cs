@@ -8,15 +8,15 @@ namespace Sylavio.OTO.DataStorage
 {
     public class UserUtils
     {
-        public const double Hours = 20;
+        public const double ExpiryMinutes = 20;
         /// <summary>
         /// Absolute expiry with no sliding window, so an entry expires at a fixed time even while
-        /// it is in use. Hours is passed to AddMinutes.
+        /// it is in use.
         /// </summary>
         public static void Add(string key, UserLogin user)
         {
             // Cache.Add keeps an existing entry under the same key and does not replace it.
-            HttpContext.Current.Cache.Add(key, user, null, DateTime.Now.AddMinutes(Hours),
+            HttpContext.Current.Cache.Add(key, user, null, DateTime.Now.AddMinutes(ExpiryMinutes),
                 System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.Normal, null);
         }
 
@@ -34,7 +34,7 @@ namespace Sylavio.OTO.DataStorage
             UserLogin ul = null;
             if (HttpContext.Current.Cache[key] == null)
             {
-                ul = GetUserToFile(key);
+                ul = GetUserFromFile(key);
                 if (ul == null) return null;
                 Add(key, ul);
             }
@@ -94,16 +94,15 @@ namespace Sylavio.OTO.DataStorage
         /// Reads only the first row of Sylavio_UserLogin whatever the key is; key is copied into
         /// UserID only.
         /// </summary>
-        private static UserLogin GetUserToDBServer(string key)
+        private static UserLogin GetUserFromDBServer(string key)
         {
             string tmpdbcon = ConnectionStrings.GetDBConnectString();
-            string cmdstr = string.Empty;
 
             try
             {
                 using (DbHelper db = new DbHelper(tmpdbcon))
                 {
-                    cmdstr = "Select * from Sylavio_UserLogin";
+                    string cmdstr = "Select * from Sylavio_UserLogin";
                     var ud = db.SelectFirstRow(cmdstr);
                     if (ud == null) return null;
 
@@ -129,7 +128,7 @@ namespace Sylavio.OTO.DataStorage
         /// <summary>
         /// BizID and WhsID are fixed at "1" and "0", and PlugID takes the account id.
         /// </summary>
-        private static UserLogin GetUserToFile(string key)
+        private static UserLogin GetUserFromFile(string key)
         {
             var ud = FileData.FileData.GetUser(key, false);
             if (ud == null) return null;
@@ -148,13 +147,6 @@ namespace Sylavio.OTO.DataStorage
 
     public class UserLogin
     {
-        private string _userid;
-        private string _bizid;
-        private string _acntid;
-        private string _dbcon;
-        private string _plugid;
-        private string _whsid;
-
         public string UserID { get; set; }
 
         public string BizID { get; set; }
