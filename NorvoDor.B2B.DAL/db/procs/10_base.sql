@@ -1,5 +1,5 @@
 -- Procedures of the login, home and shared page parts (MariaDB).
--- Conventions (notes/procedures.md section 0): OUT errorcode/errmessage are always set
+-- Conventions: OUT errorcode/errmessage are always set
 -- (0/'' on success, <0 and a Chinese message on error); paging is 1-based inclusive
 -- startindex..endindex; no transaction statements; columns are qualified with table aliases
 -- because parameter names shadow columns.

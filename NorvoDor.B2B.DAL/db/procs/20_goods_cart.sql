@@ -1,5 +1,5 @@
 -- Procedures of the goods list, goods details and cart (MariaDB).
--- Conventions as in 10_base.sql (notes/procedures.md section 0): OUT errorcode/errmessage are always
+-- Conventions as in 10_base.sql: OUT errorcode/errmessage are always
 -- set (0/'' on success, <0 and a Chinese message on error); paging is 1-based inclusive
 -- startindex..endindex with the total in sumindex; no transaction statements (the cart procedures
 -- run inside the caller's transaction); columns are qualified with table aliases because parameter
