@@ -26,7 +26,7 @@ end$$
 -- on sale, the SKU must exist and each goods must reach its minimum qty. A @total above 0 must match
 -- the order's total (the prices may have changed since the confirm page). The address is copied from
 -- the dealer's address @recid, or from the dealer's default receiver when no @recid is given.
--- The staged rows of @key are deleted. The cart is not touched (CarToOrder clears it afterwards).
+-- The staged rows of @key are deleted. The cart is not touched (CarToOrder removes the ordered lines).
 drop procedure if exists pB2B_Order_BatchBuyToOrder$$
 create procedure pB2B_Order_BatchBuyToOrder(
   in userid varchar(50),
