@@ -268,14 +268,14 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                     // Every entry must have at least four comma fields with a decimal in the
                     // fourth. Otherwise the index or conversion throws, and the catch rolls back
                     // and reports a failure.
-                    decimal price = Convert.ToDecimal(arr[3]);
+                    decimal qty = Convert.ToDecimal(arr[3]);
                     if (preId.Trim().Equals(goodsId.Trim()))
                     {
 
-                        // The grouped payload drops the goods id and keeps field1,field2,price per
-                        // entry, joined by ";". The price is re-rendered by decimal.ToString with
+                        // The grouped payload drops the goods id and keeps colorid,sizeid,qty per
+                        // entry, joined by ";". The qty is re-rendered by decimal.ToString with
                         // the current culture.
-                        preStr = preStr + (preStr != "" ? ";" : "") + arr[1] + "," + arr[2] + "," + price;
+                        preStr = preStr + (preStr != "" ? ";" : "") + arr[1] + "," + arr[2] + "," + qty;
                         //如果为最后一个，并且pre_str不为空，则执行
                         if (i + 1 == str.Length && !string.IsNullOrEmpty(preStr))
                         {
@@ -303,7 +303,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                         }
 
                         preId = goodsId;
-                        preStr = preStr + (preStr != "" ? ";" : "") + arr[1] + "," + arr[2] + "," + price;
+                        preStr = preStr + (preStr != "" ? ";" : "") + arr[1] + "," + arr[2] + "," + qty;
                         //如果为最后一个，并且pre_str不为空，则执行
                         if (i + 1 == str.Length && !string.IsNullOrEmpty(preStr))
                         {
