@@ -120,22 +120,22 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             //处理datastr,长度达到8000时需要切分为2个，分别执行
             if (datastr.Length > (8000 - 1))
             {
-                string str1 = datastr.Substring(0, datastr.Length / 2);
-                str1 = str1.Contains(",") ? str1.Substring(0, str1.LastIndexOf(",") + 1) : str1;
-                string str2 = datastr.Substring(str1.Length);
+                string firstHalf = datastr.Substring(0, datastr.Length / 2);
+                firstHalf = firstHalf.Contains(",") ? firstHalf.Substring(0, firstHalf.LastIndexOf(",") + 1) : firstHalf;
+                string secondHalf = datastr.Substring(firstHalf.Length);
 
-                str1 = str1.LastIndexOf(",") == str1.Length - 1 ? str1.Substring(0, str1.Length - 1) : str1;
+                firstHalf = firstHalf.LastIndexOf(",") == firstHalf.Length - 1 ? firstHalf.Substring(0, firstHalf.Length - 1) : firstHalf;
 
-                str1 = str1.IndexOf(",") == 0 ? str1.Substring(1) : str1;
+                firstHalf = firstHalf.IndexOf(",") == 0 ? firstHalf.Substring(1) : firstHalf;
 
-                str2 = str2.LastIndexOf(",") == str2.Length - 1 ? str2.Substring(0, str2.Length - 1) : str2;
+                secondHalf = secondHalf.LastIndexOf(",") == secondHalf.Length - 1 ? secondHalf.Substring(0, secondHalf.Length - 1) : secondHalf;
 
-                str2 = str2.IndexOf(",") == 0 ? str2.Substring(1) : str2;
+                secondHalf = secondHalf.IndexOf(",") == 0 ? secondHalf.Substring(1) : secondHalf;
 
-                res = ExecuteProBatchDelCartById(_db, userid, str1);
+                res = ExecuteProBatchDelCartById(_db, userid, firstHalf);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(res))
                     return res;
-                res = ExecuteProBatchDelCartById(_db, userid, str2);
+                res = ExecuteProBatchDelCartById(_db, userid, secondHalf);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(res))
                     return res;
 
@@ -211,22 +211,22 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             //处理datastr,长度达到8000时需要切分为2个，分别执行
             if (datastr.Length > (8000 - 1))
             {
-                string str1 = datastr.Substring(0, datastr.Length / 2);
-                str1 = str1.Contains(";") ? str1.Substring(0, str1.LastIndexOf(";") + 1) : str1;
-                string str2 = datastr.Substring(str1.Length);
+                string firstHalf = datastr.Substring(0, datastr.Length / 2);
+                firstHalf = firstHalf.Contains(";") ? firstHalf.Substring(0, firstHalf.LastIndexOf(";") + 1) : firstHalf;
+                string secondHalf = datastr.Substring(firstHalf.Length);
 
-                str1 = str1.LastIndexOf(";") == str1.Length - 1 ? str1.Substring(0, str1.Length - 1) : str1;
+                firstHalf = firstHalf.LastIndexOf(";") == firstHalf.Length - 1 ? firstHalf.Substring(0, firstHalf.Length - 1) : firstHalf;
 
-                str1 = str1.IndexOf(";") == 0 ? str1.Substring(1) : str1;
+                firstHalf = firstHalf.IndexOf(";") == 0 ? firstHalf.Substring(1) : firstHalf;
 
-                str2 = str2.LastIndexOf(";") == str2.Length - 1 ? str2.Substring(0, str2.Length - 1) : str2;
+                secondHalf = secondHalf.LastIndexOf(";") == secondHalf.Length - 1 ? secondHalf.Substring(0, secondHalf.Length - 1) : secondHalf;
 
-                str2 = str2.IndexOf(";") == 0 ? str2.Substring(1) : str2;
+                secondHalf = secondHalf.IndexOf(";") == 0 ? secondHalf.Substring(1) : secondHalf;
 
-                returnobject = ExecuteProBatchAddCart(_db, userid, goodsid, str1);
+                returnobject = ExecuteProBatchAddCart(_db, userid, goodsid, firstHalf);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(returnobject))
                     return returnobject;
-                returnobject = ExecuteProBatchAddCart(_db, userid, goodsid, str2);
+                returnobject = ExecuteProBatchAddCart(_db, userid, goodsid, secondHalf);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(returnobject))
                     return returnobject;
 

@@ -168,24 +168,24 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                 // own, recursing until every piece fits. The cut is pulled back to the last ";" in
                 // the first half so no colour/size entry is split. Example: 9000 characters cut at
                 // 4500, then back to the ";" before it.
-                string subStr = datastr.Substring(0, datastr.Length / 2);
-                subStr = subStr.Contains(";") ? subStr.Substring(0, subStr.LastIndexOf(";") + 1) : subStr;
+                string firstHalf = datastr.Substring(0, datastr.Length / 2);
+                firstHalf = firstHalf.Contains(";") ? firstHalf.Substring(0, firstHalf.LastIndexOf(";") + 1) : firstHalf;
                 // The second piece starts exactly where the trimmed first piece ends, so every
                 // character goes into one piece or the other.
-                string subStr2 = datastr.Substring(subStr.Length);
+                string secondHalf = datastr.Substring(firstHalf.Length);
                 // A trailing or leading ";" left by the cut is stripped from both pieces, so
                 // neither sends an empty entry. If the first half held no ";", the cut falls
                 // inside an entry.
-                subStr = subStr.LastIndexOf(";") == subStr.Length - 1 ? subStr.Substring(0, subStr.Length - 1) : subStr;
-                subStr = subStr.IndexOf(";") == 0 ? subStr.Substring(1) : subStr;
-                subStr2 = subStr2.LastIndexOf(";") == subStr2.Length - 1 ? subStr2.Substring(0, subStr2.Length - 1) : subStr2;
-                subStr2 = subStr2.IndexOf(";") == 0 ? subStr2.Substring(1) : subStr2;
+                firstHalf = firstHalf.LastIndexOf(";") == firstHalf.Length - 1 ? firstHalf.Substring(0, firstHalf.Length - 1) : firstHalf;
+                firstHalf = firstHalf.IndexOf(";") == 0 ? firstHalf.Substring(1) : firstHalf;
+                secondHalf = secondHalf.LastIndexOf(";") == secondHalf.Length - 1 ? secondHalf.Substring(0, secondHalf.Length - 1) : secondHalf;
+                secondHalf = secondHalf.IndexOf(";") == 0 ? secondHalf.Substring(1) : secondHalf;
                 // The pieces run in order on the same connection. The first failure returns at
                 // once and the second piece is not sent. Undoing the first piece is left to the
                 // caller's transaction.
-                retobject = ExecuteProBatchAddCart(userid, goodsid, subStr, _db);
+                retobject = ExecuteProBatchAddCart(userid, goodsid, firstHalf, _db);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(retobject)) return retobject;
-                retobject = ExecuteProBatchAddCart(userid, goodsid, subStr2, _db);
+                retobject = ExecuteProBatchAddCart(userid, goodsid, secondHalf, _db);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(retobject)) return retobject;
                 return retobject;
             }
@@ -351,16 +351,16 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             IHashObject retobject = ReturnObject.GetInstance().GetReturnObject();
             if (colsizeidstr.Length > 7999)
             {
-                string subStr = colsizeidstr.Substring(0, colsizeidstr.Length / 2);
-                subStr = subStr.Contains(";") ? subStr.Substring(0, subStr.LastIndexOf(";") + 1) : subStr;
-                string subStr2 = colsizeidstr.Substring(subStr.Length);
-                subStr = subStr.LastIndexOf(";") == subStr.Length - 1 ? subStr.Substring(0, subStr.Length - 1) : subStr;
-                subStr = subStr.IndexOf(";") == 0 ? subStr.Substring(1) : subStr;
-                subStr2 = subStr2.LastIndexOf(";") == subStr2.Length - 1 ? subStr2.Substring(0, subStr2.Length - 1) : subStr2;
-                subStr2 = subStr2.IndexOf(";") == 0 ? subStr2.Substring(1) : subStr2;
-                retobject = ExecuteProBatchUpdateCart(userid, goodsid, subStr, _db);
+                string firstHalf = colsizeidstr.Substring(0, colsizeidstr.Length / 2);
+                firstHalf = firstHalf.Contains(";") ? firstHalf.Substring(0, firstHalf.LastIndexOf(";") + 1) : firstHalf;
+                string secondHalf = colsizeidstr.Substring(firstHalf.Length);
+                firstHalf = firstHalf.LastIndexOf(";") == firstHalf.Length - 1 ? firstHalf.Substring(0, firstHalf.Length - 1) : firstHalf;
+                firstHalf = firstHalf.IndexOf(";") == 0 ? firstHalf.Substring(1) : firstHalf;
+                secondHalf = secondHalf.LastIndexOf(";") == secondHalf.Length - 1 ? secondHalf.Substring(0, secondHalf.Length - 1) : secondHalf;
+                secondHalf = secondHalf.IndexOf(";") == 0 ? secondHalf.Substring(1) : secondHalf;
+                retobject = ExecuteProBatchUpdateCart(userid, goodsid, firstHalf, _db);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(retobject)) return retobject;
-                retobject = ExecuteProBatchUpdateCart(userid, goodsid, subStr2, _db);
+                retobject = ExecuteProBatchUpdateCart(userid, goodsid, secondHalf, _db);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(retobject)) return retobject;
                 return retobject;
             }
@@ -447,16 +447,16 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             IHashObject retobject = ReturnObject.GetInstance().GetReturnObject();
             if (datastr.Length > 7999)
             {
-                string subStr = datastr.Substring(0, datastr.Length / 2);
-                subStr = subStr.Contains(",") ? subStr.Substring(0, subStr.LastIndexOf(",") + 1) : subStr;
-                string subStr2 = datastr.Substring(subStr.Length);
-                subStr = subStr.LastIndexOf(",") == subStr.Length - 1 ? subStr.Substring(0, subStr.Length - 1) : subStr;
-                subStr = subStr.IndexOf(",") == 0 ? subStr.Substring(1) : subStr;
-                subStr2 = subStr2.LastIndexOf(",") == subStr2.Length - 1 ? subStr2.Substring(0, subStr2.Length - 1) : subStr2;
-                subStr2 = subStr2.IndexOf(",") == 0 ? subStr2.Substring(1) : subStr2;
-                retobject = ExecuteProBatchDelCartById(userid, subStr, _db);
+                string firstHalf = datastr.Substring(0, datastr.Length / 2);
+                firstHalf = firstHalf.Contains(",") ? firstHalf.Substring(0, firstHalf.LastIndexOf(",") + 1) : firstHalf;
+                string secondHalf = datastr.Substring(firstHalf.Length);
+                firstHalf = firstHalf.LastIndexOf(",") == firstHalf.Length - 1 ? firstHalf.Substring(0, firstHalf.Length - 1) : firstHalf;
+                firstHalf = firstHalf.IndexOf(",") == 0 ? firstHalf.Substring(1) : firstHalf;
+                secondHalf = secondHalf.LastIndexOf(",") == secondHalf.Length - 1 ? secondHalf.Substring(0, secondHalf.Length - 1) : secondHalf;
+                secondHalf = secondHalf.IndexOf(",") == 0 ? secondHalf.Substring(1) : secondHalf;
+                retobject = ExecuteProBatchDelCartById(userid, firstHalf, _db);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(retobject)) return retobject;
-                retobject = ExecuteProBatchDelCartById(userid, subStr2, _db);
+                retobject = ExecuteProBatchDelCartById(userid, secondHalf, _db);
                 if (!ReturnObject.GetInstance().CheckReturnObjectIsOk(retobject)) return retobject;
                 return retobject;
             }

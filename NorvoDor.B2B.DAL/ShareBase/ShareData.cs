@@ -149,27 +149,27 @@ namespace NorvoDor.B2B.DAL.ShareBase
             //如果拼接字符串过长的话，分段保存
             if (datastr.Length > 7999)
             {
-                string data1 = datastr.Substring(0, datastr.Length / 2);
+                string firstHalf = datastr.Substring(0, datastr.Length / 2);
                 // Cutting after the last ";" keeps each entry whole; with no ";" in the first half
                 // the cut falls mid entry.
-                data1 = data1.Contains(";") ? data1.Substring(0, data1.LastIndexOf(";") + 1) : data1;
-                string data2 = datastr.Substring(data1.Length);
+                firstHalf = firstHalf.Contains(";") ? firstHalf.Substring(0, firstHalf.LastIndexOf(";") + 1) : firstHalf;
+                string secondHalf = datastr.Substring(firstHalf.Length);
                 // Leading and trailing ";" are stripped from both halves so the procedure never
                 // sees an empty entry at either end.
-                data1 = data1.LastIndexOf(";") == (data1.Length - 1) ? data1.Substring(0, data1.Length - 1) : data1;
-                data1 = data1.IndexOf(";") == 0 ? data1.Substring(1) : data1;
-                data2 = data2.LastIndexOf(";") == (data2.Length - 1) ? data2.Substring(0, data2.Length - 1) : data2;
-                data2 = data2.IndexOf(";") == 0 ? data2.Substring(1) : data2;
+                firstHalf = firstHalf.LastIndexOf(";") == (firstHalf.Length - 1) ? firstHalf.Substring(0, firstHalf.Length - 1) : firstHalf;
+                firstHalf = firstHalf.IndexOf(";") == 0 ? firstHalf.Substring(1) : firstHalf;
+                secondHalf = secondHalf.LastIndexOf(";") == (secondHalf.Length - 1) ? secondHalf.Substring(0, secondHalf.Length - 1) : secondHalf;
+                secondHalf = secondHalf.IndexOf(";") == 0 ? secondHalf.Substring(1) : secondHalf;
                 // The first half must succeed before the second is sent; on failure the caller's
                 // rollback undoes the first half's write.
-                result = ExecuteProBatchAddCart(_db, userid, goodsid, data1);
+                result = ExecuteProBatchAddCart(_db, userid, goodsid, firstHalf);
                 if (ReturnObject.GetInstance().CheckReturnObjectIsOk(result) == false)
                 {
                     return result;
                 }
                 else
                 {
-                    result = ExecuteProBatchAddCart(_db, userid, goodsid, data2);
+                    result = ExecuteProBatchAddCart(_db, userid, goodsid, secondHalf);
                     if (ReturnObject.GetInstance().CheckReturnObjectIsOk(result) == false)
                     {
                         return result;
@@ -268,21 +268,21 @@ namespace NorvoDor.B2B.DAL.ShareBase
             //如果拼接字符串过长的话，分段保存
             if (datastr.Length > 7999)
             {
-                string data1 = datastr.Substring(0, datastr.Length / 2);
-                data1 = data1.Contains(",") ? data1.Substring(0, data1.LastIndexOf(",")+1) : data1;
-                string data2 = datastr.Substring(data1.Length);
-                data1 = data1.LastIndexOf(",") == (data1.Length - 1) ? data1.Substring(0, data1.Length - 1) : data1;
-                data1 = data1.IndexOf(",") == 0 ? data1.Substring(1) : data1;
-                data2 = data2.LastIndexOf(",") == (data2.Length - 1) ? data2.Substring(0, data2.Length - 1) : data2;
-                data2 = data2.IndexOf(",") == 0 ? data2.Substring(1) : data2;
-                result = ExecuteProBatchDelCartById(_db, userid, data1);
+                string firstHalf = datastr.Substring(0, datastr.Length / 2);
+                firstHalf = firstHalf.Contains(",") ? firstHalf.Substring(0, firstHalf.LastIndexOf(",")+1) : firstHalf;
+                string secondHalf = datastr.Substring(firstHalf.Length);
+                firstHalf = firstHalf.LastIndexOf(",") == (firstHalf.Length - 1) ? firstHalf.Substring(0, firstHalf.Length - 1) : firstHalf;
+                firstHalf = firstHalf.IndexOf(",") == 0 ? firstHalf.Substring(1) : firstHalf;
+                secondHalf = secondHalf.LastIndexOf(",") == (secondHalf.Length - 1) ? secondHalf.Substring(0, secondHalf.Length - 1) : secondHalf;
+                secondHalf = secondHalf.IndexOf(",") == 0 ? secondHalf.Substring(1) : secondHalf;
+                result = ExecuteProBatchDelCartById(_db, userid, firstHalf);
                 if (ReturnObject.GetInstance().CheckReturnObjectIsOk(result) == false)
                 {
                     return result;
                 }
                 else
                 {
-                    result = ExecuteProBatchDelCartById(_db, userid, data2);
+                    result = ExecuteProBatchDelCartById(_db, userid, secondHalf);
                     if (ReturnObject.GetInstance().CheckReturnObjectIsOk(result) == false)
                     {
                         return result;
