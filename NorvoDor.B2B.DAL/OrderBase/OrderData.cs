@@ -346,9 +346,9 @@ namespace NorvoDor.B2B.DAL.OrderBase
                 // exception there rolls back the order too.
                 if (ISDelCar)
                 {
-                    GoodsData GCBll = GoodsData.GetInstance();
-                    string goodsidS = "";
-                    string pstidstr = "";
+                    GoodsData goodsData = GoodsData.GetInstance();
+                    string preGoodsId = "";
+                    string preColSizeStr = "";
                     // Runs of entries next to each other that share a goods id are collected and
                     // sent in one BatchUpdateCartByGoods call, with each quantity set to 0. The
                     // same id in entries that are not next to each other gives separate calls.
@@ -362,38 +362,38 @@ namespace NorvoDor.B2B.DAL.OrderBase
                         // Every entry needs at least four fields. A missing field or a quantity
                         // that is not a number throws, and the catch below then rolls back.
                         decimal goodsnum = Convert.ToDecimal(goodsinfo[3]);
-                        if (goodsidS.Trim().Equals(NextgoodsinfoId.Trim()))
+                        if (preGoodsId.Trim().Equals(NextgoodsinfoId.Trim()))
                         {
                             if (goodsnum > 0)
                             {
-                                pstidstr += (string.IsNullOrEmpty(pstidstr) ? "" : ";") + goodsinfo[1] + "," + goodsinfo[2] + "," + 0;
+                                preColSizeStr += (string.IsNullOrEmpty(preColSizeStr) ? "" : ";") + goodsinfo[1] + "," + goodsinfo[2] + "," + 0;
                             }
                             // The last entry writes out the run it ends, because no later id
                             // change would do it.
-                            if (forindex + 1 == GoodsStrS.Length && !string.IsNullOrEmpty(pstidstr))
+                            if (forindex + 1 == GoodsStrS.Length && !string.IsNullOrEmpty(preColSizeStr))
                             {
-                                GCBll.BatchUpdateCartByGoods(userid, NextgoodsinfoId, pstidstr, db);
-                                pstidstr = "";
+                                goodsData.BatchUpdateCartByGoods(userid, NextgoodsinfoId, preColSizeStr, db);
+                                preColSizeStr = "";
                             }
                         }
                         else
                         {
                             // A change of id first writes out the run collected for the previous
                             // id.
-                            if (!string.IsNullOrEmpty(pstidstr))
+                            if (!string.IsNullOrEmpty(preColSizeStr))
                             {
-                                GCBll.BatchUpdateCartByGoods(userid, goodsidS, pstidstr, db);
-                                pstidstr = "";
+                                goodsData.BatchUpdateCartByGoods(userid, preGoodsId, preColSizeStr, db);
+                                preColSizeStr = "";
                             }
-                            goodsidS = NextgoodsinfoId;
+                            preGoodsId = NextgoodsinfoId;
                             if (goodsnum > 0)
                             {
-                                pstidstr += (string.IsNullOrEmpty(pstidstr) ? "" : ";") + goodsinfo[1] + "," + goodsinfo[2] + "," + 0;
+                                preColSizeStr += (string.IsNullOrEmpty(preColSizeStr) ? "" : ";") + goodsinfo[1] + "," + goodsinfo[2] + "," + 0;
                             }
-                            if (forindex + 1 == GoodsStrS.Length && !string.IsNullOrEmpty(pstidstr))
+                            if (forindex + 1 == GoodsStrS.Length && !string.IsNullOrEmpty(preColSizeStr))
                             {
-                                GCBll.BatchUpdateCartByGoods(userid, goodsidS, pstidstr, db);
-                                pstidstr = "";
+                                goodsData.BatchUpdateCartByGoods(userid, preGoodsId, preColSizeStr, db);
+                                preColSizeStr = "";
                             }
                         }
                     }
