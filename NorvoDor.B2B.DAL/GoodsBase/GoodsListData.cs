@@ -27,7 +27,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             IHashObject ret = AppUtils.ReturnObject.GetReturnObject("", null);
             if (isAttr)//点击属性获取数据
             {
-                ret = GetPagerDataByattr(_db, Params);
+                ret = GetPagerDataByAttr(_db, Params);
             }
             else
             {
@@ -50,7 +50,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         /// <param name="_db"></param>
         /// <param name="Params"></param>
         /// <returns></returns>
-        private IHashObject GetPagerDataByattr(DbHelper _db, IHashObject Params)
+        private IHashObject GetPagerDataByAttr(DbHelper _db, IHashObject Params)
         {
             IHashObject returnob = AppUtils.ReturnObject.GetReturnObject("", null);
             int startindex = Params.GetValue<int>("startindex", 1);
