@@ -69,15 +69,15 @@ namespace NorvoDor.B2B.DAL.PayBase
 
                 if (paytype == EnumUtils.PayOrder_OrderForm.prepen)
                 {
-                    string[] tempstr = ogorderid.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (tempstr.Length <= 0) { 
+                    string[] orderEntries = ogorderid.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (orderEntries.Length <= 0) { 
                         if (!isBeginByOutside && _db.HasBegunTransaction) { 
                             _db.RollbackTransaction(); 
                         } 
                         return AppUtils.ReturnObject.GetReturnObject("请选择需要付款的订单", null); 
                     }
 
-                    foreach (string item in tempstr)
+                    foreach (string item in orderEntries)
                     {
                         _db.AddParameter("@Key", key);
                         _db.AddParameter("@Data", item);

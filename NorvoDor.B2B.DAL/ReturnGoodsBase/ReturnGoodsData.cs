@@ -49,12 +49,12 @@ namespace NorvoDor.B2B.DAL.ReturnGoodsBase
                 string key = Cuid.NewCuid().ToString();
 
                 //将数据保存到临时表中，解决字段超长的问题
-                string[] jgdatas = datastr.Split(';');
+                string[] entries = datastr.Split(';');
 
-                foreach (string jgdata in jgdatas)
+                foreach (string entry in entries)
                 {
                     _db.AddParameter("@Key", key);
-                    _db.AddParameter("@Data", jgdata);
+                    _db.AddParameter("@Data", entry);
                     _db.ExecuteNonQueryProcedure("FZDealVarchar8000");
                 }
 

@@ -172,7 +172,7 @@ namespace NorvoDor.B2B.DAL.VipBase
 
             return returnHashObj;
         }
-        public IHashObject GetArea( string str, DbHelper _db)
+        public IHashObject GetArea(string parid, DbHelper _db)
         {
             IHashObject returnHashObj = AppUtils.ReturnObject.GetReturnObject();
             string userid = AppUtils.UserInfo.UserID;
@@ -182,7 +182,7 @@ namespace NorvoDor.B2B.DAL.VipBase
             try
             {
                 IHashObject outParamHashObj = new HashObject();
-                _db.AddParameter("@parid", str);
+                _db.AddParameter("@parid", parid);
 
                 DataTable Table = _db.ExecuteProcedure("pB2B_Area_GetData");
 
