@@ -273,7 +273,7 @@ namespace NorvoDor.B2B.DAL.Base
                 returnobject["returnmessage"] = "获取规格名称失败";
             }
 
-            return returnobject; ;
+            return returnobject;
         }
 
         /// <summary>
@@ -324,7 +324,7 @@ namespace NorvoDor.B2B.DAL.Base
                 returnobject["returnmessage"] = "获取规格名称失败";
             }
 
-            return returnobject; ;
+            return returnobject;
         }
 
         public IHashObject GetConfigSysImg(DbHelper _db)

@@ -272,7 +272,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                 if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
                 {
                     returnob["returndata"] = -1;
-                    returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                    returnob["returnmessage"] = outputvalue["errmessage"];
                     return returnob;
                 }
                 else

@@ -122,7 +122,7 @@ namespace NorvoDor.B2B.DAL.PayBase
                 if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
                 {
                     returnob["returndata"] = -1;
-                    returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                    returnob["returnmessage"] = outputvalue["errmessage"];
                     if (!isBeginByOutside && _db.HasBegunTransaction)
                     {
                         _db.RollbackTransaction();                                          //返回错误提示信息
@@ -172,7 +172,7 @@ namespace NorvoDor.B2B.DAL.PayBase
             if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
             {
                 returnob["returndata"] = -1;
-                returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                returnob["returnmessage"] = outputvalue["errmessage"];
                 return returnob;
             }
 
@@ -207,7 +207,7 @@ namespace NorvoDor.B2B.DAL.PayBase
             if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
             {
                 returnob["returndata"] = -1;
-                returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                returnob["returnmessage"] = outputvalue["errmessage"];
                 return returnob;
             }
 
@@ -232,7 +232,7 @@ namespace NorvoDor.B2B.DAL.PayBase
             if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
             {
                 returnob["returndata"] = -1;
-                returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                returnob["returnmessage"] = outputvalue["errmessage"];
                 return returnob;
             }
 
