@@ -36,7 +36,6 @@ namespace NorvoDor.B2B.DAL.Base
         public IHashObject GetGoodsType(DbHelper _db)
         {
             var returnobject = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
-            string sql = string.Empty;
 
             IHashObjectList lstData = null;
             IHashObject para;
@@ -101,7 +100,6 @@ namespace NorvoDor.B2B.DAL.Base
         public  IHashObject AddAllSKU(IHashObject Params,DbHelper _db)
         {
             var returnobject = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
-            string sql = string.Empty;
             var goodsid = Params.GetValue<string>("goodsid", "");
             var count = Params.GetValue<string>("count", "");
             try
@@ -148,7 +146,6 @@ namespace NorvoDor.B2B.DAL.Base
         public IHashObject GetGoodsSku(IHashObject Params,DbHelper _db)
         {
             IHashObject returnobject = AppUtils.ReturnObject.GetReturnObject("", null);
-            string sql = string.Empty;
             var goodsid = Params.GetValue<string>("goodsid", "");
             IHashObjectList lstdata = null;
             try
@@ -249,7 +246,6 @@ namespace NorvoDor.B2B.DAL.Base
             IHashObject obj = null;
             try
             {
-                string sql = string.Empty;
                 DataTable dt = _db.ExecuteProcedure("pB2B_Goods_GetSKUName");
 
                 // With no configured names, the labels default to color and size.

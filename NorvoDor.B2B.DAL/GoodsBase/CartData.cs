@@ -70,7 +70,6 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         public IHashObject AddAllSKU(DbHelper _db, IHashObject Params)
         {
             IHashObject res = AppUtils.ReturnObject.GetReturnObject("", null);
-            string result = string.Empty;
 
             String goodsid = Params.GetValue<String>("goodsid", "");
             string count = Params.GetValue<String>("count", "");

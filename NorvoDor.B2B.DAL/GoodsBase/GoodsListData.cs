@@ -185,7 +185,6 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         private IHashObject GetPagerDataBySearch(DbHelper _db, IHashObject Params)
         {
             IHashObject returnob = AppUtils.ReturnObject.GetReturnObject("", null);
-            string usercode = string.Empty;
             string searchtext = Params.GetValue<string>("searchtext", "");
             int startindex = Params.GetValue<int>("startindex", 1);
             int endindex = Params.GetValue<int>("endindex", 20);
@@ -250,7 +249,6 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         {
             IHashObject returnob = new HashObject(new string[] { "returndata", "returnmessage" },
                         new object[] { 0, "" });
-            string usercode = string.Empty;
             string ptypeid = Params.GetValue<string>("goodsid", "");//商品id
             string colorid = Params.GetValue<string>("colorid", "");//颜色id
             string sizeid = Params.GetValue<string>("sizeid", "");//尺码id

@@ -320,8 +320,6 @@ namespace NorvoDor.B2B.DAL.ShareBase
         /// <param name="IsAll">是否获得全部数据 1为全部分类（包含默认的全部分类类型） 0为标准分类</param>
         public IHashObjectList GetCtgByUser(Carpa.Web.Script.DbHelper _db, string UserID, int IsAll = 0)
         {
-            IHashObject result = NorvoDor.Utils.AppUtils.ReturnObject.GetReturnObject();
-
             IHashObjectList datalist = new HashObjectList();
             IHashObjectList newdatalist = new HashObjectList();
 
@@ -370,8 +368,6 @@ namespace NorvoDor.B2B.DAL.ShareBase
         /// <param name="IsAll">是否获得全部数据 1为全部分类（包含默认的全部分类类型） 0为标准分类</param>
         public IHashObjectList GetBrandByUser(Carpa.Web.Script.DbHelper _db, string UserID, int IsAll = 0)
         {
-            IHashObject result = NorvoDor.Utils.AppUtils.ReturnObject.GetReturnObject();
-
             IHashObjectList datalist = new HashObjectList();
             IHashObjectList newdatalist = new HashObjectList();
 

@@ -155,8 +155,6 @@ namespace NorvoDor.B2B.DAL.VipBase
 
             try
             {
-                IHashObject outParamHashObj = new HashObject();
-
                 _db.AddParameter("@userid", userid);
                 
                 DataTable Table = _db.ExecuteProcedure("pB2B_Recv_GetDataList");
@@ -181,7 +179,6 @@ namespace NorvoDor.B2B.DAL.VipBase
 
             try
             {
-                IHashObject outParamHashObj = new HashObject();
                 _db.AddParameter("@parid", parid);
 
                 DataTable Table = _db.ExecuteProcedure("pB2B_Area_GetData");
