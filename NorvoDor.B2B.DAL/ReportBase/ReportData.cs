@@ -34,7 +34,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
             string datetime = Param.GetValue<string>("datetime");
             OrderYearReport_Type datetype = Param.GetValue<OrderYearReport_Type>("datetype");
 
-            IHashObject outputResult = new HashObject();
+            IHashObject outputResult;
             _db.AddParameter("@userid", userid);
             // Only the date part reaches the procedure, e.g. "2023-05-17 14:30" is sent as
             // "2023-05-17". An unparsable string throws FormatException out of this method, since
@@ -84,7 +84,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
             string startdate = Param.GetValue<string>("startdate");
             string enddate = Param.GetValue<string>("enddate");
 
-            IHashObject outputResult = new HashObject();
+            IHashObject outputResult;
             _db.AddParameter("@userid", userid);
             _db.AddParameter("@BeginDateTime", Convert.ToDateTime(startdate).ToString("yyyy-MM-dd"));
             _db.AddParameter("@EndDateTime", Convert.ToDateTime(enddate).ToString("yyyy-MM-dd"));
@@ -126,7 +126,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
             string startdate = Param.GetValue<string>("startdate");
             string enddate = Param.GetValue<string>("enddate");
 
-            IHashObject outputResult = new HashObject();
+            IHashObject outputResult;
             _db.AddParameter("@userid", userid);
             _db.AddParameter("@BeginDateTime", Convert.ToDateTime(startdate).ToString("yyyy-MM-dd"));
             _db.AddParameter("@EndDateTime", Convert.ToDateTime(enddate).ToString("yyyy-MM-dd"));
@@ -182,7 +182,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
             {
                 IHashObjectList listdata = null;
                 DataTable dt = null;
-                IHashObject outputParam = new HashObject();
+                IHashObject outputParam;
                 _db.AddParameter("datetime", Convert.ToDateTime(datetime).ToString("yyyy-MM-dd"));
                 _db.AddParameter("userid", userid);
                 _db.AddParameter("startindex", startindex);
@@ -231,7 +231,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
             // even if no enum member matches it.
             OrderGoodsReport_Type reporttype = (OrderGoodsReport_Type)Param.GetValue<int>("reporttype");
 
-            IHashObject outputResult = new HashObject();
+            IHashObject outputResult;
             _db.AddParameter("@userid", userid);
             _db.AddParameter("@reporttype", (int)reporttype);
             _db.AddParameter("@BeginDateTime", Convert.ToDateTime(startdate).ToString("yyyy-MM-dd"));
@@ -274,7 +274,7 @@ namespace NorvoDor.B2B.DAL.ReportBase
             string startdate = Param.GetValue<string>("startdate");
             string enddate = Param.GetValue<string>("enddate");
 
-            IHashObject outputResult = new HashObject();
+            IHashObject outputResult;
             _db.AddParameter("@userid", userid);
             _db.AddParameter("@BeginDateTime", Convert.ToDateTime(startdate).ToString("yyyy-MM-dd"));
             _db.AddParameter("@EndDateTime", Convert.ToDateTime(enddate).ToString("yyyy-MM-dd"));

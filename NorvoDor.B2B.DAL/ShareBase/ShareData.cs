@@ -33,7 +33,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
         public IHashObject GetGoodsData(Carpa.Web.Script.DbHelper _db,string goodsid,string userID)
         {
             IHashObject result = ReturnObject.GetInstance().GetReturnObject();
-            IHashObject output = new HashObject();
+            IHashObject output;
             _db.AddParameter("@ptypeid", goodsid);
             // The parameter name carries a trailing space; it is passed as written, so edit it
             // only together with how DbHelper maps names.
@@ -69,7 +69,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
         private IHashObject GetImg_Goods(Carpa.Web.Script.DbHelper _db, string goodsid, string ProName)
         {
             IHashObject result = ReturnObject.GetInstance().GetReturnObject();
-            IHashObject output = new HashObject();
+            IHashObject output;
             _db.AddParameter("@ptypeid", goodsid);
 
             _db.AddOutputParameter("errorcode", "");
@@ -181,14 +181,13 @@ namespace NorvoDor.B2B.DAL.ShareBase
                 }
             }
 
-            IHashObject output = new HashObject();
             _db.AddParameter("@userid", userid);
             _db.AddParameter("@ptypeid", goodsid);
             _db.AddParameter("@colsizeidstr ", datastr);
 
             _db.AddOutputParameter("errorcode", "");
             _db.AddOutputParameter("errmessage", "");
-            output = _db.ExecuteOutputParameterProcedure("pB2B_Car_BatchUpdateData");
+            IHashObject output = _db.ExecuteOutputParameterProcedure("pB2B_Car_BatchUpdateData");
             #region 判断返回结果
             if (output != null && output.GetValue<int>("errorcode", 0) < 0)
             {
@@ -209,7 +208,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
             // An error code or a missing output yields an empty list rather than a failure object,
             // so callers cannot tell an error from an empty cart.
             IHashObjectList result = new HashObjectList();
-            IHashObject output = new HashObject();
+            IHashObject output;
             _db.AddParameter("@userid ", userid);
 
             _db.AddOutputParameter("errorcode", "");
@@ -294,13 +293,12 @@ namespace NorvoDor.B2B.DAL.ShareBase
                 }
             }
 
-            IHashObject output = new HashObject();
             _db.AddParameter("@IDStr", datastr);
             _db.AddParameter("@userid", userid);
 
             _db.AddOutputParameter("errorcode", "");
             _db.AddOutputParameter("errmessage", "");
-            output = _db.ExecuteOutputParameterProcedure("pB2B_Car_DelData");
+            IHashObject output = _db.ExecuteOutputParameterProcedure("pB2B_Car_DelData");
             #region 判断返回结果
             if (output != null && output.GetValue<int>("errorcode", 0) < 0)
             {
@@ -325,7 +323,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
 
             try
             {
-                IHashObject output = new HashObject();
+                IHashObject output;
                 _db.AddParameter("@userid", UserID);
                 _db.AddParameter("@isall", IsAll);
                 // No errorcode output is declared, so procedure errors surface only as exceptions,
@@ -373,7 +371,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
 
             try
             {
-                IHashObject output = new HashObject();
+                IHashObject output;
                 _db.AddParameter("@userid", UserID);
                 _db.AddParameter("@isall", IsAll);
                 DataTable dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Goods_Brand", out output);
