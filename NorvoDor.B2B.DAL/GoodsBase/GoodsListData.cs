@@ -24,7 +24,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         /// <param name="isAttr">是否显示属性</param>
         public IHashObject GetGoodsListPagerData(DbHelper _db, IHashObject Params, bool isAttr)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("", null);
+            IHashObject ret;
             if (isAttr)//点击属性获取数据
             {
                 ret = GetPagerDataByAttr(_db, Params);

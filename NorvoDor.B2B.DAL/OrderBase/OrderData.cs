@@ -81,7 +81,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
         {
             IHashObject ReturnObject = NorvoDor.Utils.ReturnObject.GetInstance().GetReturnObject("", null);
             IHashObject Param = new HashObject();
-            IHashObject dataInfo = new HashObject();
+            IHashObject dataInfo;
             _db.AddParameter("@ptypeid  ", GoodsID);
             _db.AddParameter("@userid", UserID);
 
@@ -145,7 +145,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
             _db.AddOutputParameter("skuname", "");
 
             dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Goods_GetSKUByGoods", ref Param);
-            IHashObjectList skuData = new HashObjectList();
+            IHashObjectList skuData;
             if (Param != null && Param.GetValue<int>("errorcode", 0) < 0)
             {
                 ReturnObject["returndata"] = -1;
@@ -248,9 +248,8 @@ namespace NorvoDor.B2B.DAL.OrderBase
         /// <returns></returns>
         public IHashObject GetSubFastOrderGoods(string userID, string idstr, DbHelper db)
         {
-            IHashObject ReturnObject = AppUtils.ReturnObject.GetReturnObject("", null);
             IHashObjectList OgGoodsList = new HashObjectList();
-            ReturnObject = ExecuteProGetSubFastOrderGoods(userID, idstr, db, OgGoodsList);
+            IHashObject ReturnObject = ExecuteProGetSubFastOrderGoods(userID, idstr, db, OgGoodsList);
             if (!AppUtils.ReturnObject.CheckReturnObjectIsOk(ReturnObject)) return ReturnObject;
             else if (OgGoodsList.Count <= 0)
                 return AppUtils.ReturnObject.GetReturnObject("数据获取失败", null);

@@ -172,7 +172,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
                 try
                 {
                     DataTable dt = null;
-                    IHashObject headobj = new HashObject();
+                    IHashObject headobj;
 
                     _db.AddParameter("@userid", userid);
                     _db.AddParameter("@orderid", orderid);

@@ -211,7 +211,7 @@ namespace NorvoDor.B2B.DAL.PayBase
                 return returnob;
             }
 
-            IHashObject temp = new HashObject();
+            IHashObject temp;
             if (dt != null && dt.Rows.Count > 0)
             {
                 IHashObjectList result = dt.ConvertDataTableTHashObjectList();   //转化为HashList 

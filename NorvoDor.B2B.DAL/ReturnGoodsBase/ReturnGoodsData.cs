@@ -115,7 +115,7 @@ namespace NorvoDor.B2B.DAL.ReturnGoodsBase
             _db.AddOutputParameter("errorcode", "");
             _db.AddOutputParameter("errmessage", "");
             DataTable orderdatatable = _db.ExecuteProcedureAndOutputParameter("pB2B_ReturnedOrder_GetOrder", ref info);
-            IHashObject order = new HashObject();
+            IHashObject order;
             if (info != null && info.GetValue<int>("errorcode", 0) < 0)
             {
                 returnobject["returndata"] = -1;
