@@ -146,7 +146,7 @@ namespace NorvoDor.B2B.DAL.VipBase
             return retObj;
         }
 
-        public IHashObject GetaddrList(DbHelper _db)
+        public IHashObject GetAddrList(DbHelper _db)
         {
             IHashObject returnHashObj = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
             string userid = AppUtils.UserInfo.UserID;

@@ -38,7 +38,7 @@ namespace NorvoDor.B2B.Web.Business
             IHashObject retObj = AppUtils.ReturnObject.GetReturnObject();
             using (DbHelper db = AppUtils.CreateDbHelper())
             {
-                IHashObject addr = UserCenterData.GetInstance().GetaddrList(db);
+                IHashObject addr = UserCenterData.GetInstance().GetAddrList(db);
                 if (!AppUtils.ReturnObject.CheckReturnObjectIsOk(addr))
                     return addr;
                 IHashObject prov = UserCenterData.GetInstance().GetArea("0", db);
