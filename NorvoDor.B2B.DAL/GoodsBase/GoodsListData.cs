@@ -10,7 +10,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         private static GoodsListData data = null;
 
         /// <summary>
-        /// GoodsData实例
+        /// GoodsListData实例
         /// </summary>
         /// <returns></returns>
         public static GoodsListData GetInstance()

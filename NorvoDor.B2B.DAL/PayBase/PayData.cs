@@ -272,7 +272,7 @@ namespace NorvoDor.B2B.DAL.PayBase
         }
 
         /// <summary>
-        /// 获取订单列表
+        /// 获取付款单列表
         /// </summary>
         /// <param name="Params"></param>
         /// <returns></returns>
