@@ -63,14 +63,14 @@ namespace NorvoDor.B2B.DAL.OrderBase
                     }
 
                     //清单列表
-                    IHashObjectList odIList = new HashObjectList();
+                    IHashObjectList goodsList = new HashObjectList();
 
                     //明细列表
-                    IHashObjectList odList = dt.ConvertDataTableTHashObjectList();
+                    IHashObjectList detailList = dt.ConvertDataTableTHashObjectList();
 
                     //先按款号生成表格
-                    foreach (var obj in odList){
-                        System.Collections.IList lobj = odIList.Where(c=>c.GetValue<string>("ptypeid","").Equals(obj.GetValue<string>("ptypeid"))).ToList();
+                    foreach (var obj in detailList){
+                        System.Collections.IList lobj = goodsList.Where(c=>c.GetValue<string>("ptypeid","").Equals(obj.GetValue<string>("ptypeid"))).ToList();
 
                         if(lobj != null && lobj.Count > 0){
                             continue;
@@ -84,16 +84,16 @@ namespace NorvoDor.B2B.DAL.OrderBase
                         newObj["price"] = obj["price"];
                         newObj["imgname"] = obj["imgname"];
 
-                        odIList.Add(newObj);
+                        goodsList.Add(newObj);
                     }
 
                     //查每个款号的具体数据
-                    foreach (var obj in odIList){
+                    foreach (var obj in goodsList){
                         decimal sumqty = 0;
                         decimal sumtotal = 0;
 
                         //款号清单
-                        System.Collections.IList lobj = odList.Where(c=>c.GetValue<string>("ptypeid","").Equals(obj.GetValue<string>("ptypeid"))).ToList();
+                        System.Collections.IList lobj = detailList.Where(c=>c.GetValue<string>("ptypeid","").Equals(obj.GetValue<string>("ptypeid"))).ToList();
                         
                         if(lobj == null || lobj.Count == 0){
                             continue;
@@ -146,7 +146,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
                         obj["sku"] = skuobj;
                     }
 
-                    headobj["lstdata"] = odIList;
+                    headobj["lstdata"] = goodsList;
                     returnHashObj["objdata"] = headobj;
                 }
                 catch (Exception ex)
@@ -204,9 +204,9 @@ namespace NorvoDor.B2B.DAL.OrderBase
                     }
 
                     //明细列表
-                    IHashObjectList odList = dt.ConvertDataTableTHashObjectList();
+                    IHashObjectList detailList = dt.ConvertDataTableTHashObjectList();
 
-                    foreach (IHashObject obj in odList)
+                    foreach (IHashObject obj in detailList)
                     {
                         string ptypeid = obj.GetValue<string>("ptypeid");
                         string colorid = obj.GetValue<string>("colorid");
