@@ -64,7 +64,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         /// 获取图片数据
         /// </summary>
         /// <returns></returns>
-        private IHashObject GetImg_Goods(string goodsid,string ProName, DbHelper _db)
+        private IHashObject GetImg_Goods(string goodsid,string procName, DbHelper _db)
         {
             IHashObject retobject = ReturnObject.GetInstance().GetReturnObject();
             IHashObject out_objects = new HashObject();
@@ -74,7 +74,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
             _db.AddOutputParameter("errmessage", "");
             // The procedure name is passed in, so the image and detail-image reads share one call
             // shape. No rows gives an empty list, not an error.
-            DataTable dt = _db.ExecuteProcedureAndOutputParameter(ProName, ref out_objects);
+            DataTable dt = _db.ExecuteProcedureAndOutputParameter(procName, ref out_objects);
             if (out_objects != null && out_objects.GetValue<int>("errorcode", 0) < 0)
             {
                 retobject["returndata"] = -1;

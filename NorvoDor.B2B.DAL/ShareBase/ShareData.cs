@@ -66,7 +66,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
         #endregion
 
         #region 获取商品图片
-        private IHashObject GetImg_Goods(Carpa.Web.Script.DbHelper _db, string goodsid, string ProName)
+        private IHashObject GetImg_Goods(Carpa.Web.Script.DbHelper _db, string goodsid, string procName)
         {
             IHashObject result = ReturnObject.GetInstance().GetReturnObject();
             IHashObject output;
@@ -74,7 +74,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
 
             _db.AddOutputParameter("errorcode", "");
             _db.AddOutputParameter("errmessage", "");
-            DataTable dt = _db.ExecuteProcedureAndOutputParameter(ProName, out output);
+            DataTable dt = _db.ExecuteProcedureAndOutputParameter(procName, out output);
             #region 判断返回结果
             if (output != null && output.GetValue<int>("errorcode", 0) < 0)
             {
