@@ -10,7 +10,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         private static GoodsListData data = null;
 
         /// <summary>
-        /// GoodsData实例
+        /// GoodsListData实例
         /// </summary>
         /// <returns></returns>
         public static GoodsListData GetInstance()
@@ -24,10 +24,10 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         /// <param name="isAttr">是否显示属性</param>
         public IHashObject GetGoodsListPagerData(DbHelper _db, IHashObject Params, bool isAttr)
         {
-            IHashObject ret = AppUtils.ReturnObject.GetReturnObject("", null);
+            IHashObject ret;
             if (isAttr)//点击属性获取数据
             {
-                ret = GetPagerDataByattr(_db, Params);
+                ret = GetPagerDataByAttr(_db, Params);
             }
             else
             {
@@ -50,7 +50,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         /// <param name="_db"></param>
         /// <param name="Params"></param>
         /// <returns></returns>
-        private IHashObject GetPagerDataByattr(DbHelper _db, IHashObject Params)
+        private IHashObject GetPagerDataByAttr(DbHelper _db, IHashObject Params)
         {
             IHashObject returnob = AppUtils.ReturnObject.GetReturnObject("", null);
             int startindex = Params.GetValue<int>("startindex", 1);
@@ -185,7 +185,6 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         private IHashObject GetPagerDataBySearch(DbHelper _db, IHashObject Params)
         {
             IHashObject returnob = AppUtils.ReturnObject.GetReturnObject("", null);
-            string usercode = string.Empty;
             string searchtext = Params.GetValue<string>("searchtext", "");
             int startindex = Params.GetValue<int>("startindex", 1);
             int endindex = Params.GetValue<int>("endindex", 20);
@@ -250,7 +249,6 @@ namespace NorvoDor.B2B.DAL.GoodsBase
         {
             IHashObject returnob = new HashObject(new string[] { "returndata", "returnmessage" },
                         new object[] { 0, "" });
-            string usercode = string.Empty;
             string ptypeid = Params.GetValue<string>("goodsid", "");//商品id
             string colorid = Params.GetValue<string>("colorid", "");//颜色id
             string sizeid = Params.GetValue<string>("sizeid", "");//尺码id
@@ -272,7 +270,7 @@ namespace NorvoDor.B2B.DAL.GoodsBase
                 if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
                 {
                     returnob["returndata"] = -1;
-                    returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                    returnob["returnmessage"] = outputvalue["errmessage"];
                     return returnob;
                 }
                 else

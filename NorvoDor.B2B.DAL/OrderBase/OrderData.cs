@@ -81,7 +81,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
         {
             IHashObject ReturnObject = NorvoDor.Utils.ReturnObject.GetInstance().GetReturnObject("", null);
             IHashObject Param = new HashObject();
-            IHashObject dataInfo = new HashObject();
+            IHashObject dataInfo;
             _db.AddParameter("@ptypeid  ", GoodsID);
             _db.AddParameter("@userid", UserID);
 
@@ -145,7 +145,7 @@ namespace NorvoDor.B2B.DAL.OrderBase
             _db.AddOutputParameter("skuname", "");
 
             dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Goods_GetSKUByGoods", ref Param);
-            IHashObjectList skuData = new HashObjectList();
+            IHashObjectList skuData;
             if (Param != null && Param.GetValue<int>("errorcode", 0) < 0)
             {
                 ReturnObject["returndata"] = -1;
@@ -248,9 +248,8 @@ namespace NorvoDor.B2B.DAL.OrderBase
         /// <returns></returns>
         public IHashObject GetSubFastOrderGoods(string userID, string idstr, DbHelper db)
         {
-            IHashObject ReturnObject = AppUtils.ReturnObject.GetReturnObject("", null);
             IHashObjectList OgGoodsList = new HashObjectList();
-            ReturnObject = ExecuteProGetSubFastOrderGoods(userID, idstr, db, OgGoodsList);
+            IHashObject ReturnObject = ExecuteProGetSubFastOrderGoods(userID, idstr, db, OgGoodsList);
             if (!AppUtils.ReturnObject.CheckReturnObjectIsOk(ReturnObject)) return ReturnObject;
             else if (OgGoodsList.Count <= 0)
                 return AppUtils.ReturnObject.GetReturnObject("数据获取失败", null);
@@ -346,9 +345,9 @@ namespace NorvoDor.B2B.DAL.OrderBase
                 // exception there rolls back the order too.
                 if (ISDelCar)
                 {
-                    GoodsData GCBll = GoodsData.GetInstance();
-                    string goodsidS = "";
-                    string pstidstr = "";
+                    GoodsData goodsData = GoodsData.GetInstance();
+                    string preGoodsId = "";
+                    string preColSizeStr = "";
                     // Runs of entries next to each other that share a goods id are collected and
                     // sent in one BatchUpdateCartByGoods call, with each quantity set to 0. The
                     // same id in entries that are not next to each other gives separate calls.
@@ -362,38 +361,38 @@ namespace NorvoDor.B2B.DAL.OrderBase
                         // Every entry needs at least four fields. A missing field or a quantity
                         // that is not a number throws, and the catch below then rolls back.
                         decimal goodsnum = Convert.ToDecimal(goodsinfo[3]);
-                        if (goodsidS.Trim().Equals(NextgoodsinfoId.Trim()))
+                        if (preGoodsId.Trim().Equals(NextgoodsinfoId.Trim()))
                         {
                             if (goodsnum > 0)
                             {
-                                pstidstr += (string.IsNullOrEmpty(pstidstr) ? "" : ";") + goodsinfo[1] + "," + goodsinfo[2] + "," + 0;
+                                preColSizeStr += (string.IsNullOrEmpty(preColSizeStr) ? "" : ";") + goodsinfo[1] + "," + goodsinfo[2] + "," + 0;
                             }
                             // The last entry writes out the run it ends, because no later id
                             // change would do it.
-                            if (forindex + 1 == GoodsStrS.Length && !string.IsNullOrEmpty(pstidstr))
+                            if (forindex + 1 == GoodsStrS.Length && !string.IsNullOrEmpty(preColSizeStr))
                             {
-                                GCBll.BatchUpdateCartByGoods(userid, NextgoodsinfoId, pstidstr, db);
-                                pstidstr = "";
+                                goodsData.BatchUpdateCartByGoods(userid, NextgoodsinfoId, preColSizeStr, db);
+                                preColSizeStr = "";
                             }
                         }
                         else
                         {
                             // A change of id first writes out the run collected for the previous
                             // id.
-                            if (!string.IsNullOrEmpty(pstidstr))
+                            if (!string.IsNullOrEmpty(preColSizeStr))
                             {
-                                GCBll.BatchUpdateCartByGoods(userid, goodsidS, pstidstr, db);
-                                pstidstr = "";
+                                goodsData.BatchUpdateCartByGoods(userid, preGoodsId, preColSizeStr, db);
+                                preColSizeStr = "";
                             }
-                            goodsidS = NextgoodsinfoId;
+                            preGoodsId = NextgoodsinfoId;
                             if (goodsnum > 0)
                             {
-                                pstidstr += (string.IsNullOrEmpty(pstidstr) ? "" : ";") + goodsinfo[1] + "," + goodsinfo[2] + "," + 0;
+                                preColSizeStr += (string.IsNullOrEmpty(preColSizeStr) ? "" : ";") + goodsinfo[1] + "," + goodsinfo[2] + "," + 0;
                             }
-                            if (forindex + 1 == GoodsStrS.Length && !string.IsNullOrEmpty(pstidstr))
+                            if (forindex + 1 == GoodsStrS.Length && !string.IsNullOrEmpty(preColSizeStr))
                             {
-                                GCBll.BatchUpdateCartByGoods(userid, goodsidS, pstidstr, db);
-                                pstidstr = "";
+                                goodsData.BatchUpdateCartByGoods(userid, preGoodsId, preColSizeStr, db);
+                                preColSizeStr = "";
                             }
                         }
                     }

@@ -69,15 +69,15 @@ namespace NorvoDor.B2B.DAL.PayBase
 
                 if (paytype == EnumUtils.PayOrder_OrderForm.prepen)
                 {
-                    string[] tempstr = ogorderid.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (tempstr.Length <= 0) { 
+                    string[] orderEntries = ogorderid.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (orderEntries.Length <= 0) { 
                         if (!isBeginByOutside && _db.HasBegunTransaction) { 
                             _db.RollbackTransaction(); 
                         } 
                         return AppUtils.ReturnObject.GetReturnObject("请选择需要付款的订单", null); 
                     }
 
-                    foreach (string item in tempstr)
+                    foreach (string item in orderEntries)
                     {
                         _db.AddParameter("@Key", key);
                         _db.AddParameter("@Data", item);
@@ -122,7 +122,7 @@ namespace NorvoDor.B2B.DAL.PayBase
                 if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
                 {
                     returnob["returndata"] = -1;
-                    returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                    returnob["returnmessage"] = outputvalue["errmessage"];
                     if (!isBeginByOutside && _db.HasBegunTransaction)
                     {
                         _db.RollbackTransaction();                                          //返回错误提示信息
@@ -172,7 +172,7 @@ namespace NorvoDor.B2B.DAL.PayBase
             if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
             {
                 returnob["returndata"] = -1;
-                returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                returnob["returnmessage"] = outputvalue["errmessage"];
                 return returnob;
             }
 
@@ -207,11 +207,11 @@ namespace NorvoDor.B2B.DAL.PayBase
             if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
             {
                 returnob["returndata"] = -1;
-                returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                returnob["returnmessage"] = outputvalue["errmessage"];
                 return returnob;
             }
 
-            IHashObject temp = new HashObject();
+            IHashObject temp;
             if (dt != null && dt.Rows.Count > 0)
             {
                 IHashObjectList result = dt.ConvertDataTableToHashObjectList();   //转化为HashList 
@@ -232,7 +232,7 @@ namespace NorvoDor.B2B.DAL.PayBase
             if (outputvalue != null && outputvalue.GetValue<int>("errorcode", 0) < 0)
             {
                 returnob["returndata"] = -1;
-                returnob["returnmessage"] = outputvalue["errmessage"]; ;
+                returnob["returnmessage"] = outputvalue["errmessage"];
                 return returnob;
             }
 
@@ -272,7 +272,7 @@ namespace NorvoDor.B2B.DAL.PayBase
         }
 
         /// <summary>
-        /// 获取订单列表
+        /// 获取付款单列表
         /// </summary>
         /// <param name="Params"></param>
         /// <returns></returns>

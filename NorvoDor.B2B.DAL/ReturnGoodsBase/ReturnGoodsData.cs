@@ -49,12 +49,12 @@ namespace NorvoDor.B2B.DAL.ReturnGoodsBase
                 string key = Cuid.NewCuid().ToString();
 
                 //将数据保存到临时表中，解决字段超长的问题
-                string[] jgdatas = datastr.Split(';');
+                string[] entries = datastr.Split(';');
 
-                foreach (string jgdata in jgdatas)
+                foreach (string entry in entries)
                 {
                     _db.AddParameter("@Key", key);
-                    _db.AddParameter("@Data", jgdata);
+                    _db.AddParameter("@Data", entry);
                     _db.ExecuteNonQueryProcedure("FZDealVarchar8000");
                 }
 
@@ -115,7 +115,7 @@ namespace NorvoDor.B2B.DAL.ReturnGoodsBase
             _db.AddOutputParameter("errorcode", "");
             _db.AddOutputParameter("errmessage", "");
             DataTable orderdatatable = _db.ExecuteProcedureAndOutputParameter("pB2B_ReturnedOrder_GetOrder", ref info);
-            IHashObject order = new HashObject();
+            IHashObject order;
             if (info != null && info.GetValue<int>("errorcode", 0) < 0)
             {
                 returnobject["returndata"] = -1;

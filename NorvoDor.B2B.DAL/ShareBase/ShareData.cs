@@ -33,7 +33,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
         public IHashObject GetGoodsData(Carpa.Web.Script.DbHelper _db,string goodsid,string userID)
         {
             IHashObject result = ReturnObject.GetInstance().GetReturnObject();
-            IHashObject output = new HashObject();
+            IHashObject output;
             _db.AddParameter("@ptypeid", goodsid);
             // The parameter name carries a trailing space; it is passed as written, so edit it
             // only together with how DbHelper maps names.
@@ -66,15 +66,15 @@ namespace NorvoDor.B2B.DAL.ShareBase
         #endregion
 
         #region 获取商品图片
-        private IHashObject GetImg_Goods(Carpa.Web.Script.DbHelper _db, string goodsid, string ProName)
+        private IHashObject GetImg_Goods(Carpa.Web.Script.DbHelper _db, string goodsid, string procName)
         {
             IHashObject result = ReturnObject.GetInstance().GetReturnObject();
-            IHashObject output = new HashObject();
+            IHashObject output;
             _db.AddParameter("@ptypeid", goodsid);
 
             _db.AddOutputParameter("errorcode", "");
             _db.AddOutputParameter("errmessage", "");
-            DataTable dt = _db.ExecuteProcedureAndOutputParameter(ProName, out output);
+            DataTable dt = _db.ExecuteProcedureAndOutputParameter(procName, out output);
             #region 判断返回结果
             if (output != null && output.GetValue<int>("errorcode", 0) < 0)
             {
@@ -149,27 +149,27 @@ namespace NorvoDor.B2B.DAL.ShareBase
             //如果拼接字符串过长的话，分段保存
             if (datastr.Length > 7999)
             {
-                string data1 = datastr.Substring(0, datastr.Length / 2);
+                string firstHalf = datastr.Substring(0, datastr.Length / 2);
                 // Cutting after the last ";" keeps each entry whole; with no ";" in the first half
                 // the cut falls mid entry.
-                data1 = data1.Contains(";") ? data1.Substring(0, data1.LastIndexOf(";") + 1) : data1;
-                string data2 = datastr.Substring(data1.Length);
+                firstHalf = firstHalf.Contains(";") ? firstHalf.Substring(0, firstHalf.LastIndexOf(";") + 1) : firstHalf;
+                string secondHalf = datastr.Substring(firstHalf.Length);
                 // Leading and trailing ";" are stripped from both halves so the procedure never
                 // sees an empty entry at either end.
-                data1 = data1.LastIndexOf(";") == (data1.Length - 1) ? data1.Substring(0, data1.Length - 1) : data1;
-                data1 = data1.IndexOf(";") == 0 ? data1.Substring(1) : data1;
-                data2 = data2.LastIndexOf(";") == (data2.Length - 1) ? data2.Substring(0, data2.Length - 1) : data2;
-                data2 = data2.IndexOf(";") == 0 ? data2.Substring(1) : data2;
+                firstHalf = firstHalf.LastIndexOf(";") == (firstHalf.Length - 1) ? firstHalf.Substring(0, firstHalf.Length - 1) : firstHalf;
+                firstHalf = firstHalf.IndexOf(";") == 0 ? firstHalf.Substring(1) : firstHalf;
+                secondHalf = secondHalf.LastIndexOf(";") == (secondHalf.Length - 1) ? secondHalf.Substring(0, secondHalf.Length - 1) : secondHalf;
+                secondHalf = secondHalf.IndexOf(";") == 0 ? secondHalf.Substring(1) : secondHalf;
                 // The first half must succeed before the second is sent; on failure the caller's
                 // rollback undoes the first half's write.
-                result = ExecuteProBatchAddCart(_db, userid, goodsid, data1);
+                result = ExecuteProBatchAddCart(_db, userid, goodsid, firstHalf);
                 if (ReturnObject.GetInstance().CheckReturnObjectIsOk(result) == false)
                 {
                     return result;
                 }
                 else
                 {
-                    result = ExecuteProBatchAddCart(_db, userid, goodsid, data2);
+                    result = ExecuteProBatchAddCart(_db, userid, goodsid, secondHalf);
                     if (ReturnObject.GetInstance().CheckReturnObjectIsOk(result) == false)
                     {
                         return result;
@@ -181,14 +181,13 @@ namespace NorvoDor.B2B.DAL.ShareBase
                 }
             }
 
-            IHashObject output = new HashObject();
             _db.AddParameter("@userid", userid);
             _db.AddParameter("@ptypeid", goodsid);
             _db.AddParameter("@colsizeidstr ", datastr);
 
             _db.AddOutputParameter("errorcode", "");
             _db.AddOutputParameter("errmessage", "");
-            output = _db.ExecuteOutputParameterProcedure("pB2B_Car_BatchUpdateData");
+            IHashObject output = _db.ExecuteOutputParameterProcedure("pB2B_Car_BatchUpdateData");
             #region 判断返回结果
             if (output != null && output.GetValue<int>("errorcode", 0) < 0)
             {
@@ -209,7 +208,7 @@ namespace NorvoDor.B2B.DAL.ShareBase
             // An error code or a missing output yields an empty list rather than a failure object,
             // so callers cannot tell an error from an empty cart.
             IHashObjectList result = new HashObjectList();
-            IHashObject output = new HashObject();
+            IHashObject output;
             _db.AddParameter("@userid ", userid);
 
             _db.AddOutputParameter("errorcode", "");
@@ -268,21 +267,21 @@ namespace NorvoDor.B2B.DAL.ShareBase
             //如果拼接字符串过长的话，分段保存
             if (datastr.Length > 7999)
             {
-                string data1 = datastr.Substring(0, datastr.Length / 2);
-                data1 = data1.Contains(",") ? data1.Substring(0, data1.LastIndexOf(",")+1) : data1;
-                string data2 = datastr.Substring(data1.Length);
-                data1 = data1.LastIndexOf(",") == (data1.Length - 1) ? data1.Substring(0, data1.Length - 1) : data1;
-                data1 = data1.IndexOf(",") == 0 ? data1.Substring(1) : data1;
-                data2 = data2.LastIndexOf(",") == (data2.Length - 1) ? data2.Substring(0, data2.Length - 1) : data2;
-                data2 = data2.IndexOf(",") == 0 ? data2.Substring(1) : data2;
-                result = ExecuteProBatchDelCartById(_db, userid, data1);
+                string firstHalf = datastr.Substring(0, datastr.Length / 2);
+                firstHalf = firstHalf.Contains(",") ? firstHalf.Substring(0, firstHalf.LastIndexOf(",")+1) : firstHalf;
+                string secondHalf = datastr.Substring(firstHalf.Length);
+                firstHalf = firstHalf.LastIndexOf(",") == (firstHalf.Length - 1) ? firstHalf.Substring(0, firstHalf.Length - 1) : firstHalf;
+                firstHalf = firstHalf.IndexOf(",") == 0 ? firstHalf.Substring(1) : firstHalf;
+                secondHalf = secondHalf.LastIndexOf(",") == (secondHalf.Length - 1) ? secondHalf.Substring(0, secondHalf.Length - 1) : secondHalf;
+                secondHalf = secondHalf.IndexOf(",") == 0 ? secondHalf.Substring(1) : secondHalf;
+                result = ExecuteProBatchDelCartById(_db, userid, firstHalf);
                 if (ReturnObject.GetInstance().CheckReturnObjectIsOk(result) == false)
                 {
                     return result;
                 }
                 else
                 {
-                    result = ExecuteProBatchDelCartById(_db, userid, data2);
+                    result = ExecuteProBatchDelCartById(_db, userid, secondHalf);
                     if (ReturnObject.GetInstance().CheckReturnObjectIsOk(result) == false)
                     {
                         return result;
@@ -294,13 +293,12 @@ namespace NorvoDor.B2B.DAL.ShareBase
                 }
             }
 
-            IHashObject output = new HashObject();
             _db.AddParameter("@IDStr", datastr);
             _db.AddParameter("@userid", userid);
 
             _db.AddOutputParameter("errorcode", "");
             _db.AddOutputParameter("errmessage", "");
-            output = _db.ExecuteOutputParameterProcedure("pB2B_Car_DelData");
+            IHashObject output = _db.ExecuteOutputParameterProcedure("pB2B_Car_DelData");
             #region 判断返回结果
             if (output != null && output.GetValue<int>("errorcode", 0) < 0)
             {
@@ -320,14 +318,12 @@ namespace NorvoDor.B2B.DAL.ShareBase
         /// <param name="IsAll">是否获得全部数据 1为全部分类（包含默认的全部分类类型） 0为标准分类</param>
         public IHashObjectList GetCtgByUser(Carpa.Web.Script.DbHelper _db, string UserID, int IsAll = 0)
         {
-            IHashObject result = NorvoDor.Utils.AppUtils.ReturnObject.GetReturnObject();
-
             IHashObjectList datalist = new HashObjectList();
             IHashObjectList newdatalist = new HashObjectList();
 
             try
             {
-                IHashObject output = new HashObject();
+                IHashObject output;
                 _db.AddParameter("@userid", UserID);
                 _db.AddParameter("@isall", IsAll);
                 // No errorcode output is declared, so procedure errors surface only as exceptions,
@@ -370,14 +366,12 @@ namespace NorvoDor.B2B.DAL.ShareBase
         /// <param name="IsAll">是否获得全部数据 1为全部分类（包含默认的全部分类类型） 0为标准分类</param>
         public IHashObjectList GetBrandByUser(Carpa.Web.Script.DbHelper _db, string UserID, int IsAll = 0)
         {
-            IHashObject result = NorvoDor.Utils.AppUtils.ReturnObject.GetReturnObject();
-
             IHashObjectList datalist = new HashObjectList();
             IHashObjectList newdatalist = new HashObjectList();
 
             try
             {
-                IHashObject output = new HashObject();
+                IHashObject output;
                 _db.AddParameter("@userid", UserID);
                 _db.AddParameter("@isall", IsAll);
                 DataTable dt = _db.ExecuteProcedureAndOutputParameter("pB2B_Goods_Brand", out output);

@@ -146,7 +146,7 @@ namespace NorvoDor.B2B.DAL.VipBase
             return retObj;
         }
 
-        public IHashObject GetaddrList(DbHelper _db)
+        public IHashObject GetAddrList(DbHelper _db)
         {
             IHashObject returnHashObj = new HashObject(new string[] { "returndata", "returnmessage" }, new object[] { 0, "" });
             string userid = AppUtils.UserInfo.UserID;
@@ -155,8 +155,6 @@ namespace NorvoDor.B2B.DAL.VipBase
 
             try
             {
-                IHashObject outParamHashObj = new HashObject();
-
                 _db.AddParameter("@userid", userid);
                 
                 DataTable Table = _db.ExecuteProcedure("pB2B_Recv_GetDataList");
@@ -172,7 +170,7 @@ namespace NorvoDor.B2B.DAL.VipBase
 
             return returnHashObj;
         }
-        public IHashObject GetArea( string str, DbHelper _db)
+        public IHashObject GetArea(string parid, DbHelper _db)
         {
             IHashObject returnHashObj = AppUtils.ReturnObject.GetReturnObject();
             string userid = AppUtils.UserInfo.UserID;
@@ -181,8 +179,7 @@ namespace NorvoDor.B2B.DAL.VipBase
 
             try
             {
-                IHashObject outParamHashObj = new HashObject();
-                _db.AddParameter("@parid", str);
+                _db.AddParameter("@parid", parid);
 
                 DataTable Table = _db.ExecuteProcedure("pB2B_Area_GetData");
 
